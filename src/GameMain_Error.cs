@@ -1,0 +1,18 @@
+using UnityEngine;
+using System.Collections;
+
+public class GameMain_Error : MonoBehaviour {
+
+	
+	private IEnumerator Start()
+	{
+		while( !UIManager.instance.isReady )
+			yield return new WaitForSeconds(0.1f);
+		
+	}
+	
+	private void Destroy()
+	{
+		Resources.UnloadUnusedAssets();
+	}
+}

@@ -1,0 +1,75 @@
+using UnityEngine;
+using LitJson;
+
+namespace TeamPlay
+{
+    public class Menu : MonoBehaviour
+    {
+        [SerializeField]private UIPlayAnimation _openPA = null;
+        [SerializeField]private UIPlayAnimation _closePA = null;
+        [SerializeField]private UIToggle _togPush = null;
+        [SerializeField]private GameObject _activity = null;
+
+        void OnEnable()
+        {
+            UIExpeditionController.instance.selectMode = UIExpeditionController.SelectMode.None;
+			
+			if(null != FBManager.instance)
+			{
+				FBManager.instance.onGetFriendList += UIExpeditionController.instance.OnGetFriendList;
+			}
+        }
+
+        void OnDisable()
+		{
+			if(null != FBManager.instance)
+			{
+				FBManager.instance.onGetFriendList -= UIExpeditionController.instance.OnGetFriendList;
+			}
+        }
+
+        public void Open()
+        {
+			BelsaLix.Socket.Team.TeamRoomManager.instance.Disconnect();
+		
+            _openPA.Play(true, false);
+            Character.ins.expeditionInfo.type = Character.ExpeditionType.None;
+
+            JsonData d = PlayerPrefManager.instance.GetPushInfo();
+            _togPush.value = d["activity"].ToString() == "True";
+        }
+
+        public void Close()
+        {
+            _closePA.Play(true, false);
+        }
+
+        void Update()
+        {
+            UpdateActivity();
+        }
+        void UpdateActivity()
+        {
+            if (!TutorialManager.instance.tutorialStop)
+            {
+                return;
+            }
+            var activity = ActivityTimeManager.instance.GetNowActivity();
+            if (_activity.activeSelf != (activity.Count > 0))
+            {
+                NGUITools.SetActiveSelf(_activity, activity.Count > 0);
+            }
+        }
+
+        public void OnToggleValueChange()
+        {
+            JsonData d = PlayerPrefManager.instance.GetPushInfo();
+            if ((d["activity"].ToString() == "True") != UIToggle.current.value)
+            {
+                UnityEngine.Debug.Log(d["activity"].ToString());
+                PlayerPrefManager.instance.SetPushInfo(UIToggle.current.value);
+                GameMain_Main.instance.ParseInstall();
+            }
+        }
+    }
+}
