@@ -79,7 +79,7 @@ public class GameMain_Start : MonoBehaviour
             _lbUID.text = string.Empty;
         }
 
-        SoundManager.instance.PlayBGM(6, isLoop: true, fTransition: 1f);
+        SoundManager.instance.PlayBGM(6, loop: true, time: 1f);
 
         ClearManager();
         Screen.sleepTimeout = SleepTimeout.NeverSleep;

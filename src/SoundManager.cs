@@ -19,6 +19,11 @@ public class SoundManager : MonoBehaviour
 
     private const string EXTENSION = ".mp3";
 
+    // Music ids (Sounds/MusicNNN) and event sound ids (Sounds/SoundNNN) named by their use.
+    public class BGM { public const int Victory = 3, Fail = 4; }
+    public class Event { public const int GameButton = 1; }
+    public class SOUND_TYPE { public const int LABYRINTH_GATE_CLOSE = 3, BTN_CLICK = 1; }
+
     #region 공용 audio front
     public AudioSource audioPlayerBGM;
     public AudioSource audioPlayerTimer;

@@ -10,6 +10,7 @@
 using UnityEngine;
 using UIFrameWork;
 using Model.DBF;
+using ToolLib = NLToolLib.ToolLib;
 
 public class UIExerciseSkillDialogController : UIController
 {

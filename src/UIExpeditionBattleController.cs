@@ -141,7 +141,7 @@ public class UIExpeditionBattleController : UIController
     /// <summary>
     /// 1P玩家
     /// </summary>
-    public BattlePlayer player1P
+    public virtual BattlePlayer player1P
     {
         get { return team.nowPlayer; } 
     }
@@ -150,7 +150,7 @@ public class UIExpeditionBattleController : UIController
     /// <summary>
     /// 2P玩家
     /// </summary>
-    public BattlePlayer player2P
+    public virtual BattlePlayer player2P
     {
         get { return _boss; }
     }
@@ -455,6 +455,10 @@ public class UIExpeditionBattleController : UIController
         }
        
     }
+    protected void OpenScreen() { base.Open(); }
+    protected void CloseScreen() { base.Close(); }
+    protected virtual TTT myTTT { get { return mode.GetMyTTT(); } }
+
     //關閉
     public override void Close()
     {
@@ -711,7 +715,7 @@ public class UIExpeditionBattleController : UIController
         copyGo.transform.position = _toggleNum.transform.position;
         NGUITools.SetActiveSelf(_toggleNum, false);
 
-        TTT ttt = mode.GetMyTTT();
+        TTT ttt = myTTT;
         Animation ani = null;
         int idx = ttt.IndexOf(num);   
         if (idx != -1)
@@ -740,7 +744,7 @@ public class UIExpeditionBattleController : UIController
         if (side != 0)
             yield break;
 
-        TTT ttt = mode.GetMyTTT();
+        TTT ttt = myTTT;
         Animation ani = null;
         Animation ani2 = null;
 
@@ -775,7 +779,7 @@ public class UIExpeditionBattleController : UIController
     {
         //1P連線
         BattleInfo bi = battleInfo1P;
-        var ttt = mode.GetMyTTT();
+        var ttt = myTTT;
         UIGrid ug = _myGrid;
         List<UILabel> lbNoList = new List<UILabel>();
         System.Collections.IEnumerator itor = Enum.GetValues(typeof(TTTLineFlag)).GetEnumerator();

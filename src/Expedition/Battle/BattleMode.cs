@@ -7,6 +7,7 @@ using BelsaLix;
 using BelsaLix.Socket.Team;
 using GamePlay;
 using Model.DBF;
+using ToolLib = NLToolLib.ToolLib;
 
 namespace Expedition.Battle {
 

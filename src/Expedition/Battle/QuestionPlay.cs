@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Linq;
 using System;
 using Model.DBF;
+using ToolLib = NLToolLib.ToolLib;
 
 namespace Expedition.Battle
 {
@@ -37,7 +38,7 @@ namespace Expedition.Battle
         public AnswerStatus status1P = new AnswerStatus();
         string[] _sortAns = new string[4] { "-1", "-1", "-1", "-1" };
         [SerializeField]
-        UIExpeditionBattleController _mainController;
+        protected UIExpeditionBattleController _mainController;
         [SerializeField]
         PhotonView _networkView;
         bool _IamOk = true;
@@ -45,7 +46,7 @@ namespace Expedition.Battle
 
         bool _onlineMode { get { return PhotonNetwork.inRoom; } }
 
-        void Awake()
+        protected virtual void Awake()
         {
             _widget = GetComponent<UIWidget>();
 
@@ -171,7 +172,7 @@ namespace Expedition.Battle
             NGUITools.SetActiveSelf( _typeChoose.transform.FindChild( "LeftO" ).gameObject, false );
         }
 
-        IEnumerator WaitAnswer ()
+        protected virtual IEnumerator WaitAnswer ()
         {
             if( _mainController.tutorial )
             {
@@ -412,10 +413,12 @@ namespace Expedition.Battle
                 correct = _correctIdx == status1P.chooseIdx;
                 status1P.status = correct ? 2 : 1;
                 ShowChooseAni( correct, status1P.chooseIdx );
-                _mainController.mode.LeftAnswer( correct, true );
+                LeftAnswer( correct );
                 _mainController.timeCircle.Stop();
             }
         }
+
+        protected virtual void LeftAnswer ( bool correct ) { _mainController.mode.LeftAnswer( correct, true ); }
 
         void ShowChooseAni ( bool correct, int btnIdx )
         {

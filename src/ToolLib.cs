@@ -1,0 +1,61 @@
+/*
+ * Small shared helpers: an in-place shuffle driven by a given random, and the colouring of the
+ * value placeholders in a skill description with NGUI markup.
+ */
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace NLToolLib
+{
+	public static class ToolLib
+	{
+		// A format item such as {0} or {0:N0}, with the '%' that may follow it.
+		private static readonly Regex _placeholder = new Regex(@"\{\d+(?:[,:][^}]*)?\}%?");
+
+		/// <summary>
+		/// Fisher-Yates shuffle in place; a null random gets a new one.
+		/// </summary>
+		public static void Shuffle<T>(T[] array, System.Random random)
+		{
+			if (random == null)
+			{
+				random = new System.Random();
+			}
+			for (int i = array.Length - 1; i > 0; i--)
+			{
+				int j = random.Next(i + 1);
+				T temp = array[i];
+				array[i] = array[j];
+				array[j] = temp;
+			}
+		}
+
+		/// <summary>
+		/// Wraps each value placeholder of desc (with its '%') in the NGUI colour code [rrggbb]...[-],
+		/// and in bold [b]...[/b] when flag is set. The result is still a format string: with
+		/// 191, 255, 215, "Attack +{0}%" gives "Attack +[bfffd7]{0}%[-]".
+		/// </summary>
+		public static string ChangeDesc(string desc, int r, int g, int b, bool flag = false)
+		{
+			if (string.IsNullOrEmpty(desc))
+			{
+				return string.Empty;
+			}
+			string color = string.Format("[{0:x2}{1:x2}{2:x2}]", r, g, b);
+			return _placeholder.Replace(desc, m =>
+			{
+				StringBuilder sb = new StringBuilder();
+				if (flag)
+				{
+					sb.Append("[b]");
+				}
+				sb.Append(color).Append(m.Value).Append("[-]");
+				if (flag)
+				{
+					sb.Append("[/b]");
+				}
+				return sb.ToString();
+			});
+		}
+	}
+}

@@ -1,0 +1,67 @@
+/*
+ * The first-start sign-in screen: sign in through Facebook or play as a guest, then look the
+ * account up on the server (SendInheritCharacter). NetworkLib carries on from the reply: a found
+ * account logs in; none opens the inviters or creates the account.
+ */
+using UnityEngine;
+using Facebook;
+using BelsaLix;
+
+public class UIFBConnectController : UIFrameWork.UIController
+{
+    static UIFBConnectController _instance = null;
+    public static UIFBConnectController instance
+    {
+        get
+        {
+            if (_instance == null)
+                _instance = UIManager.instance.GetUI<UIFBConnectController>();
+
+            return _instance;
+        }
+    }
+
+    public override void Open(params object[] values)
+    {
+        base.Open();
+    }
+
+    public override void Close()
+    {
+        base.Close();
+    }
+
+    public void OnBtnClick()
+    {
+        SoundManager.instance.PlayEventSound(1, true);
+        switch (UIButton.current.name)
+        {
+            case "btnFB":
+                if (FB.IsLoggedIn)
+                    Connect(FB.UserId, 1);
+                else
+                    FBManager.instance.CallFBLogin("public_profile,user_friends", OnFBLogin);
+                break;
+            case "btnGuest":
+                Connect("0", 0);
+                break;
+        }
+    }
+
+    void OnFBLogin(FBResult result)
+    {
+        if (FB.IsLoggedIn)
+            Connect(FB.UserId, 1);
+        else
+            Debug.Log("FB login failed: " + result.Error);
+    }
+
+    /// <summary>
+    /// source: 1 for a Facebook id, 0 for a guest ("0"). Input stays locked until the reply.
+    /// </summary>
+    void Connect(string connectID, int source)
+    {
+        MouseLocker.instance.SetMouseLock(true);
+        NetworkLib.instance.SendInheritCharacter(connectID, source);
+    }
+}

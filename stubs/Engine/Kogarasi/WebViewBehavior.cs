@@ -1,0 +1,68 @@
+// Stands in for Kogarasi's Kogarasi.WebView.WebViewBehavior: a native web view overlay; here it holds the address, margins and visibility and reports each load to its callback.
+using UnityEngine;
+
+namespace Kogarasi.WebView
+{
+	public class WebViewBehavior : MonoBehaviour
+	{
+		private IWebViewCallback _callback;
+		private string _url;
+		private bool _visibility;
+		private int _marginLeft;
+		private int _marginTop;
+		private int _marginRight;
+		private int _marginBottom;
+
+		public string url
+		{
+			get { return _url; }
+		}
+
+		public bool visibility
+		{
+			get { return _visibility; }
+		}
+
+		public int[] margins
+		{
+			get { return new int[] { _marginLeft, _marginTop, _marginRight, _marginBottom }; }
+		}
+
+		public void setCallback(IWebViewCallback callback)
+		{
+			_callback = callback;
+		}
+
+		// The load is reported on the next frame (start, then finish; fail for an address that is not http or https), to the callback set by then.
+		public void LoadURL(string url)
+		{
+			_url = url;
+			Engine.Post(() =>
+			{
+				if (this == null || _callback == null) return;
+				_callback.onLoadStart(url);
+				if (url != null && (url.StartsWith("http://") || url.StartsWith("https://")))
+				{
+					_callback.onLoadFinish(url);
+				}
+				else
+				{
+					_callback.onLoadFail(url);
+				}
+			});
+		}
+
+		public void SetMargins(int left, int top, int right, int bottom)
+		{
+			_marginLeft = left;
+			_marginTop = top;
+			_marginRight = right;
+			_marginBottom = bottom;
+		}
+
+		public void SetVisibility(bool state)
+		{
+			_visibility = state;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+// Stands in for PUN's PeerState: the detailed client state PhotonNetwork.connectionStateDetailed reports.
+public enum PeerState
+{
+	PeerCreated,
+	ConnectingToMasterserver,
+	ConnectedToMaster,
+	JoinedLobby,
+	Joining,
+	Joined,
+	Leaving,
+	Disconnecting
+}

@@ -1,0 +1,11 @@
+// Stands in for ExitGames.Client.Photon.PeerStateValue: the low-level connection state of a Photon peer.
+namespace ExitGames.Client.Photon
+{
+	public enum PeerStateValue : byte
+	{
+		Disconnected = 0,
+		Connecting = 1,
+		Connected = 3,
+		Disconnecting = 4
+	}
+}

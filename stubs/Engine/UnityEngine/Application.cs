@@ -1,0 +1,190 @@
+// Stand-ins for UnityEngine.Application, Screen, SleepTimeout, Handheld, Input and Resources.
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
+	}
+
+	public sealed class Application
+	{
+		public static string persistentDataPath
+		{
+			get
+			{
+				Directory.CreateDirectory(Engine.dataPath);
+				return Engine.dataPath;
+			}
+		}
+
+		public static RuntimePlatform platform
+		{
+			get { return RuntimePlatform.Android; }
+		}
+
+		public static bool isPlaying
+		{
+			get { return true; }
+		}
+
+		public static void OpenURL(string url)
+		{
+			Debug.Log("OpenURL " + url);
+		}
+
+		public static void Quit()
+		{
+			Engine.quit = true;
+		}
+
+		public static int loadedLevel
+		{
+			get { return Engine.loadedLevel; }
+		}
+
+		public static string loadedLevelName
+		{
+			get { return Engine.loadedLevelName; }
+		}
+
+		public static void LoadLevel(int index)
+		{
+			Engine.RequestLoad(index, null);
+		}
+
+		public static void LoadLevel(string name)
+		{
+			LoadLevel(Index(name));
+		}
+
+		public static AsyncOperation LoadLevelAsync(int index)
+		{
+			AsyncOperation op = new AsyncOperation();
+			Engine.RequestLoad(index, op);
+			return op;
+		}
+
+		public static AsyncOperation LoadLevelAsync(string name)
+		{
+			return LoadLevelAsync(Index(name));
+		}
+
+		static int Index(string name)
+		{
+			int i = Engine.SceneIndex(name);
+			if (i < 0)
+			{
+				Debug.LogError("Level '" + name + "' is not in the host's scene table");
+			}
+			return i;
+		}
+	}
+
+	public sealed class Screen
+	{
+		public static int width
+		{
+			get { return 1280; }
+		}
+
+		public static int height
+		{
+			get { return 720; }
+		}
+
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+	}
+
+	public sealed class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
+	}
+
+	public sealed class Handheld
+	{
+		public static void Vibrate()
+		{
+			// A headless run has no motor to drive.
+		}
+	}
+
+	public sealed class Input
+	{
+		public static bool GetMouseButtonUp(int button)
+		{
+			return button == 0 && Engine.tapNow;
+		}
+
+		public static bool GetMouseButtonDown(int button)
+		{
+			return button == 0 && Engine.tapNow;
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return button == 0 && Engine.tapNow;
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return key == KeyCode.Mouse0 && Engine.tapNow;
+		}
+
+		public static bool GetKeyUp(KeyCode key)
+		{
+			return key == KeyCode.Mouse0 && Engine.tapNow;
+		}
+
+		public static bool GetKey(KeyCode key)
+		{
+			return key == KeyCode.Mouse0 && Engine.tapNow;
+		}
+
+		public static Vector3 mousePosition
+		{
+			get { return new Vector3(Screen.width / 2, Screen.height / 2, 0f); }
+		}
+	}
+
+	public sealed class Resources
+	{
+		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+		internal static void Reset()
+		{
+			loaded.Clear();
+		}
+
+		public static Object Load(string path)
+		{
+			return Load(path, typeof(Object));
+		}
+
+		public static T Load<T>(string path) where T : Object
+		{
+			return Load(path, typeof(T)) as T;
+		}
+
+		/// <summary>Nothing ships under Resources: each path gives one blank placeholder of the asked kind.</summary>
+		public static Object Load(string path, System.Type type)
+		{
+			string key = type.FullName + ":" + path;
+			Object o;
+			if (!loaded.TryGetValue(key, out o) || o == null)
+			{
+				o = Prefabs.Asset(type, Path.GetFileNameWithoutExtension(path));
+				loaded[key] = o;
+			}
+			return o;
+		}
+
+		public static AsyncOperation UnloadUnusedAssets()
+		{
+			return new AsyncOperation(1);
+		}
+	}
+}

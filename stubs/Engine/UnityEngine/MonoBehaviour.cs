@@ -1,0 +1,98 @@
+// Stand-in for UnityEngine.MonoBehaviour: coroutines and Invoke on the stand-in frame loop.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool awoken, started, isOn;
+		internal readonly List<Coroutine> routines = new List<Coroutine>();
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			return Engine.StartRoutine(this, routine, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName)
+		{
+			return StartCoroutine(methodName, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			IEnumerator e = Engine.CallMethod(this, methodName, value == null ? new object[0] : new[] { value }, false) as IEnumerator;
+			if (e == null)
+			{
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				return null;
+			}
+			return Engine.StartRoutine(this, e, methodName);
+		}
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null && routines.Contains(routine))
+			{
+				Engine.Finish(routine);
+			}
+		}
+
+		public void StopCoroutine(IEnumerator routine)
+		{
+			foreach (Coroutine c in routines.ToArray())
+			{
+				if (c.root == routine)
+				{
+					Engine.Finish(c);
+				}
+			}
+		}
+
+		public void StopCoroutine(string methodName)
+		{
+			foreach (Coroutine c in routines.ToArray())
+			{
+				if (c.method == methodName)
+				{
+					Engine.Finish(c);
+				}
+			}
+		}
+
+		public void StopAllCoroutines()
+		{
+			Engine.StopRoutines(this);
+		}
+
+		public void Invoke(string methodName, float time)
+		{
+			Engine.AddInvoke(this, methodName, time, -1f);
+		}
+
+		public void InvokeRepeating(string methodName, float time, float repeatRate)
+		{
+			Engine.AddInvoke(this, methodName, time, repeatRate);
+		}
+
+		public void CancelInvoke()
+		{
+			Engine.invokes.RemoveAll(i => i.owner == this);
+		}
+
+		public void CancelInvoke(string methodName)
+		{
+			Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
+		}
+
+		public bool IsInvoking(string methodName)
+		{
+			return Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
+		}
+
+		public static void print(object message)
+		{
+			Debug.Log(message);
+		}
+	}
+}
