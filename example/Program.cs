@@ -30,8 +30,8 @@ public static class Program
 			{
 				if (line.Length == 0)
 					Engine.Tap();
-				else
-					Engine.Click(line);
+				else if (!Engine.Click(line))
+					Debug.Log("No active object named " + line);
 			}
 			Engine.Frame();
 			Thread.Sleep((int)(Engine.frameStep * 1000));

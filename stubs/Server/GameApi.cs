@@ -12,7 +12,6 @@ public class GameApi
 	const int STAMINA = 200004;
 	const int POINT = 200005;
 	const int STONE_MAX = 1;
-	const int MAINTAIN_NONE = 0;
 
 	const string OK = "1";
 	const string BAD_REQUEST = "0";
@@ -21,7 +20,6 @@ public class GameApi
 	const string NOT_ENOUGH = "4";
 	const string NOT_ALLOWED = "5";
 
-	private readonly GameServer _server;
 	private readonly object _lock = new object();
 	private Dictionary<string, JsonData> _tables = new Dictionary<string, JsonData>();
 	private int _nextUid = 100001;
@@ -41,11 +39,6 @@ public class GameApi
 	/// When set, enterStage and enterAnabasis answer that the server is under maintenance.
 	/// </summary>
 	public bool maintain;
-
-	public GameApi(GameServer server)
-	{
-		_server = server;
-	}
 
 	public void LoadTables(Dictionary<string, byte[]> files)
 	{

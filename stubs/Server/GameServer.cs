@@ -25,6 +25,7 @@ public class GameServer
 	public string contentVersion;
 	public readonly GameApi api;
 	public readonly List<Entry> log = new List<Entry>();
+	public readonly PushRelay pushRelay = new PushRelay();
 
 	private HttpListener _listener;
 	private Thread _thread;
@@ -52,7 +53,7 @@ public class GameServer
 	{
 		this.port = port;
 		contentVersion = Environment.GetEnvironmentVariable("GAME_CONTENT_VERSION") ?? "2.004.3";
-		api = new GameApi(this);
+		api = new GameApi();
 	}
 
 	public string baseUrl
@@ -66,8 +67,8 @@ public class GameServer
 		_listener = new HttpListener();
 		_listener.Prefixes.Add(baseUrl + "/");
 		_listener.Start();
-		// TODO(services dev): RoomRelay.cs is not in the folder yet; once it is, start it here:
-		// RoomRelay.Start(port + 1);
+		// The room relay for the Photon stand-in, one a process, on the next port.
+		RoomRelay.Start(port + 1);
 		_thread = new Thread(Loop);
 		_thread.IsBackground = true;
 		_thread.Start();
@@ -80,6 +81,7 @@ public class GameServer
 			return;
 		HttpListener l = _listener;
 		_listener = null;
+		RoomRelay.Stop();
 		try
 		{
 			l.Stop();
@@ -232,8 +234,10 @@ public class GameServer
 					log.Add(new Entry { cmd = cmd, request = request, reply = reply });
 				Reply(ctx, 200, "application/json", Encoding.UTF8.GetBytes(reply));
 			}
-			// TODO(services dev): PushRelay.cs is not in the folder yet; once it is, hand it the
-			// /parse/* requests here, e.g.: else if (path.StartsWith("/parse/")) PushRelay.Handle(ctx);
+			else if (path.StartsWith("/parse/"))
+			{
+				pushRelay.Handle(ctx);
+			}
 			else
 			{
 				Reply(ctx, 404, "text/plain", Encoding.UTF8.GetBytes("not found: " + path));

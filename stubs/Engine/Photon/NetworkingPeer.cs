@@ -34,12 +34,9 @@ public class NetworkingPeer : PhotonPeer
 		state = global::PeerState.ConnectingToMasterserver;
 		if (!Connect(RelayAddress()))
 		{
-			Engine.Post(() =>
-			{
-				state = global::PeerState.PeerCreated;
-				Debug.LogWarning("Photon stand-in: no room relay answers at " + ServerAddress);
-				Engine.SendToAll("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect);
-			});
+			state = global::PeerState.PeerCreated;
+			Debug.LogWarning("Photon stand-in: no room relay answers at " + ServerAddress);
+			Engine.Post(() => Engine.SendToAll("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect));
 			return true;
 		}
 		JsonObject hello = Op("hello");
@@ -51,15 +48,11 @@ public class NetworkingPeer : PhotonPeer
 
 	internal void Disconnect()
 	{
-		if (state == global::PeerState.PeerCreated || state == global::PeerState.Disconnecting) return;
+		if (state == global::PeerState.PeerCreated) return;
 		Close();
 		LeaveRoomLocally();
-		state = global::PeerState.Disconnecting;
-		Engine.Post(() =>
-		{
-			state = global::PeerState.PeerCreated;
-			Engine.SendToAll("OnDisconnectedFromPhoton");
-		});
+		state = global::PeerState.PeerCreated;
+		Engine.Post(() => Engine.SendToAll("OnDisconnectedFromPhoton"));
 	}
 
 	internal bool CreateRoom(string roomName, RoomOptions options)

@@ -3,10 +3,8 @@ public enum PeerState
 {
 	PeerCreated,
 	ConnectingToMasterserver,
-	ConnectedToMaster,
 	JoinedLobby,
 	Joining,
 	Joined,
-	Leaving,
-	Disconnecting
+	Leaving
 }

@@ -19,7 +19,7 @@ public static class PhotonNetwork
 		get
 		{
 			PeerState state = networkingPeer.state;
-			return state == PeerState.ConnectedToMaster || state == PeerState.JoinedLobby || state == PeerState.Joined;
+			return state == PeerState.JoinedLobby || state == PeerState.Joined;
 		}
 	}
 

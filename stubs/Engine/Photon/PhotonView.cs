@@ -28,6 +28,15 @@ public class PhotonView : Photon.MonoBehaviour
 		PhotonNetwork.networkingPeer.SendRpc(this, methodName, PhotonTargets.Others, targetPlayer, parameters);
 	}
 
+	// A copy made by Instantiate carries its original's id; it takes that id when no live view holds it.
+	private void Awake()
+	{
+		if (_viewID != 0 && !PhotonNetwork.networkingPeer.photonViewList.ContainsKey(_viewID))
+		{
+			PhotonNetwork.networkingPeer.photonViewList[_viewID] = this;
+		}
+	}
+
 	private void OnDestroy()
 	{
 		Unregister();

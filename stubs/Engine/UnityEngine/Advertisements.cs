@@ -11,35 +11,13 @@ namespace UnityEngine.Advertisements
 	public class ShowOptions
 	{
 		public Action<ShowResult> resultCallback { get; set; }
-
-		public string gamerSid { get; set; }
 	}
 
 	public static class Advertisement
 	{
-		public static bool isInitialized
-		{
-			get { return true; }
-		}
-
-		public static bool IsReady()
-		{
-			return true;
-		}
-
 		public static bool IsReady(string placementId)
 		{
 			return true;
-		}
-
-		public static void Show()
-		{
-			Show(null, null);
-		}
-
-		public static void Show(string placementId)
-		{
-			Show(placementId, null);
 		}
 
 		public static void Show(string placementId, ShowOptions showOptions)

@@ -8,11 +8,6 @@ namespace UnityEngine
 		StopSameLayer = 0, StopAll = 4
 	}
 
-	public enum WrapMode
-	{
-		Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8
-	}
-
 	public sealed class AnimationClip : Object
 	{
 		public AnimationClip()
@@ -26,18 +21,7 @@ namespace UnityEngine
 
 		public float length { get; internal set; }
 
-		public float frameRate { get; set; } = 60f;
-
-		public WrapMode wrapMode { get; set; }
-
 		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
-
-		public void AddEvent(AnimationEvent evt)
-		{
-			List<AnimationEvent> list = new List<AnimationEvent>(events);
-			list.Add(evt);
-			events = list.ToArray();
-		}
 	}
 
 	public sealed class AnimationEvent
@@ -77,10 +61,6 @@ namespace UnityEngine
 		public float time { get; set; }
 
 		public float weight { get; set; }
-
-		public float speed { get; set; } = 1f;
-
-		public WrapMode wrapMode { get; set; }
 	}
 
 	public sealed class Animation : Behaviour
@@ -103,10 +83,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool playAutomatically { get; set; } = true;
-
-		public WrapMode wrapMode { get; set; }
-
 		public AnimationState this[string name]
 		{
 			get { return State(name); }
@@ -128,16 +104,6 @@ namespace UnityEngine
 			return State(name).clip;
 		}
 
-		public void AddClip(AnimationClip c, string newName)
-		{
-			states[newName] = new AnimationState { clipRef = c };
-		}
-
-		public int GetClipCount()
-		{
-			return states.Count;
-		}
-
 		public bool isPlaying
 		{
 			get { return Time.timeD < playingUntil; }
@@ -156,11 +122,6 @@ namespace UnityEngine
 		public bool Play(string animation)
 		{
 			return Play(animation, PlayMode.StopSameLayer);
-		}
-
-		public bool Play(PlayMode mode)
-		{
-			return Play(clip.name, mode);
 		}
 
 		/// <summary>Plays the named clip for its length; the others stop.</summary>
@@ -217,9 +178,7 @@ namespace UnityEngine
 
 	public sealed class Animator : Behaviour
 	{
-		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-
-		public float speed { get; set; } = 1f;
+		readonly Dictionary<string, int> parameters = new Dictionary<string, int>();
 
 		public void SetInteger(string name, int value)
 		{
@@ -228,35 +187,8 @@ namespace UnityEngine
 
 		public int GetInteger(string name)
 		{
-			object v;
-			return parameters.TryGetValue(name, out v) && v is int ? (int)v : 0;
-		}
-
-		public void SetBool(string name, bool value)
-		{
-			parameters[name] = value;
-		}
-
-		public bool GetBool(string name)
-		{
-			object v;
-			return parameters.TryGetValue(name, out v) && v is bool && (bool)v;
-		}
-
-		public void SetFloat(string name, float value)
-		{
-			parameters[name] = value;
-		}
-
-		public float GetFloat(string name)
-		{
-			object v;
-			return parameters.TryGetValue(name, out v) && v is float ? (float)v : 0f;
-		}
-
-		public void SetTrigger(string name)
-		{
-			parameters[name] = true;
+			int v;
+			return parameters.TryGetValue(name, out v) ? v : 0;
 		}
 
 		/// <summary>A placeholder controller has no states, so no clip is playing.</summary>

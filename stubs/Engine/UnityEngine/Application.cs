@@ -25,11 +25,6 @@ namespace UnityEngine
 			get { return RuntimePlatform.Android; }
 		}
 
-		public static bool isPlaying
-		{
-			get { return true; }
-		}
-
 		public static void OpenURL(string url)
 		{
 			Debug.Log("OpenURL " + url);
@@ -124,29 +119,9 @@ namespace UnityEngine
 			return button == 0 && Engine.tapNow;
 		}
 
-		public static bool GetMouseButton(int button)
-		{
-			return button == 0 && Engine.tapNow;
-		}
-
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return key == KeyCode.Mouse0 && Engine.tapNow;
-		}
-
-		public static bool GetKeyUp(KeyCode key)
-		{
-			return key == KeyCode.Mouse0 && Engine.tapNow;
-		}
-
-		public static bool GetKey(KeyCode key)
-		{
-			return key == KeyCode.Mouse0 && Engine.tapNow;
-		}
-
-		public static Vector3 mousePosition
-		{
-			get { return new Vector3(Screen.width / 2, Screen.height / 2, 0f); }
 		}
 	}
 

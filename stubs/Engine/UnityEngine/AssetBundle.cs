@@ -74,16 +74,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public bool Contains(string name)
-		{
-			return Entry(name) != null;
-		}
-
-		public string[] GetAllAssetNames()
-		{
-			return new List<string>(entries.Keys).ToArray();
-		}
-
 		public Object LoadAsset(string name)
 		{
 			return LoadAsset(name, typeof(Object));
@@ -130,11 +120,6 @@ namespace UnityEngine
 		public AssetBundleRequest LoadAssetAsync<T>(string name)
 		{
 			return new AssetBundleRequest(LoadAsset(name, typeof(T)));
-		}
-
-		public AssetBundleRequest LoadAssetAsync(string name, Type type)
-		{
-			return new AssetBundleRequest(LoadAsset(name, type));
 		}
 
 		/// <summary>Frees the archive; with true, the assets already loaded from it are destroyed too.</summary>

@@ -14,15 +14,7 @@ namespace UnityEngine
 
 		public bool loop { get; set; }
 
-		public bool mute { get; set; }
-
-		public bool playOnAwake { get; set; } = true;
-
 		public float volume { get; set; } = 1f;
-
-		public float pitch { get; set; } = 1f;
-
-		public float time { get; set; }
 
 		public bool isPlaying
 		{
@@ -36,21 +28,7 @@ namespace UnityEngine
 			playingUntil = loop && len > 0f ? double.MaxValue : Time.timeD + len;
 		}
 
-		public void PlayOneShot(AudioClip c)
-		{
-			double end = Time.timeD + (c == null ? 0f : c.length);
-			if (end > playingUntil)
-			{
-				playingUntil = end;
-			}
-		}
-
 		public void Stop()
-		{
-			playingUntil = -1;
-		}
-
-		public void Pause()
 		{
 			playingUntil = -1;
 		}

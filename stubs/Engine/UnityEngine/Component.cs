@@ -29,17 +29,6 @@ namespace UnityEngine
 			}
 		}
 
-		public string tag
-		{
-			get { return go.tag; }
-			set { go.tag = value; }
-		}
-
-		public bool CompareTag(string t)
-		{
-			return go.CompareTag(t);
-		}
-
 		public Component GetComponent(Type type)
 		{
 			return go.GetComponent(type);

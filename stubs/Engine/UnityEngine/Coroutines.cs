@@ -65,10 +65,6 @@ namespace UnityEngine
 		{
 			get { return isDone ? 1f : 0f; }
 		}
-
-		public bool allowSceneActivation { get; set; } = true;
-
-		public int priority { get; set; }
 	}
 
 	public static partial class Engine

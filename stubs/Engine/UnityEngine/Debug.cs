@@ -28,29 +28,14 @@ namespace UnityEngine
 			Write(Text(message));
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Write(Text(message));
-		}
-
 		public static void LogWarning(object message)
 		{
 			Write("Warning: " + Text(message));
 		}
 
-		public static void LogWarning(object message, Object context)
-		{
-			LogWarning(message);
-		}
-
 		public static void LogError(object message)
 		{
 			Write("Error: " + Text(message));
-		}
-
-		public static void LogError(object message, Object context)
-		{
-			LogError(message);
 		}
 
 		public static void LogException(Exception exception)
@@ -59,9 +44,5 @@ namespace UnityEngine
 			Write("Error: " + exception.GetType().Name + ": " + exception.Message + where);
 		}
 
-		public static void LogException(Exception exception, Object context)
-		{
-			LogException(exception);
-		}
 	}
 }

@@ -55,13 +55,6 @@ namespace UnityEngine
 
 		public int layer { get; set; }
 
-		public string tag { get; set; } = "Untagged";
-
-		public bool CompareTag(string t)
-		{
-			return tag == t;
-		}
-
 		public bool activeSelf
 		{
 			get { return activeFlag; }

@@ -14,22 +14,6 @@ namespace UnityEngine
 			return Engine.StartRoutine(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine(string methodName)
-		{
-			return StartCoroutine(methodName, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			IEnumerator e = Engine.CallMethod(this, methodName, value == null ? new object[0] : new[] { value }, false) as IEnumerator;
-			if (e == null)
-			{
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			return Engine.StartRoutine(this, e, methodName);
-		}
-
 		public void StopCoroutine(Coroutine routine)
 		{
 			if (routine != null && routines.Contains(routine))
@@ -43,17 +27,6 @@ namespace UnityEngine
 			foreach (Coroutine c in routines.ToArray())
 			{
 				if (c.root == routine)
-				{
-					Engine.Finish(c);
-				}
-			}
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine c in routines.ToArray())
-			{
-				if (c.method == methodName)
 				{
 					Engine.Finish(c);
 				}
@@ -85,14 +58,5 @@ namespace UnityEngine
 			Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
 		}
 
-		public bool IsInvoking(string methodName)
-		{
-			return Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
 	}
 }

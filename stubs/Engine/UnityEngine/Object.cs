@@ -115,18 +115,6 @@ namespace UnityEngine
 			return (T)Prefabs.Instantiate(original);
 		}
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object o = Prefabs.Instantiate(original);
-			Transform t = o is GameObject ? ((GameObject)o).transform : (o as Component)?.transform;
-			if ((object)t != null)
-			{
-				t.position = position;
-				t.rotation = rotation;
-			}
-			return o;
-		}
-
 		internal virtual Object CloneAsset()
 		{
 			Object o = (Object)MemberwiseClone();

@@ -128,13 +128,11 @@ namespace UnityEngine
 			GameObject g = new GameObject(src.name, false);
 			g.activeFlag = src.activeFlag;
 			g.layer = src.layer;
-			g.tag = src.tag;
 			g.placeholder = src.placeholder;
 			g.phDepth = src.phDepth;
 			map[src] = g;
 			map[src.transform] = g.transform;
 			g.transform.localPosition = src.transform.localPosition;
-			g.transform.localRotation = src.transform.localRotation;
 			g.transform.localScale = src.transform.localScale;
 			if ((object)parent != null)
 			{

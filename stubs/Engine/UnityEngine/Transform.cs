@@ -13,14 +13,6 @@ namespace UnityEngine
 
 		public Vector3 localScale { get; set; } = Vector3.one;
 
-		public Quaternion localRotation { get; set; } = Quaternion.identity;
-
-		public Vector3 localEulerAngles
-		{
-			get { return localRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
-		}
-
 		public Transform parent
 		{
 			get { return parentT; }
@@ -58,18 +50,6 @@ namespace UnityEngine
 				Vector3 s = parentT.lossyScale, d = value - parentT.position;
 				localPosition = new Vector3(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y, s.z == 0 ? 0 : d.z / s.z);
 			}
-		}
-
-		public Quaternion rotation
-		{
-			get { return (object)parentT == null ? localRotation : parentT.rotation * localRotation; }
-			set { localRotation = (object)parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
-		}
-
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
 		public void SetParent(Transform p)
@@ -116,50 +96,6 @@ namespace UnityEngine
 		public Transform GetChild(int index)
 		{
 			return children[index];
-		}
-
-		public int GetSiblingIndex()
-		{
-			return (object)parentT == null ? 0 : parentT.children.IndexOf(this);
-		}
-
-		public void SetSiblingIndex(int index)
-		{
-			if ((object)parentT != null)
-			{
-				parentT.children.Remove(this);
-				parentT.children.Insert(Mathf.Clamp(index, 0, parentT.children.Count), this);
-			}
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; (object)t != null; t = t.parentT)
-			{
-				if (ReferenceEquals(t, p))
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in children.ToArray())
-			{
-				c.SetParent(null);
-			}
 		}
 
 		public Transform Find(string path)

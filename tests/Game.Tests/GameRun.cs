@@ -1,0 +1,91 @@
+// The tests' two helpers: one server stand-in for the test process, and a fresh engine per test
+// with the example's scene table, a new data folder and the config address pointed at the server.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class GameRun
+{
+	static GameServer _server;
+	public static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+
+	/// <summary>The last lines the game printed, for a failure's message.</summary>
+	public static string Tail()
+	{
+		return string.Join("\n", log.Skip(Math.Max(0, log.Count - 30)));
+	}
+
+	public static GameServer server
+	{
+		get
+		{
+			if (_server == null)
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				Environment.SetEnvironmentVariable("PHOTON_RELAY", "127.0.0.1:" + (port + 1));
+				Environment.SetEnvironmentVariable("PARSE_URL", "http://127.0.0.1:" + port + "/parse");
+				_server = new GameServer(port);
+				_server.Start();
+			}
+			return _server;
+		}
+	}
+
+	static readonly System.Reflection.FieldInfo[] gameBaseFields = typeof(GameBase).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+		.Where(f => !f.IsLiteral && !f.IsInitOnly).ToArray();
+	static readonly object[] gameBaseStart = gameBaseFields.Select(f => f.GetValue(null)).ToArray();
+
+	/// <summary>A new player: an empty data folder, the engine reset, the boot scene loaded.</summary>
+	public static void Boot(string configUrl = null, string dataPath = null)
+	{
+		Engine.Reset();
+		for (int i = 0; i < gameBaseFields.Length; i++)
+			gameBaseFields[i].SetValue(null, gameBaseStart[i]);
+		log.Clear();
+		Engine.onLog = line => log.Add(line);
+		Engine.dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		GameBase.configUrl = configUrl ?? server.baseUrl + "/config.xml";
+		SceneTable.Register();
+		Engine.LoadFirstScene();
+	}
+
+	public static bool Until(Func<bool> cond, int maxFrames = 2000)
+	{
+		return Engine.RunUntil(cond, maxFrames);
+	}
+
+	public static bool InScene(Scenes scene)
+	{
+		return Application.loadedLevel == (int)scene;
+	}
+
+	public static GameObject Active(string name)
+	{
+		return GameObject.Find(name);
+	}
+
+	/// <summary>From the boot scene through the start screen's tap and click to the Main scene.</summary>
+	public static void StartToMain()
+	{
+		Assert.True(Until(() => Active("_click") == null && Active("_cycle") != null), "start screen not ready, quit=" + Engine.quit + " level=" + Application.loadedLevel + " frames=" + Time.frameCount + "\n" + Tail());
+		Engine.Tap();
+		Assert.True(Until(() => Active("_click") != null));
+		Assert.True(Engine.Click("_click"));
+		Assert.True(Until(() => InScene(Scenes.Main) && UIManager.instance != null && UIManager.instance.isReady), "Main not reached\n" + Tail());
+	}
+
+	public static int Requests(string cmd)
+	{
+		lock (server.log)
+			return server.log.Count(e => e.cmd == cmd);
+	}
+}
