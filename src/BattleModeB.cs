@@ -235,7 +235,7 @@ public class BattleModeB : MonoBehaviour, IBattleMode
 	// Update is called once per frame
 	void Update () 
 	{
-		if (_mainController.leaveTimeTick == 0 && PhotonNetwork.otherPlayers.Length == 0) RpcGiveUp();
+		if (RoomManager.instance.isActive && _mainController.leaveTimeTick == 0 && PhotonNetwork.otherPlayers.Length == 0) RpcGiveUp();
 		if (_lastMode == _mode) return;
 		switch (_mode) {
 		case Mode.None:

@@ -1639,8 +1639,7 @@ public class Character : MonoBehaviour
 
     static NpcTalkLib.TalkInfo GetTalk(int charID, int targetCharID)
     {
-        DBFLoader table = NpcTalkTable();
-        NpcTalkLib lib = table != null ? table.Data(charID) as NpcTalkLib : null;
+        NpcTalkLib lib = DBFManager.npcTalkLib.Data(charID) as NpcTalkLib;
         if (lib == null || lib.Talk == null || lib.Talk.Length == 0)
         {
             return null;
@@ -1658,15 +1657,6 @@ public class Character : MonoBehaviour
             }
         }
         return general != null ? general : lib.Talk[0];
-    }
-
-    /// <summary>
-    /// The NPC talk table, DBFManager.npcTalkLib, when DBFManager holds it.
-    /// </summary>
-    static DBFLoader NpcTalkTable()
-    {
-        System.Reflection.FieldInfo field = typeof(DBFManager).GetField("npcTalkLib");
-        return field != null ? field.GetValue(null) as DBFLoader : null;
     }
 
     static string[] NewSentences()

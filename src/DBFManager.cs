@@ -110,6 +110,11 @@ public class DBFManager : MonoBehaviour
     public static DBFLoader loginRewardLib = new DBFLoader();
 
     /// <summary>
+    /// NPC battle talk
+    /// </summary>
+    public static DBFLoader npcTalkLib = new DBFLoader();
+
+    /// <summary>
     /// Questions
     /// </summary>
     public static DBFLoader questionList = new DBFLoader();
@@ -236,6 +241,7 @@ public class DBFManager : MonoBehaviour
         yield return StartCoroutine(itemObjLib.Load<ItemRoleValueData>("ItemRoleValueData", bundle));
         yield return StartCoroutine(languagePackLib.Load<LanguagePackLib>("LanguagePackLib", bundle));
         yield return StartCoroutine(loginRewardLib.Load<LoginRewardLib>("LoginRewardLib", bundle));
+        yield return StartCoroutine(npcTalkLib.Load<NpcTalkLib>("NpcTalkLib", bundle));
         yield return StartCoroutine(questionList.Load<QuestionLib>("QuestionLib", bundle));
         yield return StartCoroutine(questionTypeLib.Load<QuestionTypeLib>("QuestionTypeLib", bundle));
         yield return StartCoroutine(roleConfigLib.Load<RoleConfigLib>("RoleConfigLib", bundle));

@@ -34,6 +34,18 @@ public class GameMain_Main : MonoBehaviour {
 		
 		_instance = this;
 		NetworkManager.instance.server_url = GameBase.php;
+		Parse.ParsePush.ParsePushNotificationReceived += OnPushReceived;
+	}
+
+	private void OnDestroy()
+	{
+		Parse.ParsePush.ParsePushNotificationReceived -= OnPushReceived;
+	}
+
+	// A friend's room invitation reaches the expedition screen's dialog.
+	private void OnPushReceived(object sender, Parse.ParsePushNotificationEventArgs args)
+	{
+		UIExpeditionController.instance.OpenInviteDialog(new Dictionary<string, object>(args.Payload));
 	}
 	
 	private IEnumerator Start()

@@ -61,6 +61,15 @@ public class UIBattleController : UIExpeditionBattleController
     private GameInfo _gameInfoB;
     private int _gateID = -1;
     private bool _showChatB = true;
+    private BattleNpc _npc;
+
+    /// <summary>
+    /// The gate's NPC playing the other side when no room is active, else null.
+    /// </summary>
+    public BattleNpc npc
+    {
+        get { return _npc; }
+    }
 
     public override BattlePlayer player1P
     {
@@ -131,9 +140,35 @@ public class UIBattleController : UIExpeditionBattleController
         UpdateNpc(0);
         UpdateNpc(1);
 
+        // No room: the player hosts and the gate's NPC plays the other side.
+        bool offline = !RoomManager.instance.isActive;
+        if (offline)
+        {
+            RoomManager.instance.isServer = true;
+        }
+
+        // The screen's panel is the two-player one and its end animation reports to OnTweenEnd,
+        // as the prefab has them.
+        if (questionPlay == null)
+        {
+            GameObject panel = base.questionPlay.gameObject;
+            Destroy(base.questionPlay);
+            base.questionPlay = panel.AddComponent<BelsaLix.Socket.QuestionPlay>();
+        }
+        UIPlayAnimation pa = GetComponent<UIPlayAnimation>();
+        if (!pa.onFinished.Exists(e => e.methodName == "OnTweenEnd"))
+        {
+            pa.onFinished.Add(new EventDelegate(this, "OnTweenEnd"));
+        }
+
         int roundTime = diffcultLib.TimeLimit > 0 ? diffcultLib.TimeLimit : 10;
         _modeB = gameObject.AddComponent<BattleModeB>();
         _modeB.SetRoundTime(roundTime);
+        if (offline)
+        {
+            // Added after the mode, so that its Update comes after the mode's.
+            _npc = gameObject.AddComponent<BattleNpc>();
+        }
         timeCircle.GetComponentInChildren<UILabel>().text = roundTime.ToString();
 
         NLServerTime.ins.onSyncTime -= SyncTimeCallBackB;
@@ -148,6 +183,11 @@ public class UIBattleController : UIExpeditionBattleController
         {
             Destroy(_modeB);
             _modeB = null;
+        }
+        if (_npc != null)
+        {
+            Destroy(_npc);
+            _npc = null;
         }
     }
 

@@ -21,6 +21,18 @@ public class UIFBConnectController : UIFrameWork.UIController
         }
     }
 
+    [SerializeField]
+    UIButton btnFB;
+    [SerializeField]
+    UIButton btnGuest;
+
+    void Awake()
+    {
+        // Both buttons report to OnBtnClick, which tells them apart by name.
+        btnFB.onClick.Add(new EventDelegate(OnBtnClick));
+        btnGuest.onClick.Add(new EventDelegate(OnBtnClick));
+    }
+
     public override void Open(params object[] values)
     {
         base.Open();

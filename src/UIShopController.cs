@@ -168,7 +168,8 @@ public class UIShopController : UIFrameWork.UIController
         if (row.PayItem > 0 && !Character.CheckDelItem(row.PayItem, row.Pay))
         {
             ItemBaseData pay = DBFManager.itemObjLib.Data(row.PayItem) as ItemBaseData;
-            UICashFlowDialogController.instance.OpenTween(string.Format(StrUtil.instance.Get(100001), pay.Name), 0, row.Pay);
+            bool gold = row.PayItem == GameBase.ITEM_GOLD;
+            UICashFlowDialogController.instance.OpenTween(string.Format(StrUtil.instance.Get(100001), pay.Name), gold ? 0 : row.Pay, gold ? row.Pay : 0);
             return;
         }
 

@@ -203,6 +203,7 @@ namespace BelsaLix
             NetworkManager.instance.RegisterCallBack(PackageEnum.login, RecvLoginRs);
             NetworkManager.instance.RegisterCallBack(PackageEnum.roleStoneFull, RecvNpcLvUpRs);
             NetworkManager.instance.RegisterCallBack(PackageEnum.lvup, RecvLvUpRs);
+            NetworkManager.instance.RegisterCallBack(PackageEnum.dialogUPdate, RecvSentenceRs);
             NetworkManager.instance.RegisterCallBack(PackageEnum.changeSchool, RecvChangeSchoolRs);
             NetworkManager.instance.RegisterCallBack(PackageEnum.updateTeach, RecvUpdateTeachRs);
             NetworkManager.instance.RegisterCallBack(PackageEnum.setStoreRole, RecvSetStoreRoleRs);
@@ -550,7 +551,7 @@ namespace BelsaLix
                 AnabasisStageLib DBData = DBFManager.teamPlayStageLib.Data(Character.ins.expeditionInfo.rewardID) as AnabasisStageLib;
 
                 List<object> getItemList = new List<object>();
-                for (int cnt = 0; cnt < DBData.Reward.Length; cnt++)
+                for (int cnt = 0; cnt < DBData.Box.Length; cnt++)
                 {
                     if (DBData.Box[cnt].ItemID != 0)
                     {

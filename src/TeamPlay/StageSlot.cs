@@ -218,7 +218,7 @@ namespace TeamPlay
                 TutorialManager.instance.NextFrame();
                 Model.DBF.AnabasisStageLib dbf_reward = DBFManager.teamPlayStageLib.Data(30001) as Model.DBF.AnabasisStageLib;
                 System.Collections.Generic.List<object> reward = new System.Collections.Generic.List<object>();
-                for (int i = 0; i < dbf_reward.Reward.Length; i++)
+                for (int i = 0; i < dbf_reward.Box.Length; i++)
                 {
                     if (dbf_reward.Box[i].ItemID != 0)
                     {
@@ -235,7 +235,7 @@ namespace TeamPlay
             Character.ins.expeditionInfo.rewardID = Convert.ToInt32(name);
 
             Model.DBF.AnabasisStageLib dbf = DBFManager.teamPlayStageLib.Data(Character.ins.expeditionInfo.rewardID) as Model.DBF.AnabasisStageLib;
-            for (int i = 0; i < dbf.Reward.Length; i++)
+            for (int i = 0; i < dbf.Box.Length; i++)
             {
                 if (dbf.Box[i].ItemID != 200003 && dbf.Box[i].ItemID != 0 && !Character.CheckAddItem(dbf.Box[i].ItemID, dbf.Box[i].Value))
                 {

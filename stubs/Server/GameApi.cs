@@ -1289,8 +1289,9 @@ public class GameApi
 	#region challenge
 	/// <summary>
 	/// Enters a school challenge (a gate up to the next school). Mode 5, the friend battle, is
-	/// free up to FreeFriendBattle a day and then costs BuyBattleCountLib; other modes cost the
-	/// gate's RequireItem. One of the player's stones is at stake (bet_stone, -1 when none).
+	/// counted and paid by the room's owner only (roomOwner 1, who starts it): free up to
+	/// FreeFriendBattle a day and then costs BuyBattleCountLib; other modes cost the gate's
+	/// RequireItem. One of the player's stones is at stake (bet_stone, -1 when none).
 	/// </summary>
 	string EnterStage(ServerAccount a, JsonData d, JsonData reply)
 	{
@@ -1303,10 +1304,11 @@ public class GameApi
 		JsonData row = Row("ChallengeStageLib", gate);
 		if (row == null || (mode != 5 && gate > a.stageCount + 1))
 			return NOT_ALLOWED;
+		bool owner = Int(d, "roomOwner") == 1;
 		if (mode == 5)
 		{
-			a.friendBattle++;
-			if (a.friendBattle > Int(Config, "FreeFriendBattle"))
+			a.friendBattle += owner ? 1 : 0;
+			if (owner && a.friendBattle > Int(Config, "FreeFriendBattle"))
 			{
 				JsonData price = Row("BuyBattleCountLib", a.friendBattle) ?? Last("BuyBattleCountLib");
 				int item, value;

@@ -2,9 +2,10 @@
  * The question panel of the two-player battle (BattleModeB), which is the expedition panel with a
  * second player. The question, its options and the countdown run as in the expedition; the panel
  * registers its view with RoomManager, reports the local answer to BattleModeB as the left side
- * and sends it to the other player, whose answer arrives as the right side (status2P). A round
- * ends when both sides have answered, or when the countdown is over and the other player's answer
- * has not come within a short grace; a side without an answer then counts as wrong.
+ * and sends it to the other player, whose answer arrives as the right side (status2P); offline the
+ * gate's NPC (BattleNpc) answers there. A round ends when both sides have answered, or when the
+ * countdown is over and the other player's answer has not come within a short grace; a side
+ * without an answer then counts as wrong.
  */
 using UnityEngine;
 using System.Collections;
@@ -32,6 +33,8 @@ namespace BelsaLix.Socket
         protected override void Awake()
         {
             base.Awake();
+            // The panel sits in its battle screen, the controller its callbacks go to.
+            _mainController = GetComponentInParent<UIExpeditionBattleController>();
 
             _view = GetComponent<PhotonView>();
             if (RoomManager.instance.isServer)
@@ -46,6 +49,11 @@ namespace BelsaLix.Socket
             _fightMode = fightMode;
             _roundTime = totalTime;
             status2P.Init();
+            BattleNpc npc = ((UIBattleController)_mainController).npc;
+            if (npc != null)
+            {
+                npc.StartCoroutine(npc.Answer(totalTime));
+            }
             yield return StartCoroutine(QAStart(questionID, totalTime));
         }
 
@@ -96,7 +104,7 @@ namespace BelsaLix.Socket
         }
 
         [PunRPC]
-        void RPC_Answer2P(bool correct, float ansTime)
+        public void RPC_Answer2P(bool correct, float ansTime)
         {
             if (status2P.status != 0)
             {

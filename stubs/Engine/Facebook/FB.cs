@@ -1,4 +1,4 @@
-// Stands in for the Facebook SDK 6 static FB facade: sign-in as the user of setting FB_USER_ID, Graph friend lists from setting FB_FRIENDS ("id:name,id2"), app requests that succeed.
+// Stands in for the Facebook SDK 6 static FB facade: sign-in as the user of setting FB_USER_ID, Graph friend lists from setting FB_FRIENDS ("id:name,id2"), feed posts and app requests that succeed.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -39,6 +39,13 @@ public static class FB
 	{
 	}
 
+	// A new start of the app (Engine.Reset): not initialized, nobody signed in.
+	internal static void Reset()
+	{
+		_isInitialized = false;
+		_userId = string.Empty;
+	}
+
 	// Signs in as the user id of setting FB_USER_ID; with the setting empty the login fails.
 	public static void Login(string scope = "", FacebookDelegate callback = null)
 	{
@@ -63,7 +70,7 @@ public static class FB
 		});
 	}
 
-	// Answers the Graph queries the game sends: "me", "me/friends" and "me/invitable_friends" (both lists from setting FB_FRIENDS).
+	// Answers the Graph queries the game sends: "me", "me/feed" (a post), "me/friends" and "me/invitable_friends" (both lists from setting FB_FRIENDS).
 	public static void API(string query, HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null)
 	{
 		FBResult result = AnswerGraph(query ?? string.Empty);
@@ -109,6 +116,12 @@ public static class FB
 		if (path == "me")
 		{
 			return new FBResult(Person(_userId, _userId, false).ToJsonString(), null);
+		}
+		if (path == "me/feed")
+		{
+			JsonObject post = new JsonObject();
+			post["id"] = _userId + "_" + (++_lastRequestId);
+			return new FBResult(post.ToJsonString(), null);
 		}
 		if (path == "me/friends" || path == "me/invitable_friends")
 		{

@@ -5,11 +5,17 @@ using UnityEngine;
 public class UIGrid : UIWidgetContainer
 {
 	public bool repositionNow = false;
+	public bool hideInactive = false;
 
-	/// <summary>The active children, in transform order.</summary>
+	/// <summary>The children in transform order; only the active ones when hideInactive.</summary>
 	public List<Transform> GetChildList()
 	{
-		return NGUITools.ActiveChildren(transform);
+		if (hideInactive)
+			return NGUITools.ActiveChildren(transform);
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < transform.childCount; i++)
+			list.Add(transform.GetChild(i));
+		return list;
 	}
 
 	public Transform GetChild(int index)

@@ -280,13 +280,22 @@ public class UIPlayTween : MonoBehaviour
 	}
 }
 
-/// <summary>Plays a clip of the target animation; after the clip's length (0 for a placeholder) runs onFinished with current set.</summary>
+namespace AnimationOrTween
+{
+	public enum EnableCondition { DoNothing, EnableThenPlay, IgnoreDisabledState }
+	public enum DisableCondition { DisableAfterReverse = -1, DoNotDisable = 0, DisableAfterForward = 1 }
+}
+
+/// <summary>Plays a clip of the target animation; after the clip's length (0 for a placeholder) runs onFinished with current set.
+/// As set on a panel's prefab, it can switch the target's object on before playing and off once played.</summary>
 public class UIPlayAnimation : MonoBehaviour
 {
 	public static UIPlayAnimation current;
 
 	public Animation target;
 	public string clipName;
+	public AnimationOrTween.EnableCondition ifDisabledOnPlay = AnimationOrTween.EnableCondition.DoNothing;
+	public AnimationOrTween.DisableCondition disableWhenFinished = AnimationOrTween.DisableCondition.DoNotDisable;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	bool mPlaying;
@@ -305,6 +314,8 @@ public class UIPlayAnimation : MonoBehaviour
 			return;
 		if (target == null)
 			target = GetComponentInChildren<Animation>();
+		if (target != null && ifDisabledOnPlay == AnimationOrTween.EnableCondition.EnableThenPlay && !target.gameObject.activeInHierarchy)
+			NGUITools.SetActive(target.gameObject, true);
 		AnimationClip clip = null;
 		if (target != null)
 		{
@@ -348,6 +359,8 @@ public class UIPlayAnimation : MonoBehaviour
 	{
 		mPlaying = false;
 		NGUITools.Raise(ref current, this, onFinished);
+		if (target != null && (int)disableWhenFinished == (mForward ? 1 : -1))
+			NGUITools.SetActive(target.gameObject, false);
 	}
 }
 

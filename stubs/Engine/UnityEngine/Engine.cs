@@ -204,6 +204,7 @@ namespace UnityEngine
 			Random.Reset();
 			Resources.Reset();
 			PlayerPrefs.Forget();
+			FB.Reset();
 		}
 
 		static void Each(string message)

@@ -70,11 +70,46 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(Fields))
 				{
-					if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), true) || f.GetValue(c) != null)
+					if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), true))
 					{
 						continue;
 					}
 					Type ft = f.FieldType;
+					if (f.GetValue(c) is Array sized && ft.IsArray && go.phDepth < MaxDepth)
+					{
+						// A sized array of unwired references gets a blank child for each empty element.
+						Type et = ft.GetElementType();
+						for (int i = 0; i < sized.Length && (et == typeof(GameObject) || CanCreate(et)); i++)
+						{
+							if (sized.GetValue(i) == null)
+							{
+								GameObject child = Blank(f.Name + i, go);
+								sized.SetValue(et == typeof(GameObject) ? (object)child : et == typeof(Transform) ? child.transform : child.AddComponent(et), i);
+							}
+						}
+						// A sized array of a plain [Serializable] class gets an element whose references are blank children.
+						for (int i = 0; i < sized.Length && et.IsClass && et.IsSerializable && !typeof(Object).IsAssignableFrom(et) && et != typeof(string); i++)
+						{
+							if (sized.GetValue(i) == null)
+							{
+								object e = Activator.CreateInstance(et, true);
+								GameObject holder = Blank(f.Name + i, go);
+								foreach (FieldInfo ef in et.GetFields(Fields))
+								{
+									if (Serialized(ef) && ef.GetValue(e) == null && (ef.FieldType == typeof(GameObject) || CanCreate(ef.FieldType)))
+									{
+										GameObject child = Blank(ef.Name, holder);
+										ef.SetValue(e, ef.FieldType == typeof(GameObject) ? (object)child : ef.FieldType == typeof(Transform) ? child.transform : child.AddComponent(ef.FieldType));
+									}
+								}
+								sized.SetValue(e, i);
+							}
+						}
+					}
+					if (f.GetValue(c) != null)
+					{
+						continue;
+					}
 					if (ft.IsArray)
 					{
 						f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
@@ -83,6 +118,12 @@ namespace UnityEngine
 					{
 						f.SetValue(c, Activator.CreateInstance(ft));
 					}
+					else if (typeof(MonoBehaviour).IsAssignableFrom(ft) && ft.Assembly != engine && (object)go.transform.parent != null
+						&& Enclosing(go, ft) is Component owner)
+					{
+						// A reference to a game component of an enclosing object (the screen a panel reports to) is wired to it.
+						f.SetValue(c, owner);
+					}
 					else if (go.phDepth < MaxDepth && (ft == typeof(GameObject) || CanCreate(ft)))
 					{
 						GameObject child = Blank(f.Name, go);
@@ -90,6 +131,21 @@ namespace UnityEngine
 					}
 				}
 			}
+		}
+
+		static Component Enclosing(GameObject go, Type type)
+		{
+			for (Transform t = go.transform.parent; (object)t != null; t = t.parent)
+			{
+				foreach (Component c in t.gameObject.components)
+				{
+					if (type.IsInstanceOfType(c) && !c.destroyed)
+					{
+						return c;
+					}
+				}
+			}
+			return null;
 		}
 
 		internal static Object Instantiate(Object original)

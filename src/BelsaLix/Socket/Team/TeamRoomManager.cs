@@ -336,8 +336,8 @@ namespace BelsaLix.Socket.Team
                         if (!friend) continue;
                         break;
                     case TeamPlay.RoomFilterType.TargetStage:
-                        // The next team stage, as RoomList's random join names it.
-                        if (stage != 20000 + Character.ins.expeditionInfo.teamStage) continue;
+                        // The next team stage.
+                        if (stage != 20000 + Character.ins.expeditionInfo.teamStage + 1) continue;
                         break;
                 }
                 list.Add(roomList[i]);

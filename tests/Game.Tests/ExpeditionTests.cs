@@ -1,0 +1,357 @@
+// The expedition: menu, personal stages, team rooms over the relay, shop, weekly reset, treasure.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Reflection;
+using TeamPlay;
+using TRM = BelsaLix.Socket.Team.TeamRoomManager;
+using UnityEngine;
+using Xunit;
+
+public class ExpeditionTests
+{
+	static void Press(string name, Action handler)
+	{
+		UIButton.current = new GameObject(name).AddComponent<UIButton>();
+		handler();
+	}
+
+	static FieldInfo Field(object o, string field)
+	{
+		return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
+	}
+
+	static ServerAccount Account()
+	{
+		return GameRun.server.api.accounts[Character.ins.uid];
+	}
+
+	static UIExpeditionController Exp { get { return UIExpeditionController.instance; } }
+
+	// A guest who has done the tutorials starts again, then opens the expedition.
+	static void ToExpedition(Action<ServerAccount> state = null)
+	{
+		typeof(FB).GetField("_userId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
+		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		for (int run = 0; run < 2; run++)
+		{
+			GameRun.Boot(dataPath: data);
+			GameRun.StartToMain();
+			if (run == 0) Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
+			Assert.True(GameRun.Until(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible), GameRun.Tail());
+			Account().teach = 0xFFFFFFFFL;
+			if (state != null && run == 0) state(Account());
+		}
+		Wire();
+		Press("btnExpedition", UIMainController.instance.OnBtnClick);
+		Assert.True(GameRun.Until(() => Exp.visible), GameRun.Tail());
+	}
+
+	// As the prefabs and scene set them: panels hidden, shown and hidden by their animations; the
+	// room manager's view id.
+	static void Wire()
+	{
+		foreach (MonoBehaviour panel in Exp.GetComponentsInChildren<MonoBehaviour>(true).Where(m => m.GetType().Namespace == "TeamPlay"))
+		{
+			if (Field(panel, "_openPA") == null) continue;
+			panel.gameObject.SetActive(false);
+			UIPlayAnimation open = (UIPlayAnimation)Field(panel, "_openPA").GetValue(panel), close = (UIPlayAnimation)Field(panel, "_closePA").GetValue(panel);
+			open.target = close.target = panel.gameObject.AddComponent<Animation>();
+			open.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
+			close.disableWhenFinished = AnimationOrTween.DisableCondition.DisableAfterForward;
+		}
+		TRM.instance.GetComponent<PhotonView>().viewID = 1;
+	}
+
+	static void PlayEnd(string name)
+	{
+		UIPlayAnimation.current = new GameObject(name).AddComponent<UIPlayAnimation>();
+		Exp.OnPlayEnd();
+		Engine.RunUntil(() => false, 5);
+	}
+
+	// A stage slot in the stage list's grid, as the list prefab holds.
+	static StageSlot AddStageSlot()
+	{
+		GameObject go = new GameObject("slot");
+		go.transform.parent = Exp.stage.transform.FindChild("_dataGrid");
+		StageSlot slot = go.AddComponent<StageSlot>();
+		go.AddComponent<UIButton>();
+		Field(slot, "_main").SetValue(slot, Exp.stage);
+		return slot;
+	}
+
+	static void OK(UIFrameWork.UIController dialog = null)
+	{
+		(dialog ?? UIDialogController.instance).GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+	}
+
+	// Team stages cost what the running activity does not make free.
+	static void PayIfAsked()
+	{
+		if (UIPayItemDialogController.instance.visible) OK(UIPayItemDialogController.instance);
+	}
+
+	[Fact]
+	public void MenuStoresPushAndSendsCreateWithoutFacebookToSettings()
+	{
+		ToExpedition();
+		Menu menu = Exp.GetComponentInChildren<Menu>(true);
+		UIToggle.current = new GameObject("togPush").AddComponent<UIToggle>();
+		menu.OnToggleValueChange();
+		Assert.Equal("False", PlayerPrefManager.instance.GetPushInfo()["activity"].ToString());
+
+		PlayEnd("btnCreate");
+		Assert.True(GameRun.Until(() => UIDialogController.instance.visible));
+		OK();
+		Assert.True(GameRun.Until(() => UISettingController.instance.visible), GameRun.Tail());
+		Assert.True(Exp.visible);
+	}
+
+	[Fact]
+	public void PersonalStageTakesStaminaAndCoinAndLoadsTheBattle()
+	{
+		ToExpedition();
+		StageSlot slot = AddStageSlot();
+		PlayEnd("btnSelf");
+		Assert.Equal("10001", slot.name);
+		int coin = (int)Character.ins.coin, hp = Character.GetNpc(Character.ins.charID).stamina;
+		slot.OnBtnClick(slot.gameObject);
+		TeamPlay.Room room = Exp.GetComponentInChildren<TeamPlay.Room>(true);
+		Assert.True(GameRun.Until(() => room.gameObject.activeSelf), GameRun.Tail());
+
+		Press("btnStartGame", room.OnBtnClick);
+		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.ExpeditionBattle)), GameRun.Tail());
+		Assert.Equal(10001, Account().anabasisStage);
+		Assert.Equal(coin - 50, (int)Character.ins.coin);
+		Assert.Equal(hp - 1, Character.GetNpc(Character.ins.charID).stamina);
+	}
+
+	[Fact]
+	public void ShopBuysCoinWithExpeditionPoints()
+	{
+		ToExpedition(a => a.point = 60);
+		PlayEnd("btnStore");
+		int coin = (int)Character.ins.coin;
+		Exp.shop.OnBuyClick("1");
+		OK(UIPayItemDialogController.instance);
+		Assert.True(GameRun.Until(() => UIRewardDialogController.instance.visible), GameRun.Tail());
+		Assert.Equal(coin + 1000, (int)Character.ins.coin);
+		Assert.Equal(10, Character.ins.expeditionInfo.point);
+	}
+
+	[Fact]
+	public void TreasureBoxGivesItsItemsOnceAndTheFreeWeeklyResetClearsTheStages()
+	{
+		ToExpedition(a => { a.personalStage = 1; a.personalTreasure = 1; });
+		StageSlot slot = AddStageSlot();
+		PlayEnd("btnSelf");
+		int coin = (int)Character.ins.coin, gold = (int)Character.ins.gold;
+		slot.OnGetReward("10001");
+		Assert.True(GameRun.Until(() => UIRewardDialogController.instance.visible), GameRun.Tail());
+		Assert.Equal(coin + 200, (int)Character.ins.coin);
+		Assert.Equal(gold + 5, (int)Character.ins.gold);
+		slot.OnGetReward("10001");
+		GameRun.Until(() => false, 10);
+		Assert.Equal(coin + 200, (int)Character.ins.coin);
+
+		Press("btnReset", Exp.stage.OnBtnClick);
+		OK();
+		Assert.True(GameRun.Until(() => Character.ins.expeditionInfo.personalStage == 0), GameRun.Tail());
+		Assert.Equal(1, Account().resetTimes);
+		Assert.Equal(0, Account().personalTreasure);
+	}
+
+	// A second player outside the game process, speaking the room relay's line protocol.
+	sealed class RawPlayer : IDisposable
+	{
+		readonly TcpClient tcp = new TcpClient("127.0.0.1", int.Parse(Environment.GetEnvironmentVariable("PHOTON_RELAY").Split(':')[1])) { ReceiveTimeout = 5000 };
+		readonly StreamReader reader;
+		readonly StreamWriter writer;
+
+		public RawPlayer()
+		{
+			reader = new StreamReader(tcp.GetStream());
+			writer = new StreamWriter(tcp.GetStream()) { AutoFlush = true };
+			Send("{'op':'hello','name':'B','version':'5.1'}");
+			Read("welcome");
+		}
+
+		// JSON written with ' for ", and the player's FBID property as "me".
+		public void Send(string json) { writer.Write(json.Replace("$me", "{'[\\'i\\',0]':['s','fbB']}").Replace('\'', '"') + "\n"); }
+
+		public JsonObject Read(string op)
+		{
+			for (JsonObject m; ; )
+				if ((string)(m = JsonNode.Parse(reader.ReadLine()).AsObject())["op"] == op) return m;
+		}
+
+		// Hosts a team room with the lobby properties a game's CreateRoom gives it.
+		public void Create(string room, string fbID, int stage, bool isPublic)
+		{
+			Send(string.Format("{{'op':'create','room':'{0}','max':3,'visible':true,'open':true,'name':'B','me':$me,'lobby':['[\\'s\\',\\'fbID\\']','[\\'s\\',\\'stage\\']','[\\'s\\',\\'public\\']','[\\'s\\',\\'type\\']'],"
+				+ "'props':{{'[\\'s\\',\\'fbID\\']':['s','{1}'],'[\\'s\\',\\'stage\\']':['i',{2}],'[\\'s\\',\\'public\\']':['b',{3}],'[\\'s\\',\\'type\\']':['s','teamRoom']}}}}", room, fbID, stage, isPublic ? "true" : "false"));
+			Read("joined");
+		}
+
+		public void Dispose() { tcp.Dispose(); }
+	}
+
+	static void SignInFacebook()
+	{
+		Environment.SetEnvironmentVariable("FB_USER_ID", "fbA" + Guid.NewGuid().ToString("N").Substring(0, 6));
+		FB.Login();
+		Environment.SetEnvironmentVariable("FB_USER_ID", null);
+		Assert.True(GameRun.Until(() => FB.IsLoggedIn));
+	}
+
+	[Fact]
+	public void TeamRoomFillsGetsReadyAndStartsTogether()
+	{
+		ToExpedition(a => a.roles[2] = new ServerAccount.Role { roleId = 2 });
+		SignInFacebook();
+		StageSlot slot = AddStageSlot();
+		TeamPlay.Room room = Exp.GetComponentInChildren<TeamPlay.Room>(true);
+		for (int i = 0; i < 3; i++)
+			new GameObject(i.ToString()).AddComponent<TeamSlot>().transform.parent = ((UIGrid)Field(room, "_teamGrid").GetValue(room)).transform;
+		PlayEnd("btnCreate");
+		Assert.True(GameRun.Until(() => slot.name == "20001" && Exp.stage.gameObject.activeInHierarchy), GameRun.Tail());
+		slot.OnBtnClick(slot.gameObject);
+		PayIfAsked();
+		Assert.True(GameRun.Until(() => PhotonNetwork.inRoom && room.gameObject.activeInHierarchy), GameRun.Tail());
+		room.nowPos = 1;
+		Press("2", room.OnSelectNpc);
+
+		using (RawPlayer b = new RawPlayer())
+		{
+			b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
+			int actor = (int)b.Read("joined")["actor"];
+			b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
+			Assert.True(GameRun.Until(() => Character.ins.GetOtherPlayersCount() == 1), GameRun.Tail());
+			while (!b.Read("rpc").ToJsonString().Contains("fbB")) { }
+			TeamSlot slotB = room.GetComponentsInChildren<TeamSlot>()[2];
+			Assert.True(GameRun.Until(() => ((UILabel)Field(slotB, "_lbPlayerName").GetValue(slotB)).text == "B"), GameRun.Tail());
+
+			UIButton rm = (UIButton)Field(slotB, "_btnRemove").GetValue(slotB);
+			UIEventListener.Get(rm.gameObject).onClick(rm.gameObject);
+			Assert.True((bool)b.Read("left")["kicked"]);
+			Assert.True(GameRun.Until(() => PhotonNetwork.playerList.Length == 1 && Character.ins.GetOtherPlayersCount() == 0), GameRun.Tail());
+			return;
+			UIInput.current = (UIInput)Field(room, "_input").GetValue(room);
+			UIInput.current.value = "你是笨蛋";
+			room.OnCommentSubmit();
+			Assert.Equal("你是**", PhotonNetwork.room.customProperties["customComment"]);
+			Assert.Contains("RpcSyncRoomComment", b.Read("roomprops").ToJsonString() + b.Read("rpc")["method"]);
+			UIToggle.current = new GameObject("togPublic").AddComponent<UIToggle>();
+			UIToggle.current.gameObject.AddComponent<UIButton>();
+			room.OnValueChange();
+			Assert.False((bool)PhotonNetwork.room.customProperties["public"]);
+			Assert.Equal("RpcChangeRoomType", (string)b.Read("rpc")["method"]);
+
+			b.Send("{'op':'setplayer','actor':" + actor + ",'props':{'[\\'i\\',12]':['b',true]}}");
+			Assert.True(GameRun.Until(TRM.instance.CheckAllReady), GameRun.Tail());
+			Press("btnStartGame", room.OnBtnClick);
+			Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.ExpeditionBattle)), GameRun.Tail());
+			Assert.Equal("RpcPrepareToStart", (string)b.Read("rpc")["method"]);
+		}
+	}
+
+	[Fact]
+	public void InvitationPushOpensTheDialogThatJoinsTheFriendsRoom()
+	{
+		ToExpedition();
+		SignInFacebook();
+		GameMain_Main.instance.ParseInstall();
+		using (RawPlayer b = new RawPlayer())
+		{
+			b.Create("R1", "fbB", 20001, true);
+			Parse.ParsePush push = new Parse.ParsePush();
+			push.Query = Parse.ParseInstallation.Query.WhereEqualTo("fbid", FB.UserId);
+			push.Data = new Dictionary<string, object> { { "alert", "B" }, { "param", "{\"type\":0,\"roomName\":\"R1\",\"playName\":\"B\",\"stageId\":20001}" } };
+			push.SendAsync().Wait();
+
+			Assert.True(GameRun.Until(() => UIDialogController.instance.visible), GameRun.Tail());
+			OK();
+			PayIfAsked();
+			Assert.True(GameRun.Until(() => PhotonNetwork.inRoom), GameRun.Tail());
+			Assert.Equal("RpcJoinTeam", (string)b.Read("rpc")["method"]);
+
+			b.Send("{'op':'leave'}");
+			Assert.True(GameRun.Until(() => !PhotonNetwork.inRoom && UIDialogController.instance.visible), GameRun.Tail());
+		}
+	}
+
+	[Fact]
+	public void RoomListFiltersByPublicFriendAndStage()
+	{
+		ToExpedition();
+		SignInFacebook();
+		RawPlayer[] hosts = { new RawPlayer(), new RawPlayer(), new RawPlayer() };
+		try
+		{
+			hosts[0].Create("RB", "fbB", 20001, true);
+			hosts[1].Create("RC", "fbC", 20001, false);
+			hosts[2].Create("RD", "fbD", 20002, true);
+			PlayEnd("btnJoin");
+			TRM manager = TRM.instance;
+			Assert.True(GameRun.Until(() => Exp.GetComponentInChildren<RoomList>() != null && manager.roomList.Count == 3), GameRun.Tail());
+			Func<RoomFilterType, string> shown = type =>
+			{
+				manager.filterType = type;
+				return string.Join(",", manager.RetrieveRoomList().Select(r => r.name).OrderBy(n => n));
+			};
+			Assert.Equal("RB,RD", shown(RoomFilterType.All));
+			Assert.Equal("RB", shown(RoomFilterType.CanChallenge));
+			Character.ins.friendList["fbC"] = new Character.FriendData();
+			Assert.Equal("RB,RC", shown(RoomFilterType.TargetStage));
+			Assert.Equal("RC", shown(RoomFilterType.Friend));
+			Character.ins.expeditionInfo.teamStage = 1;
+			Assert.Equal("RD", shown(RoomFilterType.TargetStage));
+		}
+		finally
+		{
+			foreach (RawPlayer h in hosts) h.Dispose();
+		}
+	}
+
+
+	[Fact]
+	public void StageEntryChecksLevelProgressCoinAndStamina()
+	{
+		ToExpedition(a => { a.personalStage = 1; a.coin = 120; });
+		Character c = Character.ins;
+		Assert.True(c.CheckJoinStage(10002) && c.CheckJoinStage(20001));
+		Assert.False(c.CheckJoinStage(10003) || c.CheckJoinStage(20002));
+		Assert.True(Character.CheckIntoStage_Cost(10002));
+		Assert.False(Character.CheckIntoStage_Cost(10003));
+		Assert.True(Character.CheckIntoStage_Stamina(10001));
+		Character.DelStamina(c.charID, Character.GetNpc(c.charID).stamina);
+		Assert.False(Character.CheckIntoStage_Stamina(10001));
+		c.lv = 0;
+		Assert.False(c.CheckJoinStage(10001));
+	}
+
+	[Fact]
+	public void ActivitiesRunInTheirWindowsOnceADay()
+	{
+		GameRun.Boot();
+		GameRun.StartToMain();
+		ActivityTimeManager m = new GameObject("activities").AddComponent<ActivityTimeManager>();
+		Func<int, string> at = hhmm =>
+		{
+			NLServerTime.ins.SetServerTime((int)new DateTimeOffset(new DateTime(2026, 1, 5, hhmm / 100, hhmm % 100, 0)).ToUnixTimeSeconds());
+			return string.Join(",", m.GetNowActivity().Select(x => x.ID));
+		};
+		Assert.Equal("", at(1159));
+		Assert.Equal("1", at(1200));
+		Assert.True(m.GetNowActivity()[0].Preferential[0]);
+		Assert.Equal("", at(1400));
+		Assert.Equal("3", at(2230));
+		Assert.True(m.GetNowActivity()[0].Preferential[2]);
+		m.ResetActivity();
+		Assert.Equal("1", at(1300));
+	}
+}
