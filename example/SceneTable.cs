@@ -31,12 +31,15 @@ public static class SceneTable
 			Loader(Scenes.Main);
 			Root("UIRoot", typeof(UIRoot), typeof(UICamera));
 			Root("Character", typeof(Character));
-			Root("NetworkManager", typeof(NetworkManager));
+			// The friend-battle room manager sits under the kept network object, so its room lasts into
+			// the battle scene.
+			GameObject network = Root("NetworkManager", typeof(NetworkManager));
+			Child(network, "RoomManager", typeof(PhotonView), typeof(BelsaLix.Socket.RoomManager)).GetComponent<PhotonView>().viewID = 2;
 			Root("FBManager", typeof(FBManager));
 			Root("ShopManager", typeof(ShopManager));
-			Root("TeamRoomManager", typeof(PhotonView), typeof(TeamRoomManager));
+			Root("TeamRoomManager", typeof(PhotonView), typeof(TeamRoomManager)).GetComponent<PhotonView>().viewID = 1;
 			Root("ActivityTimeManager", typeof(ActivityTimeManager));
-			Root("TutorialManager", typeof(TutorialManager));
+			Root("TutorialManager", typeof(TutorialManager)).GetComponent<TutorialManager>().npcTalkAsset = Resources.Load<TextAsset>("NpcTalk");
 			Root("WarningManager", typeof(WarningManager));
 			UIScreens(mainScreens);
 			Root("GameMain_Main", typeof(GameMain_Main));
@@ -44,7 +47,9 @@ public static class SceneTable
 		Engine.RegisterScene((int)Scenes.ExpeditionBattle, "ExpeditionBattle", () =>
 		{
 			Loader(Scenes.ExpeditionBattle);
-			Root("UIRoot", typeof(UIRoot), typeof(UICamera));
+			GameObject root = Root("UIRoot", typeof(UIRoot), typeof(UICamera), typeof(Animation));
+			Child(root, "BG_mode1");
+			Child(root, "BG_mode2");
 			UIScreens(Enum_UI.UIExpeditionBattle, Enum_UI.UIExpeditionBattleInfo, Enum_UI.UIDialog, Enum_UI.UICashFlowDialog,
 				Enum_UI.UIShop, Enum_UI.UIPayItemDialog, Enum_UI.UIRewardDialog, Enum_UI.UINpcLevelUp, Enum_UI.UISpriteTitleDialog);
 			Root("GameMain_BattleExpedition", typeof(GameMain_BattleExpedition));
@@ -54,6 +59,7 @@ public static class SceneTable
 			Loader(Scenes.Battle);
 			Root("UIRoot", typeof(UIRoot), typeof(UICamera));
 			UIScreens(Enum_UI.UIBattle, Enum_UI.UIBattleInfo, Enum_UI.UIDialog, Enum_UI.UINpcLevelUp, Enum_UI.UISpriteTitleDialog);
+			Root("GameMain_Battle", typeof(GameMain_Battle));
 		});
 		Engine.RegisterScene((int)Scenes.Error, "Error", () =>
 		{
@@ -78,6 +84,13 @@ public static class SceneTable
 		GameObject go = new GameObject(name);
 		foreach (Type type in components)
 			go.AddComponent(type);
+		return go;
+	}
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		GameObject go = Root(name, components);
+		go.transform.parent = parent.transform;
 		return go;
 	}
 

@@ -189,6 +189,8 @@ public class UIBattleController : UIExpeditionBattleController
             Destroy(_npc);
             _npc = null;
         }
+        // The match is over: the room is left and the manager's roles reset.
+        RoomManager.instance.GameEnd();
     }
 
     //生成玩家

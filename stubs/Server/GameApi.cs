@@ -1374,7 +1374,9 @@ public class GameApi
 			}
 		}
 		a.challengeStage = 0;
-		a.betStone = -1;
+		// After a loss the stone taken stays named: the results screen may still protect it.
+		if (state != 0)
+			a.betStone = -1;
 		return OK;
 	}
 
@@ -1390,6 +1392,12 @@ public class GameApi
 		if (!Pay(a, item, value))
 			return NOT_ENOUGH;
 		a.betProtected = true;
+		if (a.challengeStage == 0)
+		{
+			// The challenge was lost and the stone taken: it comes back.
+			Give(a, a.betStone, 1);
+			a.betStone = -1;
+		}
 		return OK;
 	}
 	#endregion

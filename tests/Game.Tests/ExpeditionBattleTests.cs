@@ -15,27 +15,11 @@ public class ExpeditionBattleTests
 
 	static UIExpeditionBattleController Battle { get { return UIExpeditionBattleController.instance; } }
 
-	// The battle scene's UIRoot holds the two mode backgrounds and its camera the zoom animation (not yet in example/SceneTable.cs).
-	static void WithBackgrounds()
-	{
-		var scenes = (System.Collections.Generic.Dictionary<int, System.Collections.Generic.KeyValuePair<string, Action>>)typeof(Engine).GetField("scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		var scene = scenes[(int)Scenes.ExpeditionBattle];
-		Engine.RegisterScene((int)Scenes.ExpeditionBattle, scene.Key, () =>
-		{
-			scene.Value();
-			Transform root = GameObject.Find("UIRoot").transform;
-			new GameObject("BG_mode1").transform.parent = root;
-			new GameObject("BG_mode2").transform.parent = root;
-			root.gameObject.AddComponent<Animation>();
-		});
-	}
-
-	// A guest at the menu, its first companion in the personal team, entered into stage 10001.
+	// A guest at the menu, its companion and a second one in the personal team, entered into stage 10001.
 	static void ToBattle(bool tutorialDone)
 	{
 		typeof(FB).GetField("_userId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
 		GameRun.Boot();
-		WithBackgrounds();
 		GameRun.StartToMain();
 		Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
 		Assert.True(GameRun.Until(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible), "no menu\n" + GameRun.Tail());
@@ -46,26 +30,35 @@ public class ExpeditionBattleTests
 		Character.ins.expeditionInfo.targetStageID = tutorialDone ? 10001 : 30001;
 		Character.NpcInfo npc = Character.GetNpc(Character.ins.charID);
 		Assert.True(Character.ins.JoinTeam(npc.roleID, npc.lv, 0));
+		int second = npc.roleID == 1 ? 2 : 1;
+		Character.NpcLevelUPClient(second);
+		Assert.True(Character.ins.JoinTeam(second, 1, 1));
 		if (tutorialDone)
-			BelsaLix.NetworkLib.instance.SendEnterExpeditionStage(Character.ins.uid, 10001, new int[] { npc.roleID }, Character.ins.uid);
+			BelsaLix.NetworkLib.instance.SendEnterExpeditionStage(Character.ins.uid, 10001, new int[] { npc.roleID, second }, Character.ins.uid);
 		else
 			UIExpeditionController.instance.EnterStageCallBack(); // the tutorial's start skips the server, as Room.GameStart does
 		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.ExpeditionBattle) && UIManager.instance != null && UIManager.instance.isReady && Battle.visible && Battle.mode != null), GameRun.Tail());
 		// The question panel's four option buttons and the nine cells of the grid, as the prefab holds.
 		GameObject blank = Resources.Load<GameObject>("cell");
+		UIGrid options = Battle.questionPlay.transform.FindChild("_optionGrid").GetComponent<UIGrid>();
+		options.hideInactive = false; // the panel hides its options between questions and shows them again
 		for (int i = 0; i < 4; i++)
-			NGUITools.AddChild(Battle.questionPlay.transform.FindChild("_optionGrid").gameObject, blank).transform.FindChild("bg").parent.name = i.ToString();
+			NGUITools.AddChild(options.gameObject, blank).transform.FindChild("bg").parent.name = i.ToString();
 		for (int i = 0; i < 9; i++)
 			NGUITools.AddChild(Battle.transform.FindChild("_myGrid").gameObject, blank);
 	}
+
+	static readonly System.Collections.Generic.List<int> answering = new System.Collections.Generic.List<int>();
 
 	// Answers each question as it opens, right or wrong as told, until stop; returns the questions answered.
 	static int Play(Func<bool> right, Func<bool> stop)
 	{
 		int asked = 0;
+		answering.Clear();
 		while (GameRun.Until(() => stop() || (Battle.QAStart && Battle.questionPlay.status1P.status == 0), 3000) && !stop())
 		{
 			string ans = QuestionSys.instance.GetAns();
+			answering.Add(Battle.player1P.charID);
 			bool r = right();
 			foreach (Transform t in Battle.questionPlay.transform.FindChild("_optionGrid").GetComponent<UIGrid>().GetChildList())
 				if ((t.GetComponentInChildren<UILabel>().text == ans) == r)
@@ -109,13 +102,18 @@ public class ExpeditionBattleTests
 		uint coin = Character.ins.coin;
 		int passes = GameRun.Requests("passAnabasis");
 		Play(() => true, () => Battle._gameEnd);
+		int streak = Battle.mode.maxContinueWin1P;
+		Assert.True(answering.Count >= 2);
+		Assert.NotEqual(answering[0], answering[1]); // the team's members take turns
+		Assert.Equal(new[] { 0, 0, 15, 20, 120, 0 }, Array.ConvertAll(new[] { 0, 1, 2, 3, 9, 10 }, Battle.GetWinTimsBonus));
+		int won = (int)Math.Ceiling(100 * (100 + Battle.GetWinTimsBonus(streak) + Character.ins.abilityF.BonusPer) / 100.0);
 		UIExpeditionBattleInfoController info = Results();
 
 		Assert.Equal(passes + 1, GameRun.Requests("passAnabasis"));
 		Assert.Equal(1, Character.ins.expeditionInfo.personalStage);
 		Assert.Equal(1, Account().personalStage);
-		Assert.True(Character.ins.coin > coin + 100);
-		Assert.Equal("+" + (Character.ins.coin - coin), Label(info, "_lbCoin"));
+		Assert.Equal(coin + (uint)won, Character.ins.coin);
+		Assert.Equal("+" + won, Label(info, "_lbCoin"));
 		Assert.Equal("+20", Label(info, "_lbSchoolPoint"));
 
 		info.OnClickOthers();
@@ -130,8 +128,16 @@ public class ExpeditionBattleTests
 		Account().coin = 1000;
 		Character.ins.coin = 1000;
 		int keeps = GameRun.Requests("keepAnabasis");
-		Play(() => false, () => UIPayItemDialogController.instance.visible);
-		Assert.Equal(0, Battle.player1P.nowHP);
+		Assert.Equal(9, Play(() => false, () => UIPayItemDialogController.instance.visible)); // the numbers ran out
+		Assert.True(Battle.player1P.nowHP > 0 && Battle.player2P.nowHP > 0);
+		// The boss (RoundsAttack 3) counts three rounds down and uses its skill on the fourth.
+		int round = 0;
+		var skillRounds = new System.Collections.Generic.List<int>();
+		foreach (string l in GameRun.log)
+			if (l.Contains("Boss攻擊力")) round++;
+			else if (l.Contains("技能%數")) skillRounds.Add(round);
+		Assert.Equal(9, round);
+		Assert.Equal(new[] { 4, 8 }, skillRounds.ToArray());
 		Choose(UIPayItemDialogController.instance, DialogOption.OptionType.OK);
 		Assert.True(GameRun.Until(() => Battle.player1P.nowHP == Battle.player1P.maxHP), GameRun.Tail());
 		Assert.Equal(keeps + 1, GameRun.Requests("keepAnabasis"));
@@ -171,6 +177,7 @@ public class ExpeditionBattleTests
 		Assert.True(info.transform.FindChild("_goWin").gameObject.activeSelf);
 		Assert.Equal(0, Character.ins.expeditionInfo.personalStage);
 		Assert.True(TutorialManager.instance.isActive);
+		Assert.NotNull(GameObject.Find("Tutorial10"));
 	}
 
 	// ---- rules ----
@@ -251,15 +258,16 @@ public class ExpeditionBattleTests
 		Assert.True(mender.CheckHealEffect() && mender.TriggerHealEffect());
 		Assert.Equal(mender.maxHP, mender.nowHP);
 
-		int left = boss.nowHP;
-		boss.skillEffect.AddEffect(Model.DBF.SkillLib.SkillType.Type7, 5);
-		Assert.True(boss.TriggerBleedEffect());
-		Assert.Equal(left - 60, boss.nowHP);
+		BattlePlayer bled = new BattlePlayer(10001);
+		bled.skillEffect.AddEffect(Model.DBF.SkillLib.SkillType.Type7, 5);
+		Assert.True(bled.TriggerBleedEffect());
+		Assert.Equal(1200 - 60, bled.nowHP);
 		Assert.False(mender.TriggerBleedEffect());
 
 		BattlePlayer crusher = new BattlePlayer(10003) { target = mender };
-		crusher.UseSkill(1, 0); // type 8: the hit plus a share of the target's hp
-		Assert.Equal(0, Math.Max(0, mender.nowHP));
+		int hp = mender.nowHP, plain = crusher.CalAtk(0);
+		crusher.UseSkill(1, 0); // type 8: the hit plus 10% of the target's hp
+		Assert.Equal(hp - plain - (int)Math.Ceiling(hp * 0.1), mender.nowHP);
 	}
 
 	[Fact]

@@ -29,29 +29,32 @@ public class ExpeditionTests
 		return GameRun.server.api.accounts[Character.ins.uid];
 	}
 
+	static void Wait(Func<bool> cond)
+	{
+		Assert.True(GameRun.Until(cond), GameRun.Tail());
+	}
+
 	static UIExpeditionController Exp { get { return UIExpeditionController.instance; } }
 
 	// A guest who has done the tutorials starts again, then opens the expedition.
 	static void ToExpedition(Action<ServerAccount> state = null)
 	{
-		typeof(FB).GetField("_userId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
 		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		for (int run = 0; run < 2; run++)
 		{
 			GameRun.Boot(dataPath: data);
 			GameRun.StartToMain();
 			if (run == 0) Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
-			Assert.True(GameRun.Until(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible), GameRun.Tail());
+			Wait(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible);
 			Account().teach = 0xFFFFFFFFL;
 			if (state != null && run == 0) state(Account());
 		}
 		Wire();
 		Press("btnExpedition", UIMainController.instance.OnBtnClick);
-		Assert.True(GameRun.Until(() => Exp.visible), GameRun.Tail());
+		Wait(() => Exp.visible);
 	}
 
-	// As the prefabs and scene set them: panels hidden, shown and hidden by their animations; the
-	// room manager's view id.
+	// As the prefabs set them: panels hidden, shown and hidden by their animations.
 	static void Wire()
 	{
 		foreach (MonoBehaviour panel in Exp.GetComponentsInChildren<MonoBehaviour>(true).Where(m => m.GetType().Namespace == "TeamPlay"))
@@ -63,7 +66,6 @@ public class ExpeditionTests
 			open.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
 			close.disableWhenFinished = AnimationOrTween.DisableCondition.DisableAfterForward;
 		}
-		TRM.instance.GetComponent<PhotonView>().viewID = 1;
 	}
 
 	static void PlayEnd(string name)
@@ -105,9 +107,9 @@ public class ExpeditionTests
 		Assert.Equal("False", PlayerPrefManager.instance.GetPushInfo()["activity"].ToString());
 
 		PlayEnd("btnCreate");
-		Assert.True(GameRun.Until(() => UIDialogController.instance.visible));
+		Wait(() => UIDialogController.instance.visible);
 		OK();
-		Assert.True(GameRun.Until(() => UISettingController.instance.visible), GameRun.Tail());
+		Wait(() => UISettingController.instance.visible);
 		Assert.True(Exp.visible);
 	}
 
@@ -121,10 +123,10 @@ public class ExpeditionTests
 		int coin = (int)Character.ins.coin, hp = Character.GetNpc(Character.ins.charID).stamina;
 		slot.OnBtnClick(slot.gameObject);
 		TeamPlay.Room room = Exp.GetComponentInChildren<TeamPlay.Room>(true);
-		Assert.True(GameRun.Until(() => room.gameObject.activeSelf), GameRun.Tail());
+		Wait(() => room.gameObject.activeSelf);
 
 		Press("btnStartGame", room.OnBtnClick);
-		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.ExpeditionBattle)), GameRun.Tail());
+		Wait(() => GameRun.InScene(Scenes.ExpeditionBattle));
 		Assert.Equal(10001, Account().anabasisStage);
 		Assert.Equal(coin - 50, (int)Character.ins.coin);
 		Assert.Equal(hp - 1, Character.GetNpc(Character.ins.charID).stamina);
@@ -138,7 +140,7 @@ public class ExpeditionTests
 		int coin = (int)Character.ins.coin;
 		Exp.shop.OnBuyClick("1");
 		OK(UIPayItemDialogController.instance);
-		Assert.True(GameRun.Until(() => UIRewardDialogController.instance.visible), GameRun.Tail());
+		Wait(() => UIRewardDialogController.instance.visible);
 		Assert.Equal(coin + 1000, (int)Character.ins.coin);
 		Assert.Equal(10, Character.ins.expeditionInfo.point);
 	}
@@ -151,7 +153,7 @@ public class ExpeditionTests
 		PlayEnd("btnSelf");
 		int coin = (int)Character.ins.coin, gold = (int)Character.ins.gold;
 		slot.OnGetReward("10001");
-		Assert.True(GameRun.Until(() => UIRewardDialogController.instance.visible), GameRun.Tail());
+		Wait(() => UIRewardDialogController.instance.visible);
 		Assert.Equal(coin + 200, (int)Character.ins.coin);
 		Assert.Equal(gold + 5, (int)Character.ins.gold);
 		slot.OnGetReward("10001");
@@ -160,7 +162,7 @@ public class ExpeditionTests
 
 		Press("btnReset", Exp.stage.OnBtnClick);
 		OK();
-		Assert.True(GameRun.Until(() => Character.ins.expeditionInfo.personalStage == 0), GameRun.Tail());
+		Wait(() => Character.ins.expeditionInfo.personalStage == 0);
 		Assert.Equal(1, Account().resetTimes);
 		Assert.Equal(0, Account().personalTreasure);
 	}
@@ -205,7 +207,7 @@ public class ExpeditionTests
 		Environment.SetEnvironmentVariable("FB_USER_ID", "fbA" + Guid.NewGuid().ToString("N").Substring(0, 6));
 		FB.Login();
 		Environment.SetEnvironmentVariable("FB_USER_ID", null);
-		Assert.True(GameRun.Until(() => FB.IsLoggedIn));
+		Wait(() => FB.IsLoggedIn);
 	}
 
 	[Fact]
@@ -216,30 +218,38 @@ public class ExpeditionTests
 		StageSlot slot = AddStageSlot();
 		TeamPlay.Room room = Exp.GetComponentInChildren<TeamPlay.Room>(true);
 		for (int i = 0; i < 3; i++)
-			new GameObject(i.ToString()).AddComponent<TeamSlot>().transform.parent = ((UIGrid)Field(room, "_teamGrid").GetValue(room)).transform;
+		{
+			GameObject go = new GameObject(i.ToString());
+			go.transform.parent = ((UIGrid)Field(room, "_teamGrid").GetValue(room)).transform;
+			go.AddComponent<TeamSlot>();
+		}
 		PlayEnd("btnCreate");
-		Assert.True(GameRun.Until(() => slot.name == "20001" && Exp.stage.gameObject.activeInHierarchy), GameRun.Tail());
+		Wait(() => slot.name == "20001" && Exp.stage.gameObject.activeInHierarchy);
 		slot.OnBtnClick(slot.gameObject);
 		PayIfAsked();
-		Assert.True(GameRun.Until(() => PhotonNetwork.inRoom && room.gameObject.activeInHierarchy), GameRun.Tail());
+		Wait(() => PhotonNetwork.inRoom && room.gameObject.activeInHierarchy);
 		room.nowPos = 1;
 		Press("2", room.OnSelectNpc);
 
 		using (RawPlayer b = new RawPlayer())
 		{
-			b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
-			int actor = (int)b.Read("joined")["actor"];
-			b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
-			Assert.True(GameRun.Until(() => Character.ins.GetOtherPlayersCount() == 1), GameRun.Tail());
-			while (!b.Read("rpc").ToJsonString().Contains("fbB")) { }
+			int actor = 0;
+			Action join = () =>
+			{
+				b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
+				actor = (int)b.Read("joined")["actor"];
+				b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
+				Wait(() => Character.ins.GetOtherPlayersCount() == 1);
+				while (!b.Read("rpc").ToJsonString().Contains("fbB")) { }
+			};
+			join();
 			TeamSlot slotB = room.GetComponentsInChildren<TeamSlot>()[2];
-			Assert.True(GameRun.Until(() => ((UILabel)Field(slotB, "_lbPlayerName").GetValue(slotB)).text == "B"), GameRun.Tail());
-
-			UIButton rm = (UIButton)Field(slotB, "_btnRemove").GetValue(slotB);
-			UIEventListener.Get(rm.gameObject).onClick(rm.gameObject);
+			Wait(() => ((UILabel)Field(slotB, "_lbPlayerName").GetValue(slotB)).text == "B");
+			UIButton kick = (UIButton)Field(slotB, "_btnRemove").GetValue(slotB);
+			UIEventListener.Get(kick.gameObject).onClick(kick.gameObject);
 			Assert.True((bool)b.Read("left")["kicked"]);
-			Assert.True(GameRun.Until(() => PhotonNetwork.playerList.Length == 1 && Character.ins.GetOtherPlayersCount() == 0), GameRun.Tail());
-			return;
+			Wait(() => PhotonNetwork.playerList.Length == 1 && Character.ins.GetOtherPlayersCount() == 0);
+			join();
 			UIInput.current = (UIInput)Field(room, "_input").GetValue(room);
 			UIInput.current.value = "你是笨蛋";
 			room.OnCommentSubmit();
@@ -252,9 +262,9 @@ public class ExpeditionTests
 			Assert.Equal("RpcChangeRoomType", (string)b.Read("rpc")["method"]);
 
 			b.Send("{'op':'setplayer','actor':" + actor + ",'props':{'[\\'i\\',12]':['b',true]}}");
-			Assert.True(GameRun.Until(TRM.instance.CheckAllReady), GameRun.Tail());
+			Wait(TRM.instance.CheckAllReady);
 			Press("btnStartGame", room.OnBtnClick);
-			Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.ExpeditionBattle)), GameRun.Tail());
+			Wait(() => GameRun.InScene(Scenes.ExpeditionBattle));
 			Assert.Equal("RpcPrepareToStart", (string)b.Read("rpc")["method"]);
 		}
 	}
@@ -273,14 +283,14 @@ public class ExpeditionTests
 			push.Data = new Dictionary<string, object> { { "alert", "B" }, { "param", "{\"type\":0,\"roomName\":\"R1\",\"playName\":\"B\",\"stageId\":20001}" } };
 			push.SendAsync().Wait();
 
-			Assert.True(GameRun.Until(() => UIDialogController.instance.visible), GameRun.Tail());
+			Wait(() => UIDialogController.instance.visible);
 			OK();
 			PayIfAsked();
-			Assert.True(GameRun.Until(() => PhotonNetwork.inRoom), GameRun.Tail());
+			Wait(() => PhotonNetwork.inRoom);
 			Assert.Equal("RpcJoinTeam", (string)b.Read("rpc")["method"]);
 
 			b.Send("{'op':'leave'}");
-			Assert.True(GameRun.Until(() => !PhotonNetwork.inRoom && UIDialogController.instance.visible), GameRun.Tail());
+			Wait(() => !PhotonNetwork.inRoom && UIDialogController.instance.visible);
 		}
 	}
 
@@ -297,7 +307,7 @@ public class ExpeditionTests
 			hosts[2].Create("RD", "fbD", 20002, true);
 			PlayEnd("btnJoin");
 			TRM manager = TRM.instance;
-			Assert.True(GameRun.Until(() => Exp.GetComponentInChildren<RoomList>() != null && manager.roomList.Count == 3), GameRun.Tail());
+			Wait(() => Exp.GetComponentInChildren<RoomList>() != null && manager.roomList.Count == 3);
 			Func<RoomFilterType, string> shown = type =>
 			{
 				manager.filterType = type;

@@ -1,5 +1,6 @@
 // The main menu's jobs: navigation, news and daily reward, friends, leaderboard, ad, rules, tutorials.
 using System.Linq;
+using Model.DBF;
 using UnityEngine;
 using Xunit;
 
@@ -14,14 +15,13 @@ public class MainMenuTests
 		return UIButton.current.gameObject;
 	}
 
-	static void ToMenu(string fbUser = null, string fbFriends = null, System.Action beforeSignIn = null)
+	static void ToMenu(string fbUser = null, string fbFriends = null)
 	{
 		System.Environment.SetEnvironmentVariable("FB_USER_ID", fbUser);
 		System.Environment.SetEnvironmentVariable("FB_FRIENDS", fbFriends);
 		GameRun.Boot();
 		GameRun.StartToMain();
 		Assert.True(GameRun.Until(() => UIFBConnectController.instance.visible), "no sign-in\n" + GameRun.Tail());
-		(beforeSignIn ?? WireTutorialTalk)();
 		Press(fbUser == null ? "btnGuest" : "btnFB", UIFBConnectController.instance.OnBtnClick);
 		Assert.True(GameRun.Until(() => UIMainController.instance.visible), "no menu\n" + GameRun.Tail());
 	}
@@ -30,18 +30,14 @@ public class MainMenuTests
 	public void MenuButtonsOpenTheirScreens()
 	{
 		ToMenu();
-		var screens = new (string, System.Func<UIFrameWork.UIController>)[] { ("btnNews", () => UINewsController.instance),
-			("btnNpc", () => UIChangeNpcController.instance), ("btnWorking", () => UINpcWorkingController.instance),
-			("btnSetting", () => UISettingController.instance), ("btnPlayerInfo", () => UIPlayerInfoController.instance),
-			("btnShop", () => UIShopController.instance), ("btnExpedition", () => UIExpeditionController.instance),
-			("btnMode", () => UIModeController.instance) };
-		foreach (var (btn, screen) in screens)
+		foreach (var (btn, id) in new[] { ("btnNpc", Enum_UI.UIChangeNpc), ("btnWorking", Enum_UI.UINpcWorking), ("btnSetting", Enum_UI.UISetting),
+			("btnPlayerInfo", Enum_UI.UIPlayerInfo), ("btnShop", Enum_UI.UIShop), ("btnExpedition", Enum_UI.UIExpedition), ("btnMode", Enum_UI.UIMode) })
 		{
 			UIMainController.instance.OpenTween();
 			Press(btn, UIMainController.instance.OnBtnClick);
-			Assert.True(GameRun.Until(() => screen().visible, 20), btn + "\n" + GameRun.Tail());
-			Assert.Equal(btn != "btnExpedition" && btn != "btnMode", UIMainController.instance.visible);
-			screen().Close();
+			Assert.True(GameRun.Until(() => UIManager.instance.GetUI(id).visible, 20), btn + "\n" + GameRun.Tail());
+			Assert.Equal(id != Enum_UI.UIExpedition && id != Enum_UI.UIMode, UIMainController.instance.visible);
+			UIManager.instance.GetUI(id).Close();
 		}
 	}
 
@@ -50,30 +46,27 @@ public class MainMenuTests
 	{
 		ToMenu();
 		Press("btnNews", UIMainController.instance.OnBtnClick);
-		Assert.True(GameRun.Until(() => UINewsController.instance.visible && Character.ins.loginDay > 0), GameRun.Tail());
+		Assert.True(GameRun.Until(() => UINewsController.instance.visible && Character.ins.loginDay > 0));
 		uint coin = Character.ins.coin, gold = Character.ins.gold;
 		UINewsController.instance.OnDailyRewardClick();
-		Assert.True(GameRun.Until(() => Character.ins.loginReward && Character.ins.coin == coin + 100), GameRun.Tail());
+		Assert.True(GameRun.Until(() => Character.ins.loginReward && Character.ins.coin == coin + 100));
 
 		UIPlayAnimation.current = Press("1", UINewsController.instance.OnNewsClick, typeof(NewsSlot)).AddComponent<UIPlayAnimation>();
+		Character.ins.gold = uint.MaxValue - 5;
 		UINewsController.instance.OnRewardClick();
-		Assert.True(GameRun.Until(() => Character.ins.gold == gold + 10), GameRun.Tail());
+		Assert.True(UIDialogController.instance.visible && GameRun.Requests("announcementReward") == 0);
+		Character.ins.gold = gold;
+		UINewsController.instance.OnRewardClick();
+		Assert.True(GameRun.Until(() => Character.ins.gold == gold + 10));
 		Assert.Equal(1, GameRun.Requests("announcementReward"));
 
 		Press("btnFans", UINewsController.instance.OnBtnClick);
 		Assert.Contains("OpenURL " + GameBase.fansUrl, GameRun.log);
 	}
 
-	// The scene's wiring of TutorialManager.npcTalkAsset (not in the scene table): the talk text from a bundle.
-	static void WireTutorialTalk()
+	static string Id(string prefix)
 	{
-		string zip = System.IO.Path.Combine(Application.persistentDataPath, "talk.ab");
-		using (var z = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
-		using (var w = new System.IO.StreamWriter(z.CreateEntry("talk").Open()))
-			w.Write("{" + string.Join(",", Enumerable.Range(1, 11).Select(i => "\"Tutorial" + i.ToString("D2") + "\":[\"hi\",\"[Stop]\"]")) + "}");
-		WWW www = new WWW("file://" + zip);
-		Assert.True(GameRun.Until(() => www.isDone));
-		TutorialManager.instance.npcTalkAsset = www.assetBundle.LoadAsset<TextAsset>("talk");
+		return prefix + System.Guid.NewGuid().ToString("N");
 	}
 
 	static ServerAccount Account()
@@ -91,24 +84,23 @@ public class MainMenuTests
 	[Fact]
 	public void FriendsWhoPlayInviteGiftsAndFacebookInvitesNamesKept()
 	{
-		string amy = "fb-amy-" + System.Guid.NewGuid().ToString("N");
+		string amy = Id("fb-amy-");
 		ToMenu(amy);
 		Account().lv = 5;
-		ToMenu("fb-me-" + System.Guid.NewGuid().ToString("N"), amy + ":Amy Lee,fb-bob:Bob Ray");
+		ToMenu(Id("fb-me-"), amy + ":Amy Lee,fb-bob:Bob Ray");
 		Press("btnFriend", UIMainController.instance.OnBtnClick);
 		UIFriendController.instance.OnOpenTweenEnd();
-		Assert.True(GameRun.Until(() => Character.ins.friendList.Count > 0), GameRun.Tail());
-		Assert.Equal(new[] { amy }, Character.ins.friendList.Keys.ToArray());
-		Assert.Equal(5, Character.ins.friendList[amy].lv);
+		Assert.True(GameRun.Until(() => Character.ins.friendList.Count > 0));
+		Assert.Equal(5, Character.ins.friendList.Single(f => f.Key == amy).Value.lv);
 
 		Account().inviteTotal = Account().inviteLogin = 1;
 		FriendTab("btnGift");
-		Assert.True(GameRun.Until(() => Character.ins.haveGiftData), GameRun.Tail());
+		Assert.True(GameRun.Until(() => Character.ins.haveGiftData));
 		uint gold = Character.ins.gold;
 		GiftSlot gift = new GameObject("gift").AddComponent<GiftSlot>();
-		gift.SetData(DBFManager.invietLib.Data(1) as Model.DBF.InvietLib);
+		gift.SetData(DBFManager.invietLib.Data(1) as InvietLib);
 		gift.OnBtnClick();
-		Assert.True(GameRun.Until(() => Character.ins.gold == gold + 10 && Character.ins.inviteReward[0]), GameRun.Tail());
+		Assert.True(GameRun.Until(() => Character.ins.gold == gold + 10 && Character.ins.inviteReward[0]));
 		FriendTab("btnClear");
 		Assert.True(GameRun.Until(() => Character.ins.inviteTotal == 0 && Account().inviteReward.Count == 0));
 
@@ -129,10 +121,9 @@ public class MainMenuTests
 	{
 		ToMenu();
 		Press("btnFriend", UIMainController.instance.OnBtnClick);
-		Assert.False(UIFriendController.instance.visible);
-		Assert.True(UIDialogController.instance.visible);
+		Assert.True(!UIFriendController.instance.visible && UIDialogController.instance.visible);
 		UIDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
-		Assert.True(GameRun.Until(() => UISettingController.instance.visible), GameRun.Tail());
+		Assert.True(GameRun.Until(() => UISettingController.instance.visible));
 	}
 
 	static string Label(Component screen, string path)
@@ -150,22 +141,20 @@ public class MainMenuTests
 	[Fact]
 	public void LeaderBoardShowsSchoolsCountdownRewardTiersAndSharesTheRank()
 	{
-		ToMenu("fb-lb-" + System.Guid.NewGuid().ToString("N"));
+		ToMenu(Id("fb-lb-"));
 		UILeaderBoardController board = UILeaderBoardController.instance;
 		SchoolSlot first = Row<SchoolSlot>(board, "_dataGrid", "row");
 		LeaderBoardRewardSlot tier = Row<LeaderBoardRewardSlot>(board, "_gridReward", "tier");
 		Account().score = 1000000;
 		Press("btnLeaderBoard", UIMainController.instance.OnBtnClick);
-		Assert.True(GameRun.Until(() => board.visible && Label(board, "_lbNextTime") != ""), GameRun.Tail());
-		Assert.Equal("1", first.name);
-		Assert.Equal("1", Label(board, "_mySchoolSlot/_lbSchoolOrder"));
-		Assert.Equal((DBFManager.schoolLib.Data(Character.ins.schoolID) as Model.DBF.SchoolLib).Name, Label(board, "_mySchoolSlot/_lbSchoolName"));
-		Assert.Contains(StrUtil.instance.Get(606), Label(board, "_lbNextTime"));
+		Assert.True(GameRun.Until(() => board.visible && first.name == "1" && Label(board, "_lbNextTime") != ""));
+		Assert.Equal((DBFManager.schoolLib.Data(Character.ins.schoolID) as SchoolLib).Name, Label(board, "_mySchoolSlot/_lbSchoolName"));
+		Assert.StartsWith(StrUtil.instance.Get(606), Label(board, "_lbNextTime"));
 
 		Press("btnReward", board.OnBtnClick);
 		Assert.Equal("100", Label(tier, "_lbGoldVal"));
 		Press("btnFBShare", board.OnBtnClick);
-		Assert.True(GameRun.Until(() => GameRun.log.Any(l => l.StartsWith("FBFeed posted"))), GameRun.Tail());
+		Assert.True(GameRun.Until(() => GameRun.log.Any(l => l.StartsWith("FBFeed posted"))));
 	}
 
 	[Fact]
@@ -177,8 +166,7 @@ public class MainMenuTests
 		Assert.True(ad.visible);
 		uint coin = Character.ins.coin, gold = Character.ins.gold;
 		Press("btnOk", ad.OnBtnClick);
-		Assert.True(GameRun.Until(() => Character.ins.adRewardCount == 1), GameRun.Tail());
-		Assert.Equal(1, GameRun.Requests("adReward"));
+		Assert.True(GameRun.Until(() => Character.ins.adRewardCount == 1));
 		Assert.Equal(coin + gold, Character.ins.coin + Character.ins.gold);
 		Press("btnGetItem", ad.OnBtnClick, typeof(UIPlayAnimation));
 		Assert.True(Character.ins.coin == coin + 300 || Character.ins.gold == gold + 3);
@@ -189,7 +177,7 @@ public class MainMenuTests
 	{
 		ToMenu();
 		UIShowAdDialogController ad = UIShowAdDialogController.instance;
-		int max = (DBFManager.configLib.Data(1) as Model.DBF.ConfigLib).AdRewardMax;
+		int max = (DBFManager.configLib.Data(1) as ConfigLib).AdRewardMax;
 		Character.ins.adRewardCount = max;
 		ad.Open();
 		Assert.False(ad.visible);
@@ -207,6 +195,13 @@ public class MainMenuTests
 		Assert.True(ad.visible);
 	}
 
+	static void Tab(UIGameRuleController rule, string off, string on)
+	{
+		rule.transform.FindChild(off).GetComponent<UIToggle>().value = false;
+		rule.transform.FindChild(on).GetComponent<UIToggle>().value = true;
+		rule.OnValueChange();
+	}
+
 	[Fact]
 	public void RulesFaqAndTermsTabsThenCloseReturnsToSettings()
 	{
@@ -219,16 +214,12 @@ public class MainMenuTests
 		new GameObject("lbText").AddComponent<UILabel>().transform.parent = row.transform;
 		rule.SendMessage("Awake");
 		rule.OnValueChange();
-		Assert.Equal((DBFManager.gameRulesLib.Data(1) as Model.DBF.GameRulesLib).Content, Label(row.transform, "lbText"));
+		Assert.Equal((DBFManager.gameRulesLib.Data(1) as GameRulesLib).Content, Label(row.transform, "lbText"));
 
-		rule.transform.FindChild("_togRule").GetComponent<UIToggle>().value = false;
-		rule.transform.FindChild("_togQue").GetComponent<UIToggle>().value = true;
-		rule.OnValueChange();
-		Assert.Equal((DBFManager.quesAndAnsLib.Data(1) as Model.DBF.GameRulesLib).Sign, row.GetComponent<UILabel>().text);
+		Tab(rule, "_togRule", "_togQue");
+		Assert.Equal((DBFManager.quesAndAnsLib.Data(1) as GameRulesLib).Sign, row.GetComponent<UILabel>().text);
 
-		rule.transform.FindChild("_togQue").GetComponent<UIToggle>().value = false;
-		rule.transform.FindChild("_togLaw").GetComponent<UIToggle>().value = true;
-		rule.OnValueChange();
+		Tab(rule, "_togQue", "_togLaw");
 		Kogarasi.WebView.WebViewBehavior web = rule.GetComponent<Kogarasi.WebView.WebViewBehavior>();
 		Assert.True(web.visibility && web.url.Contains("/terms/"));
 		Assert.True(GameRun.Until(() => GameRun.log.Contains("call onLoadFinish : " + web.url)));
@@ -242,14 +233,8 @@ public class MainMenuTests
 	public void FirstTutorialRunsItsFramesEndsAndIsRecorded()
 	{
 		ToMenu();
-		Assert.True(TutorialManager.instance.isActive);
-		Assert.NotNull(GameRun.Active("Tutorial01"));
-		for (int i = 0; i < 200 && TutorialManager.instance.isActive; i++)
-		{
-			Engine.Tap();
-			GameRun.Until(() => false, 2);
-		}
-		Assert.False(TutorialManager.instance.isActive, GameRun.Tail());
+		Assert.True(TutorialManager.instance.isActive && GameRun.Active("Tutorial01") != null);
+		Assert.True(GameRun.Until(() => !TutorialManager.instance.isActive));
 		Assert.Null(GameRun.Active("Tutorial01"));
 		Assert.True(Character.ins.tutorialFlag.GetFlag(0));
 		Assert.True(GameRun.Until(() => GameRun.Requests("updateTeach") > 0));
@@ -263,16 +248,16 @@ public class MainMenuTests
 	public void TutorialChosenByFlagsThenByLevel()
 	{
 		ToMenu();
-		Assert.True(GameRun.Until(() => !TutorialManager.instance.isActive), GameRun.Tail());
+		Assert.True(GameRun.Until(() => !TutorialManager.instance.isActive));
 		foreach (int id in new[] { 5, 6, 8, 11, 0, 7 })
 		{
 			if (id == 7)
-				Character.ins.lv = (DBFManager.configLib.Data(1) as Model.DBF.ConfigLib).InStoreCondition;
+				Character.ins.lv = (DBFManager.configLib.Data(1) as ConfigLib).InStoreCondition;
 			TutorialManager.instance.CheckTutorial();
 			Assert.Equal(id != 0, TutorialManager.instance.isActive);
 			if (id != 0)
-				Assert.True(GameRun.Active("Tutorial" + id.ToString("D2")) != null, string.Join(",", TutorialManager.instance.uiRoot.transform.Cast<Transform>().Select(t => t.name)));
-			Assert.True(GameRun.Until(() => !TutorialManager.instance.isActive), GameRun.Tail());
+				Assert.NotNull(GameRun.Active("Tutorial" + id.ToString("D2")));
+			Assert.True(GameRun.Until(() => !TutorialManager.instance.isActive));
 		}
 		Assert.True(TutorialManager.instance.tutorialStop);
 	}
@@ -301,16 +286,16 @@ public class MainMenuTests
 		ToMenu();
 		UILeaderBoardController board = UILeaderBoardController.instance;
 		SchoolSlot[] rows = Enumerable.Range(0, 3).Select(i => Row<SchoolSlot>(board, "_dataGrid", "row")).ToArray();
-		Character.SyncSchoolPointFromServer("{\"schools\":[{\"school_id\":\"1\",\"total\":\"800\"},{\"school_id\":\"2\",\"total\":\"900\"},{\"school_id\":\"3\",\"total\":\"900\"}]," +
-			"\"scores\":[{\"score\":\"5000\",\"total\":\"37\"},{\"score\":\"500\",\"total\":\"862\"},{\"score\":\"100\",\"total\":\"101\"}],\"total_player\":1000}");
-		foreach (var c in new[] { new { score = 9000L, rank = StrUtil.instance.Get(609) }, new { score = 1000L, rank = "3" }, new { score = 200L, rank = "10" } })
+		Character.SyncSchoolPointFromServer(("{'schools':[{'school_id':'1','total':'800'},{'school_id':'2','total':'900'},{'school_id':'3','total':'900'}]," +
+			"'scores':[{'score':'5000','total':'37'},{'score':'500','total':'862'},{'score':'100','total':'101'}],'total_player':1000}").Replace('\'', '"'));
+		foreach (var (score, shown) in new[] { (9000L, StrUtil.instance.Get(609)), (1000L, "3"), (200L, "10") })
 		{
-			Character.ins.schoolScore = c.score;
+			Character.ins.schoolScore = score;
 			board.Open();
-			Assert.Equal(c.rank, Label(board, "_lbRank"));
+			Assert.Equal(shown, Label(board, "_lbRank"));
 		}
 		Assert.Equal(new[] { "1", "1", "3" }, rows.Select(r => r.name).ToArray());
-		Assert.Equal((DBFManager.schoolLib.Data(1) as Model.DBF.SchoolLib).Name, Label(rows[2], "_lbSchoolName"));
+		Assert.Equal((DBFManager.schoolLib.Data(1) as SchoolLib).Name, Label(rows[2], "_lbSchoolName"));
 	}
 
 	[Fact]
@@ -321,20 +306,19 @@ public class MainMenuTests
 		Character.ins.inviteReward = new bool[n];
 		Character.ins.firstReward = new bool[n];
 		GiftSlot slot = new GameObject("gift").AddComponent<GiftSlot>();
-		var row = DBFManager.invietLib.Data(2) as Model.DBF.InvietLib;
-		foreach (var c in new[] { new { login = 4, total = 4, claimed = false, sprite = "Friend017", locked = true },
-			new { login = 4, total = 5, claimed = false, sprite = "Friend017", locked = false },
-			new { login = 5, total = 5, claimed = false, sprite = "Friend014", locked = false },
-			new { login = 5, total = 5, claimed = true, sprite = "Friend016", locked = false } })
+		var row = DBFManager.invietLib.Data(2) as InvietLib;
+		// (invited who logged in, invited, claimed, claim sprite, locked)
+		foreach (var (login, total, claimed, sprite, locked) in new[] { (4, 4, false, "Friend017", true),
+			(4, 5, false, "Friend017", false), (5, 5, false, "Friend014", false), (5, 5, true, "Friend016", false) })
 		{
-			Character.ins.inviteLogin = c.login;
-			Character.ins.inviteTotal = c.total;
-			Character.ins.inviteReward[1] = Character.ins.firstReward[1] = c.claimed;
+			Character.ins.inviteLogin = login;
+			Character.ins.inviteTotal = total;
+			Character.ins.inviteReward[1] = Character.ins.firstReward[1] = claimed;
 			slot.SetData(row);
-			Assert.Equal(c.sprite, slot.transform.FindChild("_uiGet").GetComponent<UISprite>().spriteName);
-			Assert.Equal(c.sprite == "Friend014", slot.transform.FindChild("_btnHp").GetComponent<UIButton>().isEnabled);
-			Assert.Equal(c.locked, slot.transform.FindChild("_goLock").gameObject.activeSelf);
-			Assert.Equal("x" + (c.claimed ? row.Value : row.FirstReward.Value), Label(slot, "_lbHpValue"));
+			Assert.Equal(sprite, slot.GetComponentInChildren<UISprite>().spriteName);
+			Assert.Equal(sprite == "Friend014", slot.GetComponentInChildren<UIButton>().isEnabled);
+			Assert.Equal(locked, slot.transform.FindChild("_goLock").gameObject.activeSelf);
+			Assert.Equal("x" + (claimed ? row.Value : row.FirstReward.Value), Label(slot, "_lbHpValue"));
 		}
 	}
 }

@@ -1,6 +1,5 @@
 // School challenge and friend battles: the gate list, the opponent, the two-grid battle against the
 // gate's NPC, its results; the battle rules and the friend battle counts.
-using System.Linq;
 using BelsaLix.Socket;
 using UnityEngine;
 using Xunit;
@@ -18,6 +17,7 @@ public class SchoolBattleTests
 	static void Cells(Component owner, System.Type type, string field, int count)
 	{
 		UIGrid grid = (UIGrid)type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+		grid.hideInactive = false;
 		for (int i = 0; i < count; i++)
 		{
 			GameObject cell = NGUITools.AddChild(grid.gameObject, Resources.Load<GameObject>("cell"));
@@ -29,20 +29,6 @@ public class SchoolBattleTests
 	static void ToMenu()
 	{
 		GameRun.Boot();
-		// The Battle scene's script and room manager, as the scene table should hold them.
-		Engine.RegisterScene((int)Scenes.Battle, "Battle", () =>
-		{
-			GameObject loader = new GameObject("SceneLoader");
-			loader.SetActive(false);
-			loader.AddComponent<SceneLoader>().own = Scenes.Battle;
-			loader.SetActive(true);
-			new GameObject("UIRoot").AddComponent<UIRoot>().gameObject.AddComponent<UICamera>();
-			GameObject ui = new GameObject("UIManager");
-			ui.AddComponent<UIManager>();
-			ui.AddComponent<UIRegister>().uiIDList = new[] { Enum_UI.UIBattle, Enum_UI.UIBattleInfo, Enum_UI.UIDialog, Enum_UI.UINpcLevelUp, Enum_UI.UISpriteTitleDialog };
-			new GameObject("RoomManager").AddComponent<PhotonView>().gameObject.AddComponent<RoomManager>();
-			new GameObject("GameMain_Battle").AddComponent<GameMain_Battle>();
-		});
 		GameRun.StartToMain();
 		Assert.True(GameRun.Until(() => UIFBConnectController.instance.visible), "no sign-in\n" + GameRun.Tail());
 		Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
@@ -53,14 +39,7 @@ public class SchoolBattleTests
 	public void SchoolChallengeFromGateListThroughBattleToResultsAndBack()
 	{
 		ToMenu();
-		UIModeController.instance.OpenTween();
-		Press("btnModeA", UIModeController.instance.OnBtnClick);
-		Assert.True(UIGateSelectController.instance.visible);
-		GameObject row = new GameObject("row");
-		row.transform.SetParent(UIGateSelectController.instance.transform.FindChild("_dataGrid"));
-		row.AddComponent<ModeASlot>();
-		UIGateSelectController.instance.UpdateUI();
-		Assert.Equal("1", row.name);
+		GameObject row = GateRow();
 
 		GameRun.server.api.maintain = true;
 		try
@@ -76,18 +55,30 @@ public class SchoolBattleTests
 		}
 
 		uint coin = Character.ins.coin;
+		Battle(row, true);
+		Assert.Equal(coin - 100, Character.ins.coin);
+		// The player won: the win is recorded, its school points given.
+		Assert.Equal(1, GameRun.server.api.accounts[Character.ins.uid].stageWin);
+		Assert.Equal(10, Character.ins.schoolScore);
+
+		Press("btnOK", UIBattleInfoController.instance.OnBtnClick);
+		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.Main) && UIManager.instance.isReady && UIGateSelectController.instance.visible), GameRun.Tail());
+	}
+
+	/// <summary>Chooses the row's gate and plays the battle to its results, the player tapping
+	/// the right option of each multiple-choice question, or none.</summary>
+	static void Battle(GameObject row, bool answer)
+	{
 		UIButton.current = row.transform.FindChild("_btnLeft").GetComponent<UIButton>();
 		UIGateSelectController.instance.OnSelectGate();
 		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.Battle) && UIBattleController.instance != null && UIBattleController.instance.visible), GameRun.Tail());
-		Assert.Equal(coin - 100, Character.ins.coin);
 		UIBattleController ui = UIBattleController.instance;
 		Cells(ui, typeof(UIExpeditionBattleController), "_myGrid", 9);
 		Cells(ui, typeof(UIBattleController), "_opponentGrid", 9);
 		Cells(ui.questionPlay, typeof(Expedition.Battle.QuestionPlay), "_optionGrid", 4);
-		// The player taps the right option of each multiple-choice question.
 		Assert.True(GameRun.Until(() =>
 		{
-			if (ui.QAStart && ui.questionPlay.status1P.status == 0)
+			if (answer && ui.QAStart && ui.questionPlay.status1P.status == 0)
 				foreach (UIButton option in ui.questionPlay.GetComponentsInChildren<UIButton>())
 					if (option.GetComponentInChildren<UILabel>().text == GamePlay.QuestionSys.instance.GetAns())
 					{
@@ -96,12 +87,39 @@ public class SchoolBattleTests
 					}
 			return UIBattleInfoController.instance != null && UIBattleInfoController.instance.visible;
 		}, 20000), GameRun.Tail());
-		// The player won: the win is recorded, its school points given.
-		Assert.Equal(1, GameRun.server.api.accounts[Character.ins.uid].stageWin);
-		Assert.Equal(10, Character.ins.schoolScore);
+	}
 
+	static GameObject GateRow()
+	{
+		UIModeController.instance.OpenTween();
+		Press("btnModeA", UIModeController.instance.OnBtnClick);
+		Assert.True(UIGateSelectController.instance.visible);
+		GameObject row = new GameObject("row");
+		row.transform.SetParent(UIGateSelectController.instance.transform.FindChild("_dataGrid"));
+		row.AddComponent<ModeASlot>();
+		UIGateSelectController.instance.UpdateUI();
+		Assert.Equal("1", row.name);
+		return row;
+	}
+
+	[Fact]
+	public void LostChallengePaysToProtectTheStoneAtStake()
+	{
+		ToMenu();
+		GameRun.server.api.accounts[Character.ins.uid].items[100001] = 1;
+		GameRun.server.api.accounts[Character.ins.uid].gold += 5;
+		Character.GiveItem(100001, 1);
+		Character.GiveItem(200002, 5);
+		Battle(GateRow(), false);
+		Assert.Equal(100001, Character.ins.loseStone);
+		Assert.Equal(0, GameRun.server.api.accounts[Character.ins.uid].stageWin);
+
+		uint gold = Character.ins.gold;
+		Press("btnProtect", UIBattleInfoController.instance.OnBtnClick);
+		Assert.True(GameRun.Until(() => Character.ins.gold == gold - 5), GameRun.Tail());
 		Press("btnOK", UIBattleInfoController.instance.OnBtnClick);
-		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.Main) && UIManager.instance.isReady && UIGateSelectController.instance.visible), GameRun.Tail());
+		Assert.True(Character.CheckDelItem(100001, 1));
+		Assert.Equal(1, GameRun.server.api.accounts[Character.ins.uid].items[100001]);
 	}
 
 	[Fact]
@@ -146,11 +164,23 @@ public class SchoolBattleTests
 	public void FriendBattleHostCountsFreeBattlesThenPaysPerRow()
 	{
 		ToMenu();
-		// The room manager the Main scene should hold; the player hosts a room on the relay.
-		new GameObject("RoomManager").AddComponent<PhotonView>().gameObject.AddComponent<RoomManager>();
-		RoomManager.instance.Connect();
+		// The player hosts a room on the relay.
+		try
+		{
+			HostAndStartTwice();
+		}
+		finally
+		{
+			PhotonNetwork.Disconnect();
+			Engine.Frame();
+		}
+	}
+
+	static void HostAndStartTwice()
+	{
+		UIGameRoomController.instance.OpenTween(true);
 		Assert.True(GameRun.Until(() => PhotonNetwork.connectedAndReady), GameRun.Tail());
-		RoomManager.instance.CreateRoom("room-" + Character.ins.uid, "{}");
+		UIGameRoomController.instance.OnSelectGate(1);
 		Assert.True(GameRun.Until(() => PhotonNetwork.isMasterClient), GameRun.Tail());
 		RoomManager.instance.roomPlayer = new RoomPlayer { gateID = 1, charID = 1 };
 
@@ -159,6 +189,7 @@ public class SchoolBattleTests
 		ServerAccount account = GameRun.server.api.accounts[Character.ins.uid];
 		account.friendBattle = Character.ins.friendBattleCount = free - 1;
 		uint gold = Character.ins.gold;
+		int entered = GameRun.Requests("enterStage");
 
 		UIGameRoomController.instance.OnBtnStartClick();
 		Assert.Equal(free, Character.ins.friendBattleCount);
@@ -171,7 +202,7 @@ public class SchoolBattleTests
 		Assert.Equal(gold - (uint)price, Character.ins.gold);
 
 		// The server, told by the owner, counts and charges the same.
-		Assert.True(GameRun.Until(() => GameRun.Requests("enterStage") == 2), GameRun.Tail());
+		Assert.True(GameRun.Until(() => GameRun.Requests("enterStage") == entered + 2), GameRun.Tail());
 		Assert.Equal(free + 1, account.friendBattle);
 		Assert.Equal((long)Character.ins.gold, account.gold);
 	}

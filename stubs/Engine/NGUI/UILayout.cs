@@ -5,9 +5,9 @@ using UnityEngine;
 public class UIGrid : UIWidgetContainer
 {
 	public bool repositionNow = false;
-	public bool hideInactive = false;
+	public bool hideInactive = true;
 
-	/// <summary>The children in transform order; only the active ones when hideInactive.</summary>
+	/// <summary>The children in transform order; only the active ones when hideInactive (a prefab may clear it).</summary>
 	public List<Transform> GetChildList()
 	{
 		if (hideInactive)

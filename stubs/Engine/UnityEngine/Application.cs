@@ -144,17 +144,35 @@ namespace UnityEngine
 			return Load(path, typeof(T)) as T;
 		}
 
-		/// <summary>Nothing ships under Resources: each path gives one blank placeholder of the asked kind.</summary>
+		/// <summary>
+		/// The text assets the project ships are data/Resources/&lt;path&gt;.json, found above the program's
+		/// folder; any other path gives one blank placeholder of the asked kind.
+		/// </summary>
 		public static Object Load(string path, System.Type type)
 		{
 			string key = type.FullName + ":" + path;
 			Object o;
 			if (!loaded.TryGetValue(key, out o) || o == null)
 			{
-				o = Prefabs.Asset(type, Path.GetFileNameWithoutExtension(path));
+				string file = Shipped(path + ".json");
+				o = file != null && type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(Path.GetFileName(path), File.ReadAllBytes(file))
+					: Prefabs.Asset(type, Path.GetFileNameWithoutExtension(path));
 				loaded[key] = o;
 			}
 			return o;
+		}
+
+		static string Shipped(string file)
+		{
+			for (DirectoryInfo d = new DirectoryInfo(System.AppContext.BaseDirectory); d != null; d = d.Parent)
+			{
+				if (File.Exists(Path.Combine(d.FullName, "Game.sln")))
+				{
+					string path = Path.Combine(d.FullName, "data", "Resources", file);
+					return File.Exists(path) ? path : null;
+				}
+			}
+			return null;
 		}
 
 		public static AsyncOperation UnloadUnusedAssets()

@@ -40,7 +40,7 @@ namespace UnityEngine
 
 		public static void LogException(Exception exception)
 		{
-			string where = exception.StackTrace == null ? "" : " at " + exception.StackTrace.Trim().Replace("at ", ""); //TMPDBG
+			string where = exception.StackTrace == null ? "" : " at " + exception.StackTrace.Trim().Split('\n')[0].Trim().Replace("at ", "");
 			Write("Error: " + exception.GetType().Name + ": " + exception.Message + where);
 		}
 
