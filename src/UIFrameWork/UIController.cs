@@ -22,6 +22,7 @@ namespace UIFrameWork {
 			_closing = false;
 			NGUITools.SetActiveSelf(gameObject, true);
 			_visible = true;
+			Debug.Log("Open " + name);
 		}
 
 		public virtual void Close() {
