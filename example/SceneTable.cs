@@ -57,7 +57,7 @@ public static class SceneTable
 		Engine.RegisterScene((int)Scenes.Battle, "Battle", () =>
 		{
 			Loader(Scenes.Battle);
-			Root("UIRoot", typeof(UIRoot), typeof(UICamera));
+			Root("UIRoot", typeof(UIRoot), typeof(UICamera), typeof(Animation));
 			UIScreens(Enum_UI.UIBattle, Enum_UI.UIBattleInfo, Enum_UI.UIDialog, Enum_UI.UINpcLevelUp, Enum_UI.UISpriteTitleDialog);
 			Root("GameMain_Battle", typeof(GameMain_Battle));
 		});

@@ -13,13 +13,13 @@ using Xunit;
 
 public class ExpeditionTests
 {
-	static void Press(string name, Action handler)
+	internal static void Press(string name, Action handler)
 	{
 		UIButton.current = new GameObject(name).AddComponent<UIButton>();
 		handler();
 	}
 
-	static FieldInfo Field(object o, string field)
+	internal static FieldInfo Field(object o, string field)
 	{
 		return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
 	}
@@ -29,15 +29,15 @@ public class ExpeditionTests
 		return GameRun.server.api.accounts[Character.ins.uid];
 	}
 
-	static void Wait(Func<bool> cond)
+	internal static void Wait(Func<bool> cond)
 	{
 		Assert.True(GameRun.Until(cond), GameRun.Tail());
 	}
 
-	static UIExpeditionController Exp { get { return UIExpeditionController.instance; } }
+	internal static UIExpeditionController Exp { get { return UIExpeditionController.instance; } }
 
 	// A guest who has done the tutorials starts again, then opens the expedition.
-	static void ToExpedition(Action<ServerAccount> state = null)
+	internal static void ToExpedition(Action<ServerAccount> state = null)
 	{
 		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		for (int run = 0; run < 2; run++)
@@ -68,7 +68,7 @@ public class ExpeditionTests
 		}
 	}
 
-	static void PlayEnd(string name)
+	internal static void PlayEnd(string name)
 	{
 		UIPlayAnimation.current = new GameObject(name).AddComponent<UIPlayAnimation>();
 		Exp.OnPlayEnd();
@@ -76,7 +76,7 @@ public class ExpeditionTests
 	}
 
 	// A stage slot in the stage list's grid, as the list prefab holds.
-	static StageSlot AddStageSlot()
+	internal static StageSlot AddStageSlot()
 	{
 		GameObject go = new GameObject("slot");
 		go.transform.parent = Exp.stage.transform.FindChild("_dataGrid");
@@ -92,7 +92,7 @@ public class ExpeditionTests
 	}
 
 	// Team stages cost what the running activity does not make free.
-	static void PayIfAsked()
+	internal static void PayIfAsked()
 	{
 		if (UIPayItemDialogController.instance.visible) OK(UIPayItemDialogController.instance);
 	}
@@ -167,42 +167,7 @@ public class ExpeditionTests
 		Assert.Equal(0, Account().personalTreasure);
 	}
 
-	// A second player outside the game process, speaking the room relay's line protocol.
-	sealed class RawPlayer : IDisposable
-	{
-		readonly TcpClient tcp = new TcpClient("127.0.0.1", int.Parse(Environment.GetEnvironmentVariable("PHOTON_RELAY").Split(':')[1])) { ReceiveTimeout = 5000 };
-		readonly StreamReader reader;
-		readonly StreamWriter writer;
-
-		public RawPlayer()
-		{
-			reader = new StreamReader(tcp.GetStream());
-			writer = new StreamWriter(tcp.GetStream()) { AutoFlush = true };
-			Send("{'op':'hello','name':'B','version':'5.1'}");
-			Read("welcome");
-		}
-
-		// JSON written with ' for ", and the player's FBID property as "me".
-		public void Send(string json) { writer.Write(json.Replace("$me", "{'[\\'i\\',0]':['s','fbB']}").Replace('\'', '"') + "\n"); }
-
-		public JsonObject Read(string op)
-		{
-			for (JsonObject m; ; )
-				if ((string)(m = JsonNode.Parse(reader.ReadLine()).AsObject())["op"] == op) return m;
-		}
-
-		// Hosts a team room with the lobby properties a game's CreateRoom gives it.
-		public void Create(string room, string fbID, int stage, bool isPublic)
-		{
-			Send(string.Format("{{'op':'create','room':'{0}','max':3,'visible':true,'open':true,'name':'B','me':$me,'lobby':['[\\'s\\',\\'fbID\\']','[\\'s\\',\\'stage\\']','[\\'s\\',\\'public\\']','[\\'s\\',\\'type\\']'],"
-				+ "'props':{{'[\\'s\\',\\'fbID\\']':['s','{1}'],'[\\'s\\',\\'stage\\']':['i',{2}],'[\\'s\\',\\'public\\']':['b',{3}],'[\\'s\\',\\'type\\']':['s','teamRoom']}}}}", room, fbID, stage, isPublic ? "true" : "false"));
-			Read("joined");
-		}
-
-		public void Dispose() { tcp.Dispose(); }
-	}
-
-	static void SignInFacebook()
+	internal static void SignInFacebook()
 	{
 		Environment.SetEnvironmentVariable("FB_USER_ID", "fbA" + Guid.NewGuid().ToString("N").Substring(0, 6));
 		FB.Login();
@@ -231,7 +196,7 @@ public class ExpeditionTests
 		room.nowPos = 1;
 		Press("2", room.OnSelectNpc);
 
-		using (RawPlayer b = new RawPlayer())
+		using (RelayClient b = new RelayClient())
 		{
 			int actor = 0;
 			Action join = () =>
@@ -275,7 +240,7 @@ public class ExpeditionTests
 		ToExpedition();
 		SignInFacebook();
 		GameMain_Main.instance.ParseInstall();
-		using (RawPlayer b = new RawPlayer())
+		using (RelayClient b = new RelayClient())
 		{
 			b.Create("R1", "fbB", 20001, true);
 			Parse.ParsePush push = new Parse.ParsePush();
@@ -299,7 +264,7 @@ public class ExpeditionTests
 	{
 		ToExpedition();
 		SignInFacebook();
-		RawPlayer[] hosts = { new RawPlayer(), new RawPlayer(), new RawPlayer() };
+		RelayClient[] hosts = { new RelayClient(), new RelayClient(), new RelayClient() };
 		try
 		{
 			hosts[0].Create("RB", "fbB", 20001, true);
@@ -323,7 +288,7 @@ public class ExpeditionTests
 		}
 		finally
 		{
-			foreach (RawPlayer h in hosts) h.Dispose();
+			foreach (RelayClient h in hosts) h.Dispose();
 		}
 	}
 
