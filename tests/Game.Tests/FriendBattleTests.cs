@@ -8,19 +8,6 @@ using Xunit;
 
 public class FriendBattleTests
 {
-	// Blank cells in a screen's grid, as its prefab holds them.
-	static void Cells(Component owner, System.Type type, string field, int count)
-	{
-		UIGrid grid = (UIGrid)type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
-		grid.hideInactive = false;
-		for (int i = 0; i < count; i++)
-		{
-			GameObject cell = NGUITools.AddChild(grid.gameObject, Resources.Load<GameObject>("cell"));
-			cell.name = i.ToString();
-			NGUITools.AddChild(cell, Resources.Load<GameObject>("bg"));
-		}
-	}
-
 	[Fact]
 	public void FriendBattleHostedForTwoPlayersRunsInLockStepToTheResults()
 	{
@@ -91,9 +78,9 @@ public class FriendBattleTests
 				Assert.True(until(() => GameRun.InScene(Scenes.Battle) && UIBattleController.instance != null && UIBattleController.instance.visible && UIBattleController.instance.questionPlay != null, 4000), GameRun.Tail());
 				Assert.Equal(entered + 1, GameRun.Requests("enterStage"));
 				UIBattleController ui = UIBattleController.instance;
-				Cells(ui, typeof(UIExpeditionBattleController), "_myGrid", 9);
-				Cells(ui, typeof(UIBattleController), "_opponentGrid", 9);
-				Cells(ui.questionPlay, typeof(Expedition.Battle.QuestionPlay), "_optionGrid", 4);
+				SchoolBattleTests.Cells(ui, typeof(UIExpeditionBattleController), "_myGrid", 9);
+				SchoolBattleTests.Cells(ui, typeof(UIBattleController), "_opponentGrid", 9);
+				SchoolBattleTests.Cells(ui.questionPlay, typeof(Expedition.Battle.QuestionPlay), "_optionGrid", 4);
 				Assert.True(until(() => UIBattleInfoController.instance != null && UIBattleInfoController.instance.visible, 20000), GameRun.Tail());
 
 				// The host missed every question and the friend answered each right: the friend's side won.

@@ -14,7 +14,7 @@ public class SchoolBattleTests
 	}
 
 	// Blank cells in a screen's grid, as its prefab holds them.
-	static void Cells(Component owner, System.Type type, string field, int count)
+	internal static void Cells(Component owner, System.Type type, string field, int count)
 	{
 		UIGrid grid = (UIGrid)type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
 		grid.hideInactive = false;
