@@ -133,6 +133,46 @@ public class ExpeditionTests
 	}
 
 	[Fact]
+	public void PersonalRoomTakesOnlyOwnCompanionsNotInTheTeamAndSendsShortStaminaToTheShop()
+	{
+		ToExpedition(a => a.roles[2] = new ServerAccount.Role { roleId = 2 });
+		StageSlot stageSlot = AddStageSlot();
+		TeamPlay.Room room = Exp.GetComponentInChildren<TeamPlay.Room>(true);
+		NpcSelect select = Exp.GetComponentInChildren<NpcSelect>(true);
+		PersonalSlot[] places = new PersonalSlot[3];
+		for (int i = 0; i < 6; i++)
+		{
+			GameObject cell = new GameObject(i.ToString());
+			cell.transform.parent = ((UIGrid)Field(select, "_dataGrid").GetValue(select)).transform;
+			cell.AddComponent<UIButton>();
+			cell.AddComponent<NpcSelectSlot>();
+			if (i >= 3) continue;
+			GameObject place = new GameObject(i.ToString());
+			place.transform.parent = ((UIGrid)Field(room, "_personalGrid").GetValue(room)).transform;
+			places[i] = place.AddComponent<PersonalSlot>();
+		}
+		PlayEnd("btnSelf");
+		stageSlot.OnBtnClick(stageSlot.gameObject);
+		Wait(() => room.gameObject.activeSelf);
+		GameObject add = ((UIButton)Field(places[1], "_btnAdd").GetValue(places[1])).gameObject;
+		UIEventListener.Get(add).onClick(add);
+		Wait(() => select.gameObject.activeSelf);
+		Func<int, bool> choosable = id => select.transform.FindChild("_dataGrid/" + id).GetComponent<UIButton>().isEnabled;
+		Assert.True(choosable(2));
+		Assert.False(choosable(Character.ins.charID) || choosable(3));
+
+		Press("2", room.OnSelectNpc);
+		Wait(() => room.gameObject.activeSelf);
+		Assert.Equal(2, Character.ins.expeditionInfo.teamList[1].charID);
+		Character.DelStamina(2, Character.GetNpc(2).stamina);
+		room.nowPos = 2;
+		Press("2", room.OnSelectNpc);
+		Assert.Null(Character.ins.expeditionInfo.teamList[2]);
+		OK();
+		Wait(() => UIShopController.instance.visible);
+	}
+
+	[Fact]
 	public void ShopBuysCoinWithExpeditionPoints()
 	{
 		ToExpedition(a => a.point = 60);
@@ -175,11 +215,9 @@ public class ExpeditionTests
 		Wait(() => FB.IsLoggedIn);
 	}
 
-	[Fact]
-	public void TeamRoomFillsGetsReadyAndStartsTogether()
+	// The host creates a room on the first team stage; the room screen's grid holds three team places.
+	internal static TeamPlay.Room CreateTeamRoom()
 	{
-		ToExpedition(a => a.roles[2] = new ServerAccount.Role { roleId = 2 });
-		SignInFacebook();
 		StageSlot slot = AddStageSlot();
 		TeamPlay.Room room = Exp.GetComponentInChildren<TeamPlay.Room>(true);
 		for (int i = 0; i < 3; i++)
@@ -193,6 +231,15 @@ public class ExpeditionTests
 		slot.OnBtnClick(slot.gameObject);
 		PayIfAsked();
 		Wait(() => PhotonNetwork.inRoom && room.gameObject.activeInHierarchy);
+		return room;
+	}
+
+	[Fact]
+	public void TeamRoomFillsGetsReadyAndStartsTogether()
+	{
+		ToExpedition(a => a.roles[2] = new ServerAccount.Role { roleId = 2 });
+		SignInFacebook();
+		TeamPlay.Room room = CreateTeamRoom();
 		room.nowPos = 1;
 		Press("2", room.OnSelectNpc);
 
@@ -231,6 +278,47 @@ public class ExpeditionTests
 			Press("btnStartGame", room.OnBtnClick);
 			Wait(() => GameRun.InScene(Scenes.ExpeditionBattle));
 			Assert.Equal("RpcPrepareToStart", (string)b.Read("rpc")["method"]);
+		}
+	}
+
+	[Fact]
+	public void RoomHostInvitesAFacebookFriendByPush()
+	{
+		ToExpedition();
+		SignInFacebook();
+		GameRun.server.api.accounts["uidB"] = new ServerAccount { uid = "uidB", connectId = "fbB", name = "B", lv = 5, nowRole = 2 };
+		System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
+		http.PostAsync(GameRun.server.baseUrl + "/parse/installation", new System.Net.Http.StringContent("{\"installationId\":\"devB\",\"fbid\":\"fbB\"}")).Wait();
+		Environment.SetEnvironmentVariable("FB_FRIENDS", "fbB:B");
+		try
+		{
+			FBManager.instance.picDic["fbB"] = null;
+			TeamPlay.Room room = CreateTeamRoom();
+			FriendSelect select = Exp.GetComponentInChildren<FriendSelect>(true);
+			GameObject row = new GameObject("0");
+			row.transform.parent = ((UIGrid)Field(select, "_dataGridFriend").GetValue(select)).transform;
+			row.AddComponent<UIButton>();
+			GameObject picture = new GameObject("t", typeof(UITexture), typeof(UIPlayTween));
+			picture.transform.parent = new GameObject("lbName", typeof(UILabel)).transform;
+			picture.transform.parent.parent = row.transform;
+			Field(row.AddComponent<FriendSelectSlot>(), "_room").SetValue(row.GetComponent<FriendSelectSlot>(), room);
+			GameObject add = ((UIButton)Field(room.GetComponentsInChildren<TeamSlot>()[1], "_btnAddFriend").GetValue(room.GetComponentsInChildren<TeamSlot>()[1])).gameObject;
+			UIEventListener.Get(add).onClick(add);
+			Wait(() => select.gameObject.activeSelf);
+			select.OnOpenTweenEnd();
+			Wait(() => row.name == "fbB");
+			Assert.True(Engine.Click("fbB"));
+			Wait(() => room.gameObject.activeSelf);
+
+			string pushes = string.Empty;
+			Wait(() => (pushes = http.GetStringAsync(GameRun.server.baseUrl + "/parse/poll?installationId=devB").Result).Contains("roomName"));
+			JsonNode param = JsonNode.Parse((string)JsonNode.Parse(pushes)["pushes"][0]["param"]);
+			Assert.Equal(PhotonNetwork.room.name, (string)param["roomName"]);
+			Assert.Equal(20001, (int)param["stageId"]);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("FB_FRIENDS", null);
 		}
 	}
 
@@ -292,6 +380,49 @@ public class ExpeditionTests
 		}
 	}
 
+
+	[Fact]
+	public void TeamJoinRetriesTheConnectionJoinsAtRandomAndCoolsDownTheRefresh()
+	{
+		ToExpedition();
+		SignInFacebook();
+		RelayClient[] hosts = { new RelayClient(), new RelayClient(), new RelayClient() };
+		string relay = Environment.GetEnvironmentVariable("PHOTON_RELAY");
+		try
+		{
+			hosts[0].Create("RB", "fbB", 20001, true);
+			hosts[1].Create("RC", "fbC", 20001, false);
+			hosts[2].Create("RD", "fbD", 20002, true);
+			Connecting connecting = Exp.GetComponentInChildren<Connecting>(true);
+			GameObject retry = ((UIButton)Field(connecting, "_btnRetry").GetValue(connecting)).gameObject;
+			TcpListener closed = new TcpListener(System.Net.IPAddress.Loopback, 0);
+			closed.Start();
+			Environment.SetEnvironmentVariable("PHOTON_RELAY", "127.0.0.1:" + ((System.Net.IPEndPoint)closed.LocalEndpoint).Port);
+			closed.Stop();
+			PlayEnd("btnJoin");
+			Wait(() => retry.activeSelf);
+			Environment.SetEnvironmentVariable("PHOTON_RELAY", relay);
+			UIEventListener.Get(retry).onClick(retry);
+			RoomList list = Exp.GetComponentInChildren<RoomList>(true);
+			Wait(() => list.gameObject.activeInHierarchy && TRM.instance.roomList.Count == 3);
+
+			UIButton reset = UIButton.current = (UIButton)Field(list, "_btnReset").GetValue(list);
+			reset.name = "btnReset";
+			list.OnBtnClick();
+			Wait(() => !reset.isEnabled);
+			Assert.False(GameRun.Until(() => reset.isEnabled, 80));
+			Wait(() => reset.isEnabled);
+
+			Press("btnRandNowJoinRoom", list.OnBtnClick);
+			Wait(() => PhotonNetwork.inRoom && Exp.GetComponentInChildren<TeamPlay.Room>() != null);
+			Assert.Equal("RB", PhotonNetwork.room.name);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("PHOTON_RELAY", relay);
+			foreach (RelayClient h in hosts) h.Dispose();
+		}
+	}
 
 	[Fact]
 	public void StageEntryChecksLevelProgressCoinAndStamina()
