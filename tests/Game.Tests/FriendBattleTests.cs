@@ -102,4 +102,163 @@ public class FriendBattleTests
 			Engine.Frame();
 		}
 	}
+
+
+	static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o); }
+
+	static void SignIn(string button)
+	{
+		GameRun.Boot();
+		GameRun.StartToMain();
+		Assert.True(GameRun.Until(() => UIFBConnectController.instance.visible), GameRun.Tail());
+		UIButton.current = new GameObject(button).AddComponent<UIButton>();
+		UIFBConnectController.instance.OnBtnClick();
+		Assert.True(GameRun.Until(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible), GameRun.Tail());
+	}
+
+	// A relay client's profile for the game, as SyncPlayerDataToOthers sends it (gate 1).
+	static string Profile(string name) { return "{'op':'rpc','view':2,'method':'SyncPlayerData','to':'others','args':[['s','{\\'playerName\\':\\'" + name + "\\',\\'charID\\':2}'],['i',1]]}"; }
+
+	// Relay client c hosts room `name` on gate 1 as RoomServer.Init does: the "json" comment and type "room" for the lobby.
+	static void Host(RelayClient c, string name, string fbID)
+	{
+		string json = "{'stage':'1','fbID':'" + fbID + "','name':'" + name + "','lv':'3','schoolLv':'2','schoolName':'S','schoolScore':'0','winRound':'1','totalRound':'2','winRate':'0.5','npcID':'2'}";
+		c.Send("{'op':'create','room':'" + name + "','max':2,'visible':true,'open':true,'name':'" + name + "','lobby':['[\\'s\\',\\'json\\']','[\\'s\\',\\'type\\']'],"
+			+ "'props':{'[\\'s\\',\\'json\\']':['s','" + json.Replace("'", "\\'") + "'],'[\\'s\\',\\'type\\']':['s','room']}}");
+		c.Read("joined");
+	}
+
+	[Fact]
+	public void JoinerSeesOnlyFriendsRoomsRefreshesWithCoolDownAndJoins()
+	{
+		try
+		{
+			System.Environment.SetEnvironmentVariable("FB_USER_ID", "fbJ" + System.Guid.NewGuid().ToString("N").Substring(0, 6));
+			System.Environment.SetEnvironmentVariable("FB_FRIENDS", "fbF:Fay,fbG:Gus");
+			SignIn("btnFB");
+			using (RelayClient fay = new RelayClient(), sam = new RelayClient(), gus = new RelayClient())
+			{
+				Host(fay, "Fay", "fbF");
+				Host(sam, "Sam", "fbS");
+				// The rows the list prefab holds; its grid keeps hidden rows, which SetRoom shows again.
+				UIGameRoomController room = UIGameRoomController.instance;
+				UIGrid grid = Field<UIGrid>(room, "_dataGrid");
+				grid.hideInactive = false;
+				GameObject[] rows = new GameObject[3];
+				for (int i = 0; i < 3; i++)
+				{
+					(rows[i] = new GameObject()).transform.parent = grid.transform;
+					rows[i].AddComponent<RoomSlot>().gameObject.AddComponent<UIButton>();
+				}
+				UIButton.current = new GameObject("btnJoinRoom").AddComponent<UIButton>();
+				UIModeController.instance.OnBtnClick();
+				Assert.True(GameRun.Until(() => room._lastMode == UIGameRoomController.Mode.Room && RoomManager.instance.roomList.Count > 0), GameRun.Tail());
+				Assert.Equal(new[] { "Fay" }, RoomManager.instance.roomList.ConvertAll(r => r.name));
+
+				// A friend's room hosted later shows on refresh; the button then waits 5 seconds.
+				Host(gus, "Gus", "fbG");
+				Assert.True(GameRun.Until(() => PhotonNetwork.GetRoomList().Length > 0 && PhotonNetwork.GetRoomList()[^1].name == "Gus"), GameRun.Tail());
+				UIButton reset = UIButton.current = Field<UIButton>(room, "_btnReset");
+				room.OnClickResetRoom();
+				Assert.True(GameRun.Until(() => !reset.isEnabled && rows[1].activeSelf, 40), GameRun.Tail());
+				Assert.Equal(new[] { "Fay", "Gus" }, RoomManager.instance.roomList.ConvertAll(r => r.name));
+				Assert.False(GameRun.Until(() => reset.isEnabled, 90));
+				Assert.True(GameRun.Until(() => reset.isEnabled, 20));
+
+				// Refused below the room's gate; at school level 1 the join is confirmed and the profiles are exchanged.
+				string got = null;
+				fay.Listen(m =>
+				{
+					if ((string)m["op"] == "enter") fay.Send(Profile("Fay"));
+					if ((string)m["method"] == "SyncPlayerData") got = m["args"].ToJsonString();
+				});
+				UIButton.current = rows[0].GetComponent<UIButton>();
+				room.OnClickJoinRoom();
+				Assert.Contains("UIDialog: 學力不足", GameRun.log);
+				Character.ins.schoolLv = 1;
+				room.OnClickJoinRoom();
+				UIDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+				Assert.True(GameRun.Until(() => room._lastMode == UIGameRoomController.Mode.Player && RoomManager.instance.roomPlayer?.playerName == "Fay"), GameRun.Tail());
+				Assert.True(GameRun.Until(() => got != null && got.Contains(Character.ins.shortPlayName)), GameRun.Tail());
+			}
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("FB_USER_ID", null);
+			System.Environment.SetEnvironmentVariable("FB_FRIENDS", null);
+			PhotonNetwork.Disconnect();
+			Engine.Frame();
+		}
+	}
+
+	// A guest who played `used` friend battles today (the gate list shows the free ones left) hosts gate 1; B joins; body runs.
+	static void HostJoinedByB(int used, System.Action<UIGameRoomController, List<string>> body)
+	{
+		List<string> got = new List<string>();
+		SignIn("btnGuest");
+		GameRun.server.api.accounts[Character.ins.uid].friendBattle = Character.ins.friendBattleCount = used;
+		UIGameRoomController room = UIGameRoomController.instance;
+		room.OpenTween(true);
+		Assert.True(GameRun.Until(() => UIFriendGateSelectController.instance.visible), GameRun.Tail());
+		Assert.Equal(System.Math.Max(3 - used, 0).ToString(), Field<UILabel>(UIFriendGateSelectController.instance, "_lbfriendBattleCount").text);
+		UIButton.current = new GameObject("1").AddComponent<UIButton>();
+		UIFriendGateSelectController.instance.OnSelectGate();
+		try
+		{
+			Assert.True(GameRun.Until(() => PhotonNetwork.isMasterClient), GameRun.Tail());
+			using (RelayClient b = new RelayClient())
+			{
+				b.Listen(m =>
+				{
+					string method = (string)m["op"] == "rpc" ? (string)m["method"] : (string)m["op"] + m["kicked"];
+					lock (got) got.Add(method);
+					if (method == "SyncPlayerData") b.Send(Profile("B"));
+				});
+				b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
+				Assert.True(GameRun.Until(() => RoomManager.instance.roomPlayer?.playerName == "B" && room.btnStart.isEnabled), GameRun.Tail());
+				body(room, got);
+			}
+		}
+		finally
+		{
+			PhotonNetwork.Disconnect();
+			Engine.Frame();
+		}
+	}
+
+	[Fact]
+	public void HostKicksTheJoinedPlayerAndWaitsForAnother()
+	{
+		HostJoinedByB(0, (room, got) =>
+		{
+			Assert.True(GameRun.Until(() => room.btnKick.gameObject.activeSelf), GameRun.Tail());
+			room.OnClickKickBtn();
+			Assert.True(GameRun.Until(() => { lock (got) return got.Contains("lefttrue") && !room.btnKick.gameObject.activeSelf && Field<GameObject>(room, "_goWait").activeSelf; }), GameRun.Tail());
+			Assert.True(PhotonNetwork.isMasterClient && PhotonNetwork.room.playerCount == 1 && RoomManager.instance.roomPlayer == null && !room.btnStart.isEnabled);
+		});
+	}
+
+	[Fact]
+	public void BattleBeyondTheFreeCountIsPaidBeforeItStarts()
+	{
+		HostJoinedByB(3, (room, got) =>
+		{
+			ServerAccount account = GameRun.server.api.accounts[Character.ins.uid];
+			DialogRoot pay = UIPayItemDialogController.instance.GetComponent<DialogRoot>();
+			account.gold = Character.ins.gold = 4;
+			int entered = GameRun.Requests("enterStage");
+			room.OnBtnStartClick();
+			pay.OnChooseOption(DialogOption.OptionType.OK);
+			Assert.True(UICashFlowDialogController.instance.visible, GameRun.Tail());
+			Assert.True(Character.ins.friendBattleCount == 3 && GameRun.Requests("enterStage") == entered);
+
+			// With the 5 gold of BuyBattleCountLib's fourth row, the battle is counted, paid on both sides and started.
+			account.gold = Character.ins.gold = 12;
+			GameRun.Until(() => !UIPayItemDialogController.instance.visible);
+			room.OnBtnStartClick();
+			pay.OnChooseOption(DialogOption.OptionType.OK);
+			Assert.True(GameRun.Until(() => { lock (got) return got.Contains("GameStart") && account.friendBattle == 4; }), GameRun.Tail());
+			Assert.True(Character.ins.friendBattleCount == 4 && Character.ins.gold == 7 && account.gold == 7);
+		});
+	}
 }
