@@ -11,12 +11,7 @@ public class FriendBattleTests
 	[Fact]
 	public void FriendBattleHostedForTwoPlayersRunsInLockStepToTheResults()
 	{
-		GameRun.Boot();
-		GameRun.StartToMain();
-		Assert.True(GameRun.Until(() => UIFBConnectController.instance.visible), GameRun.Tail());
-		UIButton.current = new GameObject("btnGuest").AddComponent<UIButton>();
-		UIFBConnectController.instance.OnBtnClick();
-		Assert.True(GameRun.Until(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible), GameRun.Tail());
+		SignIn("btnGuest");
 		try
 		{
 			UIGameRoomController.instance.OpenTween(true);
@@ -102,7 +97,6 @@ public class FriendBattleTests
 			Engine.Frame();
 		}
 	}
-
 
 	static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o); }
 
