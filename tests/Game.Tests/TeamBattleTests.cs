@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using TeamPlay;
 using TRM = BelsaLix.Socket.Team.TeamRoomManager;
@@ -13,8 +15,16 @@ public class TeamBattleTests
 {
 	static UIExpeditionBattleController Battle { get { return UIExpeditionBattleController.instance; } }
 
-	[Fact]
-	public void TeamBattleLockStepBothPlayersAnswerAndReachTheResults()
+	static RelayClient b;
+	static int actor, questionView, battleView;
+	static ConcurrentQueue<string> seen;
+	static volatile bool asleep; // B's game in the background: it answers nothing
+	static UIGrid options;
+
+	static void Prop(int key, bool on) { b.Send("{'op':'setplayer','actor':" + actor + ",'props':{'[\\'i\\'," + key + "]':['b'," + (on ? "true" : "false") + "]}}"); }
+
+	// The game hosts a team room of stage 20001, B (raw relay client) joins and gets ready, and both enter the battle.
+	static void ToTeamBattle()
 	{
 		ToExpedition(a => a.roles[2] = new ServerAccount.Role { roleId = 2 });
 		SignInFacebook();
@@ -30,50 +40,78 @@ public class TeamBattleTests
 		room.nowPos = 1;
 		Press("2", room.OnSelectNpc);
 
+		b = new RelayClient();
+		b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
+		actor = (int)b.Read("joined")["actor"];
+		b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
+		Wait(() => Character.ins.GetOtherPlayersCount() == 1);
+		Prop(12, true);
+		Wait(TRM.instance.CheckAllReady);
+
+		// B as its game would: waits for the view ids, signals each step, answers the host's checks.
+		seen = new ConcurrentQueue<string>();
+		questionView = battleView = 0;
+		asleep = false;
+		b.Listen(m =>
+		{
+			string op = (string)m["op"];
+			seen.Enqueue(op == "rpc" ? (string)m["method"] + m["args"].ToJsonString() : m.ToJsonString());
+			if (asleep) return;
+			if (op == "rpc")
+			{
+				string method = (string)m["method"];
+				if (method == "RpcPrepareToStart") Prop(14, true);
+				else if (method == "SyncView_StoC") { battleView = (int)m["args"][0][1]; questionView = (int)m["args"][1][1]; Prop(14, false); Prop(13, true); }
+				else if (method == "RPC_AreYouOk") b.Send("{'op':'rpc','view':" + m["view"] + ",'method':'RPC_IamOK','to':'others','args':[]}");
+			}
+			else if (op == "playerprops" && (int)m["actor"] == actor && m["props"].ToJsonString().Contains("[\\u0022i\\u0022,13]\":[\"b\",false]"))
+				Prop(13, true);
+		});
+		Press("btnStartGame", room.OnBtnClick);
+		Wait(() => GameRun.InScene(Scenes.ExpeditionBattle) && UIManager.instance != null && UIManager.instance.isReady && Battle.visible && Battle.mode != null);
+		GameObject blank = Resources.Load<GameObject>("cell");
+		options = Battle.questionPlay.transform.FindChild("_optionGrid").GetComponent<UIGrid>();
+		options.hideInactive = false;
+		for (int i = 0; i < 4; i++)
+			NGUITools.AddChild(options.gameObject, blank).transform.FindChild("bg").parent.name = i.ToString();
+		for (int i = 0; i < 9; i++)
+			NGUITools.AddChild(Battle.transform.FindChild("_myGrid").gameObject, blank);
+	}
+
+	// The next question opened (false once the battle has ended), with its right option as UIButton.current.
+	static bool NextQuestion()
+	{
+		if (!GameRun.Until(() => { System.Threading.Thread.Sleep(1); return Battle._gameEnd || (Battle.QAStart && Battle.questionPlay.status1P.status == 0); }, 3000) || Battle._gameEnd) return false;
+		string ans = GamePlay.QuestionSys.instance.GetAns();
+		foreach (Transform t in options.GetChildList())
+			if (t.GetComponentInChildren<UILabel>().text == ans) UIButton.current = t.GetComponent<UIButton>();
+		return true;
+	}
+
+	// Frames that wait for the relay, not the clock.
+	static void WaitRelay(Func<bool> cond)
+	{
+		Wait(() => { System.Threading.Thread.Sleep(1); return cond(); });
+	}
+
+	static void Leave()
+	{
+		b?.Dispose();
+		b = null;
+		GameRun.server.api.timeShift = TimeSpan.Zero;
+		PhotonNetwork.Disconnect(); // the next test's game connects anew
+		Engine.Frame();
+	}
+
+	[Fact]
+	public void TeamBattleLockStepBothPlayersAnswerAndReachTheResults()
+	{
 		try
 		{
-			using RelayClient b = new RelayClient();
-			b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
-			int actor = (int)b.Read("joined")["actor"];
-			b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
-			Wait(() => Character.ins.GetOtherPlayersCount() == 1);
-			Action<int, bool> prop = (key, on) => b.Send("{'op':'setplayer','actor':" + actor + ",'props':{'[\\'i\\'," + key + "]':['b'," + (on ? "true" : "false") + "]}}");
-			prop(12, true);
-			Wait(TRM.instance.CheckAllReady);
-
-			// B as its game would: waits for the view ids, signals each step, answers the host's checks.
-			ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
-			int questionView = 0, battleView = 0;
-			b.Listen(m =>
-			{
-				string op = (string)m["op"];
-				if (op == "rpc")
-				{
-					string method = (string)m["method"];
-					seen.Enqueue(method + m["args"].ToJsonString());
-					if (method == "RpcPrepareToStart") prop(14, true);
-					else if (method == "SyncView_StoC") { battleView = (int)m["args"][0][1]; questionView = (int)m["args"][1][1]; prop(14, false); prop(13, true); }
-					else if (method == "RPC_AreYouOk") b.Send("{'op':'rpc','view':" + m["view"] + ",'method':'RPC_IamOK','to':'others','args':[]}");
-				}
-				else if (op == "playerprops" && (int)m["actor"] == actor && m["props"].ToJsonString().Contains("[\\u0022i\\u0022,13]\":[\"b\",false]"))
-					prop(13, true);
-			});
-			Press("btnStartGame", room.OnBtnClick);
-			Wait(() => GameRun.InScene(Scenes.ExpeditionBattle) && UIManager.instance != null && UIManager.instance.isReady && Battle.visible && Battle.mode != null);
-			GameObject blank = Resources.Load<GameObject>("cell");
-			UIGrid options = Battle.questionPlay.transform.FindChild("_optionGrid").GetComponent<UIGrid>();
-			options.hideInactive = false;
-			for (int i = 0; i < 4; i++)
-				NGUITools.AddChild(options.gameObject, blank).transform.FindChild("bg").parent.name = i.ToString();
-			for (int i = 0; i < 9; i++)
-				NGUITools.AddChild(Battle.transform.FindChild("_myGrid").gameObject, blank);
-
+			ToTeamBattle();
 			int byB = 0, byA = 0;
-			while (GameRun.Until(() => Battle._gameEnd || (Battle.QAStart && Battle.questionPlay.status1P.status == 0), 3000) && !Battle._gameEnd)
+			while (NextQuestion())
 			{
-				string ans = GamePlay.QuestionSys.instance.GetAns();
-				foreach (Transform t in options.GetChildList())
-					if (t.GetComponentInChildren<UILabel>().text == ans) UIButton.current = t.GetComponent<UIButton>();
 				Battle.questionPlay.OnAnswer(); // on B's turn the host only points
 				if (Battle.player1P.FBID == "fbB")
 				{
@@ -84,7 +122,7 @@ public class TeamBattleTests
 					if (byB++ == 0) // B leaves the game a moment: the host shows it waits for B until B is back
 					{
 						b.Send("{'op':'rpc','view':" + battleView + ",'method':'RpcIdle','to':'others','args':[['i'," + actor + "],['b',false]]}");
-						Wait(() => Battle.waitPlayer.gameObject.activeSelf && Battle.lbWaitPlayer.text.Contains("B"));
+						WaitRelay(() => Battle.waitPlayer.gameObject.activeSelf && Battle.lbWaitPlayer.text.Contains("B"));
 						b.Send("{'op':'rpc','view':" + battleView + ",'method':'RpcIdle','to':'others','args':[['i'," + actor + "],['b',true]]}");
 						Wait(() => !Battle.waitPlayer.gameObject.activeSelf);
 					}
@@ -104,8 +142,81 @@ public class TeamBattleTests
 		}
 		finally
 		{
-			PhotonNetwork.Disconnect(); // the next test's game connects anew
-			Engine.Frame();
+			Leave();
+		}
+	}
+
+	[Fact]
+	public void TeamBattleDropsAnIdleTeammateAfter20sAndGivesUpWhenTheHostIsAwayLonger()
+	{
+		try
+		{
+			ToTeamBattle();
+			Assert.True(NextQuestion());
+			Battle.questionPlay.OnAnswer();
+			Wait(() => !Battle.QAStart && !Battle.waitPlayer.gameObject.activeSelf); // between questions, its wait panel closed
+			// B's game goes to the background and stays away: the host waits for it, then marks it quit.
+			asleep = true;
+			b.Send("{'op':'rpc','view':" + battleView + ",'method':'RpcIdle','to':'others','args':[['i'," + actor + "],['b',false]]}");
+			WaitRelay(() => Battle.waitPlayer.gameObject.activeSelf && Battle.lbWaitPlayer.text.Contains("B"));
+			WaitRelay(() => seen.Any(s => s.Contains("\"actor\":" + actor + ",") && s.Contains("[\\u0022i\\u0022,15]\":[\"b\",true]")));
+			Wait(() => !Battle.waitPlayer.gameObject.activeSelf);
+			Assert.False(Battle._gameEnd, GameRun.Tail());
+
+			// The host's own game leaves: B is told; back after more than 20 s by the server's clock, the host gives up.
+			Engine.ApplicationFocus(false);
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => seen.Contains("RpcIdle[[\"i\"," + PhotonNetwork.player.ID + "],[\"b\",false]]"), 5000));
+			GameRun.server.api.timeShift = TimeSpan.FromTicks(Battle.leaveTimeTick - DateTime.Now.Ticks) + TimeSpan.FromSeconds(30);
+			Engine.ApplicationFocus(true);
+			WaitRelay(() => Battle._gameEnd);
+			Battle.OnTweenEnd();
+			Wait(() => UIExpeditionBattleInfoController.instance.visible);
+			Assert.True(UIExpeditionBattleInfoController.instance.transform.FindChild("_goLose").gameObject.activeSelf);
+		}
+		finally
+		{
+			Leave();
+		}
+	}
+
+	[Fact]
+	public void TeamBattleShowsTheTeammatesFingerGoesOnWithoutItAndIsLostWhenTheHostDisconnects()
+	{
+		try
+		{
+			ToTeamBattle();
+			GameObject[] fingers = (GameObject[])typeof(Expedition.Battle.QuestionPlay).GetField("_fingers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Battle.questionPlay);
+			foreach (GameObject f in fingers)
+				NGUITools.AddChild(f, Resources.Load<GameObject>("cell")); // the hand sprite, as the prefab holds
+			Assert.True(NextQuestion());
+			Assert.NotEqual("fbB", Battle.player1P.FBID);
+			// B, the answering host's teammate, points at an option: the host shows B's hand there.
+			b.Send("{'op':'rpc','view':" + questionView + ",'method':'RPC_Finger','to':'others','args':[['i'," + actor + "],['i'," + UIButton.current.name + "]]}");
+			UISprite hand = fingers[1].transform.GetChild(0).GetComponent<UISprite>();
+			WaitRelay(() => hand.spriteName == string.Format("Hand{0:00}", actor));
+			Assert.Equal(UIButton.current.transform.position.y, fingers[1].transform.position.y);
+			Battle.questionPlay.OnAnswer();
+
+			// B's connection drops: the host is told B left and answers B's turns itself.
+			b.Dispose();
+			WaitRelay(() => GameRun.log.Contains("UIDialog: B" + StrUtil.instance.Get(1959)));
+			while (NextQuestion() && Battle.player1P.FBID != "fbB")
+				Battle.questionPlay.OnAnswer();
+			Assert.False(Battle._gameEnd, GameRun.Tail());
+			Battle.questionPlay.OnAnswer();
+			Assert.NotEqual(0, Battle.questionPlay.status1P.status);
+
+			// The host's own connection drops: it is told the challenge failed, and the battle ends lost.
+			TcpClient tcp = (TcpClient)typeof(ExitGames.Client.Photon.PhotonPeer).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PhotonNetwork.networkingPeer);
+			tcp.Client.Shutdown(SocketShutdown.Both);
+			WaitRelay(() => UIDialogController.instance.visible && GameRun.log.Contains("UIDialog: " + StrUtil.instance.Get(1958)));
+			UIDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+			Wait(() => Battle._gameEnd);
+			Assert.Equal(0, Battle.player1P.nowHP);
+		}
+		finally
+		{
+			Leave();
 		}
 	}
 }
