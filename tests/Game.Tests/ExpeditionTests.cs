@@ -54,7 +54,7 @@ public class ExpeditionTests
 		Wait(() => Exp.visible);
 	}
 
-	// As the prefabs set them: panels hidden, shown and hidden by their animations.
+	// As the prefabs set them: panels hidden, shown and hidden by their animations, the screen told when one has opened.
 	static void Wire()
 	{
 		foreach (MonoBehaviour panel in Exp.GetComponentsInChildren<MonoBehaviour>(true).Where(m => m.GetType().Namespace == "TeamPlay"))
@@ -65,6 +65,7 @@ public class ExpeditionTests
 			open.target = close.target = panel.gameObject.AddComponent<Animation>();
 			open.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
 			close.disableWhenFinished = AnimationOrTween.DisableCondition.DisableAfterForward;
+			open.onFinished.Add(new EventDelegate(Exp, "OpenTweenEnd"));
 		}
 	}
 
@@ -330,10 +331,10 @@ public class ExpeditionTests
 		GameMain_Main.instance.ParseInstall();
 		using (RelayClient b = new RelayClient())
 		{
-			b.Create("R1", "fbB", 20001, true);
+			string name = b.Create("R1", "fbB", 20001, true);
 			Parse.ParsePush push = new Parse.ParsePush();
 			push.Query = Parse.ParseInstallation.Query.WhereEqualTo("fbid", FB.UserId);
-			push.Data = new Dictionary<string, object> { { "alert", "B" }, { "param", "{\"type\":0,\"roomName\":\"R1\",\"playName\":\"B\",\"stageId\":20001}" } };
+			push.Data = new Dictionary<string, object> { { "alert", "B" }, { "param", new JsonObject { ["type"] = 0, ["roomName"] = name, ["playName"] = "B", ["stageId"] = 20001 }.ToJsonString() } };
 			push.SendAsync().Wait();
 
 			Wait(() => UIDialogController.instance.visible);
@@ -364,7 +365,7 @@ public class ExpeditionTests
 			Func<RoomFilterType, string> shown = type =>
 			{
 				manager.filterType = type;
-				return string.Join(",", manager.RetrieveRoomList().Select(r => r.name).OrderBy(n => n));
+				return string.Join(",", manager.RetrieveRoomList().Select(r => (string)JsonNode.Parse(r.name)["roomName"]).OrderBy(n => n));
 			};
 			Assert.Equal("RB,RD", shown(RoomFilterType.All));
 			Assert.Equal("RB", shown(RoomFilterType.CanChallenge));
@@ -382,12 +383,13 @@ public class ExpeditionTests
 
 
 	[Fact]
-	public void TeamJoinRetriesTheConnectionJoinsAtRandomAndCoolsDownTheRefresh()
+	public void TeamJoinRetriesTheConnectionJoinsAChosenOrARandomRoomAndCoolsDownTheRefresh()
 	{
 		ToExpedition();
 		SignInFacebook();
 		RelayClient[] hosts = { new RelayClient(), new RelayClient(), new RelayClient() };
 		string relay = Environment.GetEnvironmentVariable("PHOTON_RELAY");
+		foreach (string fbID in new[] { "fbB", "fbC", "fbD" }) FBManager.instance.picDic[fbID] = null;
 		try
 		{
 			hosts[0].Create("RB", "fbB", 20001, true);
@@ -399,11 +401,17 @@ public class ExpeditionTests
 			closed.Start();
 			Environment.SetEnvironmentVariable("PHOTON_RELAY", "127.0.0.1:" + ((System.Net.IPEndPoint)closed.LocalEndpoint).Port);
 			closed.Stop();
+			RoomList list = Exp.GetComponentInChildren<RoomList>(true);
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject slot = new GameObject("row");
+				slot.transform.parent = ((UIGrid)Field(list, "_dataGrid").GetValue(list)).transform;
+				slot.AddComponent<TeamPlay.RoomSlot>();
+			}
 			PlayEnd("btnJoin");
 			Wait(() => retry.activeSelf);
 			Environment.SetEnvironmentVariable("PHOTON_RELAY", relay);
 			UIEventListener.Get(retry).onClick(retry);
-			RoomList list = Exp.GetComponentInChildren<RoomList>(true);
 			Wait(() => list.gameObject.activeInHierarchy && TRM.instance.roomList.Count == 3);
 
 			UIButton reset = UIButton.current = (UIButton)Field(list, "_btnReset").GetValue(list);
@@ -413,9 +421,23 @@ public class ExpeditionTests
 			Assert.False(GameRun.Until(() => reset.isEnabled, 80));
 			Wait(() => reset.isEnabled);
 
+			// A room of a stage not yet reached is refused; a reachable one is paid for and joined.
+			Func<string, string> row = room => TRM.instance.RetrieveRoomList().FindIndex(r => r.name.Contains(room)).ToString();
+			Assert.True(Engine.Click(row("RD")));
+			Assert.Contains("UIDialog: " + StrUtil.instance.Get(1724), GameRun.log);
+			OK();
+			Assert.True(Engine.Click(row("RB")));
+			PayIfAsked();
+			Wait(() => PhotonNetwork.inRoom && Exp.GetComponentInChildren<TeamPlay.Room>() != null && !Exp.tweening);
+			Assert.Contains("RB", PhotonNetwork.room.name);
+			Press("btnBack", Exp.GetComponentInChildren<TeamPlay.Room>().OnBtnClick);
+			Wait(() => PhotonNetwork.connectionStateDetailed == PeerState.PeerCreated && Exp.GetComponentInChildren<Menu>() != null && !Exp.tweening);
+
+			PlayEnd("btnJoin");
+			Wait(() => list.gameObject.activeInHierarchy && TRM.instance.roomList.Count == 3);
 			Press("btnRandNowJoinRoom", list.OnBtnClick);
 			Wait(() => PhotonNetwork.inRoom && Exp.GetComponentInChildren<TeamPlay.Room>() != null);
-			Assert.Equal("RB", PhotonNetwork.room.name);
+			Assert.Contains("RB", PhotonNetwork.room.name);
 		}
 		finally
 		{

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -44,12 +45,19 @@ sealed class RelayClient : IDisposable
 		}) { IsBackground = true }.Start();
 	}
 
-	// Hosts a team room with the lobby properties a game's CreateRoom gives it.
-	public void Create(string room, string fbID, int stage, bool isPublic)
+	// Hosts a team room as the game's Stage.CreateRoom does: a JSON name and the host's lobby properties. Returns the room's name.
+	public string Create(string label, string fbID, int stage, bool isPublic)
 	{
-		Send(string.Format("{{'op':'create','room':'{0}','max':3,'visible':true,'open':true,'name':'B','me':$me,'lobby':['[\\'s\\',\\'fbID\\']','[\\'s\\',\\'stage\\']','[\\'s\\',\\'public\\']','[\\'s\\',\\'type\\']'],"
-			+ "'props':{{'[\\'s\\',\\'fbID\\']':['s','{1}'],'[\\'s\\',\\'stage\\']':['i',{2}],'[\\'s\\',\\'public\\']':['b',{3}],'[\\'s\\',\\'type\\']':['s','teamRoom']}}}}", room, fbID, stage, isPublic ? "true" : "false"));
+		string name = new JsonObject { ["roomName"] = label, ["fbID"] = fbID, ["time"] = 0 }.ToJsonString();
+		JsonObject props = new JsonObject { ["[\"s\",\"stage\"]"] = new JsonArray("i", stage), ["[\"s\",\"public\"]"] = new JsonArray("b", isPublic) };
+		foreach (string key in new[] { "fbID", "type", "name", "customComment", "lv", "schoolLv", "schoolName", "winRound", "totalRound", "winRate", "npcID" })
+			props["[\"s\",\"" + key + "\"]"] = new JsonArray("s", key == "fbID" ? fbID : key == "type" ? "teamRoom" : key == "name" ? label : "1");
+		JsonArray lobby = new JsonArray();
+		foreach (string key in props.Select(p => p.Key).ToArray()) lobby.Add(key);
+		JsonObject op = new JsonObject { ["op"] = "create", ["room"] = name, ["max"] = 3, ["visible"] = true, ["open"] = true, ["name"] = label, ["lobby"] = lobby, ["props"] = props };
+		lock (writer) writer.Write(op.ToJsonString() + "\n");
 		Read("joined");
+		return name;
 	}
 
 	public void Dispose() { tcp.Dispose(); }
