@@ -293,7 +293,6 @@ public class ExpeditionTests
 		Environment.SetEnvironmentVariable("FB_FRIENDS", "fbB:B");
 		try
 		{
-			FBManager.instance.picDic["fbB"] = null;
 			TeamPlay.Room room = CreateTeamRoom();
 			FriendSelect select = Exp.GetComponentInChildren<FriendSelect>(true);
 			GameObject row = new GameObject("0");
@@ -389,7 +388,6 @@ public class ExpeditionTests
 		SignInFacebook();
 		RelayClient[] hosts = { new RelayClient(), new RelayClient(), new RelayClient() };
 		string relay = Environment.GetEnvironmentVariable("PHOTON_RELAY");
-		foreach (string fbID in new[] { "fbB", "fbC", "fbD" }) FBManager.instance.picDic[fbID] = null;
 		try
 		{
 			hosts[0].Create("RB", "fbB", 20001, true);
