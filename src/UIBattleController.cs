@@ -518,14 +518,7 @@ public class UIBattleController : UIExpeditionBattleController
             _player1P.TriggerHealEffect();
             _player2P.TriggerHealEffect();
 
-            battleInfo1P.remainsHp = _player1P.nowHP;
-            battleInfo2P.remainsHp = _player2P.nowHP;
-
-            StartCoroutine(SetHp(0, battleInfo1P.remainsHp));
-            StartCoroutine(SetHp(1, battleInfo2P.remainsHp));
-
-            StartCoroutine(effectCtrl1P.ShowHpAni(_player1P.nowHP - firstOldHp, 0.0f, true));
-            StartCoroutine(effectCtrl2P.ShowHpAni(_player2P.nowHP - secondOldHp, 0.0f, true));
+            ShowHpChange(firstOldHp, secondOldHp);
 
             yield return new WaitForSeconds(1.5f);
         }
@@ -537,14 +530,7 @@ public class UIBattleController : UIExpeditionBattleController
 
             if (_player1P.TriggerBleedEffect() || _player2P.TriggerBleedEffect())
             {
-                battleInfo1P.remainsHp = _player1P.nowHP;
-                battleInfo2P.remainsHp = _player2P.nowHP;
-
-                StartCoroutine(SetHp(0, battleInfo1P.remainsHp));
-                StartCoroutine(SetHp(1, battleInfo2P.remainsHp));
-
-                StartCoroutine(effectCtrl1P.ShowHpAni(_player1P.nowHP - firstOldHp, 0.0f, true));
-                StartCoroutine(effectCtrl2P.ShowHpAni(_player2P.nowHP - secondOldHp, 0.0f, true));
+                ShowHpChange(firstOldHp, secondOldHp);
 
                 yield return new WaitForSeconds(1.5f);
             }

@@ -616,6 +616,19 @@ public class UIExpeditionBattleController : UIController
     }
 
     //設置血量
+    // After a heal or bleed effect: both sides' HP bars set to what they have left, and each side's change since its old HP shown.
+    protected void ShowHpChange(int firstOldHp, int secondOldHp)
+    {
+        battleInfo1P.remainsHp = player1P.nowHP;
+        battleInfo2P.remainsHp = player2P.nowHP;
+
+        StartCoroutine(SetHp(0, battleInfo1P.remainsHp));
+        StartCoroutine(SetHp(1, battleInfo2P.remainsHp));
+
+        StartCoroutine(effectCtrl1P.ShowHpAni(player1P.nowHP - firstOldHp, 0.0f, true));
+        StartCoroutine(effectCtrl2P.ShowHpAni(player2P.nowHP - secondOldHp, 0.0f, true));
+    }
+
     public IEnumerator SetHp(int side, float val, float delay = 0.0f)
     {
         if(delay > 0)
@@ -1197,14 +1210,7 @@ public class UIExpeditionBattleController : UIController
             player1P.TriggerHealEffect();
             player2P.TriggerHealEffect();
 
-            battleInfo1P.remainsHp = player1P.nowHP;
-            battleInfo2P.remainsHp = player2P.nowHP;
-
-            StartCoroutine(SetHp(0, battleInfo1P.remainsHp));
-            StartCoroutine(SetHp(1, battleInfo2P.remainsHp));
-
-            StartCoroutine(effectCtrl1P.ShowHpAni(player1P.nowHP - firstOldHp, 0.0f, true));
-            StartCoroutine(effectCtrl2P.ShowHpAni(player2P.nowHP - secondOldHp, 0.0f, true));
+            ShowHpChange(firstOldHp, secondOldHp);
 
             yield return new WaitForSeconds(1.5f);
         }
@@ -1216,14 +1222,7 @@ public class UIExpeditionBattleController : UIController
 
             if (player1P.TriggerBleedEffect() || player2P.TriggerBleedEffect())
             {
-                battleInfo2P.remainsHp = player2P.nowHP;
-                battleInfo1P.remainsHp = player1P.nowHP;
-
-                StartCoroutine(SetHp(1, battleInfo2P.remainsHp));
-                StartCoroutine(SetHp(0, battleInfo1P.remainsHp));
-
-                StartCoroutine(effectCtrl2P.ShowHpAni(player2P.nowHP - secondOldHp, 0.0f, true));
-                StartCoroutine(effectCtrl1P.ShowHpAni(player1P.nowHP - firstOldHp, 0.0f, true));
+                ShowHpChange(firstOldHp, secondOldHp);
 
                 yield return new WaitForSeconds(1.5f);
             }
