@@ -1,6 +1,5 @@
 // Companions, draws, skills, workers, the shop and the shared dialogs, run from the main menu.
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -14,9 +13,7 @@ public class CompanionShopTests
 
 	static void Press(string name, Action handler)
 	{
-		UIButton.current = Named<UIButton>(name);
-		UIButton.current.gameObject.AddComponent<UIPlayAnimation>();
-		handler();
+		GameRun.Press(name, handler, typeof(UIPlayAnimation));
 	}
 
 	static void Ok(Component dialog)
@@ -42,28 +39,10 @@ public class CompanionShopTests
 		void OnPay(DialogOption.OptionType option, params object[] param) { got = param; }
 	}
 
-	/// <summary>A guest signs in; with a setup the account is changed on the server and the game starts again, logging in with the stored uid.</summary>
-	static void ToMainMenu(Action<ServerAccount> setup = null)
-	{
-		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		GameRun.Boot(dataPath: data);
-		GameRun.StartToMain();
-		Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
-		Func<bool> atMenu = () => Character.ins != null && !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible;
-		Assert.True(GameRun.Until(atMenu), "no main menu\n" + GameRun.Tail());
-		if (setup == null)
-			return;
-		lock (GameRun.server.log)
-			setup(GameRun.server.api.accounts[Character.ins.uid]);
-		GameRun.Boot(dataPath: data);
-		GameRun.StartToMain();
-		Assert.True(GameRun.Until(atMenu), "no main menu again\n" + GameRun.Tail());
-	}
-
 	[Fact]
 	public void ChooseACompanionThenRollBackAndResetItsSkill()
 	{
-		ToMainMenu(a => { a.roles[2] = new ServerAccount.Role { roleId = 2 }; a.roles[1].skill.AddRange(new[] { 1, 2 }); });
+		GameRun.SignIn(setup: a => { a.roles[2] = new ServerAccount.Role { roleId = 2 }; a.roles[1].skill.AddRange(new[] { 1, 2 }); });
 		Press("btnNpc", UIMainController.instance.OnBtnClick);
 		UIChangeNpcController npcs = UIChangeNpcController.instance;
 		Assert.True(GameRun.Until(() => npcs.visible));
@@ -95,7 +74,7 @@ public class CompanionShopTests
 	[Fact]
 	public void DrawACompanionThenAStoneWithTooLittleGold()
 	{
-		ToMainMenu(a => a.gold = 120);
+		GameRun.SignIn(setup: a => a.gold = 120);
 		int sent = GameRun.Requests("lotteryRole");
 		Press("btnNpc", UIMainController.instance.OnBtnClick);
 		UIChangeNpcController npcs = UIChangeNpcController.instance;
@@ -123,7 +102,7 @@ public class CompanionShopTests
 	[Fact]
 	public void UpgradeASkillWithTheEnsureCost()
 	{
-		ToMainMenu();
+		GameRun.SignIn();
 		SnatchSlot slot = Named<SnatchSlot>("1");
 		slot.SetData(DBFManager.snatchStageLib.Data(1) as Model.DBF.SnatchStageLib);
 		UIPlayAnimation.current = Named<UIPlayAnimation>("btnExerciseSkill");
@@ -143,7 +122,7 @@ public class CompanionShopTests
 	[Fact]
 	public void AssignWorkersBuyASlotAndSave()
 	{
-		ToMainMenu(a => { a.lv = 3; a.roles[2] = new ServerAccount.Role { roleId = 2 }; a.roles[3] = new ServerAccount.Role { roleId = 3 }; });
+		GameRun.SignIn(setup: a => { a.lv = 3; a.roles[2] = new ServerAccount.Role { roleId = 2 }; a.roles[3] = new ServerAccount.Role { roleId = 3 }; });
 		Press("btnWorking", UIMainController.instance.OnBtnClick);
 		UINpcWorkingController work = UINpcWorkingController.instance;
 		Assert.True(GameRun.Until(() => work.visible));
@@ -168,7 +147,7 @@ public class CompanionShopTests
 	[Fact]
 	public void BuyStaminaForACompanionThenARealMoneyRowThatTheStoreRefuses()
 	{
-		ToMainMenu();
+		GameRun.SignIn();
 		SnatchSlot slot = Named<SnatchSlot>("1");
 		slot.SetData(DBFManager.snatchStageLib.Data(1) as Model.DBF.SnatchStageLib);
 		UIShopController shop = UIShopController.instance;
@@ -197,7 +176,7 @@ public class CompanionShopTests
 	[Fact]
 	public void OpenTheNextSchoolOnceAndRateTheApp()
 	{
-		ToMainMenu(a => a.stageChallenge = 3);
+		GameRun.SignIn(setup: a => a.stageChallenge = 3);
 		UIMapUnlockController unlock = UIMapUnlockController.instance;
 		unlock.OpenTween();
 		Assert.True(GameRun.Until(() => unlock.visible));
@@ -221,7 +200,7 @@ public class CompanionShopTests
 	[Fact]
 	public void DrawCostsAndResults()
 	{
-		ToMainMenu();
+		GameRun.SignIn();
 		int sent = GameRun.Requests("lotteryRole");
 		Character.ins.gold = 29;
 		UILotteryController.instance.LotteryOneTime();
@@ -245,7 +224,7 @@ public class CompanionShopTests
 	[Fact]
 	public void SkillUpgradeIsRefusedWhenThePayOrTheEnsureCostIsShort()
 	{
-		ToMainMenu();
+		GameRun.SignIn();
 		int sent = GameRun.Requests("roleSkillUpgrade");
 		UIExerciseSkillDialogController dialog = UIExerciseSkillDialogController.instance;
 		dialog.OpenTween(1);
@@ -269,7 +248,7 @@ public class CompanionShopTests
 	[Fact]
 	public void WorkerSlotsFollowTheLevelPlusTheBoughtOnes()
 	{
-		ToMainMenu();
+		GameRun.SignIn();
 		UINpcWorkingController work = UINpcWorkingController.instance;
 		int[][] cases = { new[] { 1, 0, 1 }, new[] { 2, 0, 1 }, new[] { 3, 0, 2 }, new[] { 7, 0, 3 }, new[] { 10, 0, 4 }, new[] { 1, 2, 3 } };
 		foreach (int[] c in cases)
@@ -285,7 +264,7 @@ public class CompanionShopTests
 	[Fact]
 	public void ARealMoneyRowIsGrantedOnlyAfterThePaidReceiptReachesTheServer()
 	{
-		ToMainMenu();
+		GameRun.SignIn();
 		UIShopController.instance.OpenTween(UIShopController.Type.Gold);
 		var paid = typeof(OnePF.OpenIAB).GetField("_paid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 		paid.SetValue(null, true);
@@ -306,7 +285,7 @@ public class CompanionShopTests
 	[Fact]
 	public void PayAndRewardDialogsReadTheirArguments()
 	{
-		ToMainMenu();
+		GameRun.SignIn();
 		Sink sink = Named<Sink>("sink");
 		UIPayItemDialogController pay = UIPayItemDialogController.instance;
 		pay.Open("a", "b", 0, 7, 0, 3, "OnPay", sink, new object[] { 5 });

@@ -4,25 +4,17 @@ using System.Reflection;
 using GamePlay;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class ExpeditionBattleTests
 {
-	static void Press(string name, Action handler)
-	{
-		UIButton.current = new GameObject(name).AddComponent<UIButton>();
-		handler();
-	}
-
 	static UIExpeditionBattleController Battle { get { return UIExpeditionBattleController.instance; } }
 
 	// A guest at the menu, its companion and a second one in the personal team, entered into stage 10001.
 	static void ToBattle(bool tutorialDone)
 	{
 		typeof(FB).GetField("_userId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
-		GameRun.Boot();
-		GameRun.StartToMain();
-		Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
-		Assert.True(GameRun.Until(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible), "no menu\n" + GameRun.Tail());
+		GameRun.SignIn();
 		// The menu's tutorials done (and, unless the battle's own is due, the expedition's).
 		Character.ins.tutorialFlag.SetFlagValue(tutorialDone ? 0x7FFu : 0x0FFu, 0, 11);
 		TutorialManager.instance.isActive = false;

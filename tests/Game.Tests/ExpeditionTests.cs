@@ -1,7 +1,6 @@
 // The expedition: menu, personal stages, team rooms over the relay, shop, weekly reset, treasure.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
@@ -10,15 +9,10 @@ using TeamPlay;
 using TRM = BelsaLix.Socket.Team.TeamRoomManager;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class ExpeditionTests
 {
-	internal static void Press(string name, Action handler)
-	{
-		UIButton.current = new GameObject(name).AddComponent<UIButton>();
-		handler();
-	}
-
 	internal static FieldInfo Field(object o, string field)
 	{
 		return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -39,16 +33,11 @@ public class ExpeditionTests
 	// A guest who has done the tutorials starts again, then opens the expedition.
 	internal static void ToExpedition(Action<ServerAccount> state = null)
 	{
-		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		for (int run = 0; run < 2; run++)
+		GameRun.SignIn(setup: a =>
 		{
-			GameRun.Boot(dataPath: data);
-			GameRun.StartToMain();
-			if (run == 0) Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
-			Wait(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible);
-			Account().teach = 0xFFFFFFFFL;
-			if (state != null && run == 0) state(Account());
-		}
+			a.teach = 0xFFFFFFFFL;
+			if (state != null) state(a);
+		});
 		Wire();
 		Press("btnExpedition", UIMainController.instance.OnBtnClick);
 		Wait(() => Exp.visible);

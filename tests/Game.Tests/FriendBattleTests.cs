@@ -11,7 +11,7 @@ public class FriendBattleTests
 	[Fact]
 	public void FriendBattleHostedForTwoPlayersRunsInLockStepToTheResults()
 	{
-		SignIn("btnGuest");
+		GameRun.SignIn();
 		try
 		{
 			UIGameRoomController.instance.OpenTween(true);
@@ -100,16 +100,6 @@ public class FriendBattleTests
 
 	static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o); }
 
-	static void SignIn(string button)
-	{
-		GameRun.Boot();
-		GameRun.StartToMain();
-		Assert.True(GameRun.Until(() => UIFBConnectController.instance.visible), GameRun.Tail());
-		UIButton.current = new GameObject(button).AddComponent<UIButton>();
-		UIFBConnectController.instance.OnBtnClick();
-		Assert.True(GameRun.Until(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible), GameRun.Tail());
-	}
-
 	// A relay client's profile for the game, as SyncPlayerDataToOthers sends it (gate 1).
 	static string Profile(string name) { return "{'op':'rpc','view':2,'method':'SyncPlayerData','to':'others','args':[['s','{\\'playerName\\':\\'" + name + "\\',\\'charID\\':2}'],['i',1]]}"; }
 
@@ -129,7 +119,7 @@ public class FriendBattleTests
 		{
 			System.Environment.SetEnvironmentVariable("FB_USER_ID", "fbJ" + System.Guid.NewGuid().ToString("N").Substring(0, 6));
 			System.Environment.SetEnvironmentVariable("FB_FRIENDS", "fbF:Fay,fbG:Gus");
-			SignIn("btnFB");
+			GameRun.SignIn("btnFB");
 			using (RelayClient fay = new RelayClient(), sam = new RelayClient(), gus = new RelayClient())
 			{
 				Host(fay, "Fay", "fbF");
@@ -189,7 +179,7 @@ public class FriendBattleTests
 	static void HostJoinedByB(int used, System.Action<UIGameRoomController, List<string>> body)
 	{
 		List<string> got = new List<string>();
-		SignIn("btnGuest");
+		GameRun.SignIn();
 		GameRun.server.api.accounts[Character.ins.uid].friendBattle = Character.ins.friendBattleCount = used;
 		UIGameRoomController room = UIGameRoomController.instance;
 		room.OpenTween(true);

@@ -1,5 +1,6 @@
-// The tests' two helpers: one server stand-in for the test process, and a fresh engine per test
-// with the example's scene table, a new data folder and the config address pointed at the server.
+// The tests' helpers: one server stand-in for the test process, a fresh engine per test with the
+// example's scene table, a new data folder and the config address pointed at the server, and the
+// player's first steps: a button pressed, the sign-in screen, the main menu.
 using System;
 using System.IO;
 using System.Linq;
@@ -81,6 +82,42 @@ public static class GameRun
 		Assert.True(Until(() => Active("_click") != null));
 		Assert.True(Engine.Click("_click"));
 		Assert.True(Until(() => InScene(Scenes.Main) && UIManager.instance != null && UIManager.instance.isReady), "Main not reached\n" + Tail());
+	}
+
+	/// <summary>The button of that name (with an extra component when one is given) is the one pressed while handler runs.</summary>
+	public static GameObject Press(string name, Action handler, Type part = null)
+	{
+		UIButton.current = new GameObject(name).AddComponent<UIButton>();
+		if (part != null)
+			UIButton.current.gameObject.AddComponent(part);
+		handler();
+		return UIButton.current.gameObject;
+	}
+
+	/// <summary>A new player at the sign-in screen of a first start.</summary>
+	public static void ToSignIn(string dataPath = null)
+	{
+		Boot(dataPath: dataPath);
+		StartToMain();
+		Assert.True(Until(() => UIFBConnectController.instance.visible), "no sign-in\n" + Tail());
+	}
+
+	/// <summary>A new player signs in with that button and reaches the main menu; with a setup the account is changed on the
+	/// server and the game starts again, logging in with the stored uid.</summary>
+	public static void SignIn(string button = "btnGuest", Action<ServerAccount> setup = null)
+	{
+		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		ToSignIn(data);
+		Press(button, UIFBConnectController.instance.OnBtnClick);
+		Func<bool> atMenu = () => Character.ins != null && !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible;
+		Assert.True(Until(atMenu), "no main menu\n" + Tail());
+		if (setup == null)
+			return;
+		lock (server.log)
+			setup(server.api.accounts[Character.ins.uid]);
+		Boot(dataPath: data);
+		StartToMain();
+		Assert.True(Until(atMenu), "no main menu again\n" + Tail());
 	}
 
 	public static int Requests(string cmd)

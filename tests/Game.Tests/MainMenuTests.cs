@@ -3,27 +3,15 @@ using System.Linq;
 using Model.DBF;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class MainMenuTests
 {
-	static GameObject Press(string name, System.Action handler, System.Type part = null)
-	{
-		UIButton.current = new GameObject(name).AddComponent<UIButton>();
-		if (part != null)
-			UIButton.current.gameObject.AddComponent(part);
-		handler();
-		return UIButton.current.gameObject;
-	}
-
 	static void ToMenu(string fbUser = null, string fbFriends = null)
 	{
 		System.Environment.SetEnvironmentVariable("FB_USER_ID", fbUser);
 		System.Environment.SetEnvironmentVariable("FB_FRIENDS", fbFriends);
-		GameRun.Boot();
-		GameRun.StartToMain();
-		Assert.True(GameRun.Until(() => UIFBConnectController.instance.visible), "no sign-in\n" + GameRun.Tail());
-		Press(fbUser == null ? "btnGuest" : "btnFB", UIFBConnectController.instance.OnBtnClick);
-		Assert.True(GameRun.Until(() => UIMainController.instance.visible), "no menu\n" + GameRun.Tail());
+		GameRun.SignIn(fbUser == null ? "btnGuest" : "btnFB");
 	}
 
 	[Fact]

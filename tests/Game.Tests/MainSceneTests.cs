@@ -5,15 +5,10 @@ using System.Linq;
 using BelsaLix;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class MainSceneTests
 {
-	static void Press(string name, Action handler)
-	{
-		UIButton.current = new GameObject(name).AddComponent<UIButton>();
-		handler();
-	}
-
 	// Runs as a new Facebook user (the stand-in reads FB_USER_ID at sign-in).
 	static void AsFacebook(Action<string> run)
 	{
@@ -21,13 +16,6 @@ public class MainSceneTests
 		Environment.SetEnvironmentVariable("FB_USER_ID", fbId);
 		try { run(fbId); }
 		finally { Environment.SetEnvironmentVariable("FB_USER_ID", null); }
-	}
-
-	static void ToSignIn(string data = null)
-	{
-		GameRun.Boot(dataPath: data);
-		GameRun.StartToMain();
-		Assert.True(GameRun.Until(() => UIFBConnectController.instance.visible), GameRun.Tail());
 	}
 
 	static ServerAccount Account()

@@ -3,16 +3,10 @@
 using BelsaLix.Socket;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class SchoolBattleTests
 {
-	static GameObject Press(string name, System.Action handler)
-	{
-		UIButton.current = new GameObject(name).AddComponent<UIButton>();
-		handler();
-		return UIButton.current.gameObject;
-	}
-
 	// Blank cells in a screen's grid, as its prefab holds them.
 	internal static void Cells(Component owner, System.Type type, string field, int count)
 	{
@@ -26,19 +20,10 @@ public class SchoolBattleTests
 		}
 	}
 
-	static void ToMenu()
-	{
-		GameRun.Boot();
-		GameRun.StartToMain();
-		Assert.True(GameRun.Until(() => UIFBConnectController.instance.visible), "no sign-in\n" + GameRun.Tail());
-		Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
-		Assert.True(GameRun.Until(() => !string.IsNullOrEmpty(Character.ins.uid) && UIMainController.instance.visible), "no menu\n" + GameRun.Tail());
-	}
-
 	[Fact]
 	public void SchoolChallengeFromGateListThroughBattleToResultsAndBack()
 	{
-		ToMenu();
+		SignIn();
 		GameObject row = GateRow();
 
 		GameRun.server.api.maintain = true;
@@ -105,7 +90,7 @@ public class SchoolBattleTests
 	[Fact]
 	public void LostChallengePaysToProtectTheStoneAtStake()
 	{
-		ToMenu();
+		SignIn();
 		GameRun.server.api.accounts[Character.ins.uid].items[100001] = 1;
 		GameRun.server.api.accounts[Character.ins.uid].gold += 5;
 		Character.GiveItem(100001, 1);
@@ -125,7 +110,7 @@ public class SchoolBattleTests
 	[Fact]
 	public void BattleSidesFirstAttackAndOpponentFromDifficultyTable()
 	{
-		ToMenu();
+		SignIn();
 		PlayerPrefManager.instance.SetBattleInfo(Enum_BattleMode.ModeA, 2, 4);
 		SceneLoader.ins.LoadLevel(Scenes.Battle);
 		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.Battle) && UIBattleController.instance != null && UIBattleController.instance.visible), GameRun.Tail());
@@ -163,7 +148,7 @@ public class SchoolBattleTests
 	[Fact]
 	public void FriendBattleHostCountsFreeBattlesThenPaysPerRow()
 	{
-		ToMenu();
+		SignIn();
 		// The player hosts a room on the relay.
 		try
 		{

@@ -10,6 +10,7 @@ using TRM = BelsaLix.Socket.Team.TeamRoomManager;
 using UnityEngine;
 using Xunit;
 using static ExpeditionTests;
+using static GameRun;
 
 public class TeamBattleTests
 {
