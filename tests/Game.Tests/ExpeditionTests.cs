@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
-using System.Reflection;
 using TeamPlay;
 using TRM = BelsaLix.Socket.Team.TeamRoomManager;
 using UnityEngine;
@@ -13,11 +12,6 @@ using static GameRun;
 
 public class ExpeditionTests
 {
-	internal static FieldInfo Field(object o, string field)
-	{
-		return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
-	}
-
 	static ServerAccount Account()
 	{
 		return GameRun.server.api.accounts[Character.ins.uid];
@@ -50,7 +44,7 @@ public class ExpeditionTests
 		{
 			if (Field(panel, "_openPA") == null) continue;
 			panel.gameObject.SetActive(false);
-			UIPlayAnimation open = (UIPlayAnimation)Field(panel, "_openPA").GetValue(panel), close = (UIPlayAnimation)Field(panel, "_closePA").GetValue(panel);
+			UIPlayAnimation open = Field<UIPlayAnimation>(panel, "_openPA"), close = Field<UIPlayAnimation>(panel, "_closePA");
 			open.target = close.target = panel.gameObject.AddComponent<Animation>();
 			open.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
 			close.disableWhenFinished = AnimationOrTween.DisableCondition.DisableAfterForward;
@@ -133,18 +127,18 @@ public class ExpeditionTests
 		for (int i = 0; i < 6; i++)
 		{
 			GameObject cell = new GameObject(i.ToString());
-			cell.transform.parent = ((UIGrid)Field(select, "_dataGrid").GetValue(select)).transform;
+			cell.transform.parent = Field<UIGrid>(select, "_dataGrid").transform;
 			cell.AddComponent<UIButton>();
 			cell.AddComponent<NpcSelectSlot>();
 			if (i >= 3) continue;
 			GameObject place = new GameObject(i.ToString());
-			place.transform.parent = ((UIGrid)Field(room, "_personalGrid").GetValue(room)).transform;
+			place.transform.parent = Field<UIGrid>(room, "_personalGrid").transform;
 			places[i] = place.AddComponent<PersonalSlot>();
 		}
 		PlayEnd("btnSelf");
 		stageSlot.OnBtnClick(stageSlot.gameObject);
 		Wait(() => room.gameObject.activeSelf);
-		GameObject add = ((UIButton)Field(places[1], "_btnAdd").GetValue(places[1])).gameObject;
+		GameObject add = Field<UIButton>(places[1], "_btnAdd").gameObject;
 		UIEventListener.Get(add).onClick(add);
 		Wait(() => select.gameObject.activeSelf);
 		Func<int, bool> choosable = id => select.transform.FindChild("_dataGrid/" + id).GetComponent<UIButton>().isEnabled;
@@ -213,7 +207,7 @@ public class ExpeditionTests
 		for (int i = 0; i < 3; i++)
 		{
 			GameObject go = new GameObject(i.ToString());
-			go.transform.parent = ((UIGrid)Field(room, "_teamGrid").GetValue(room)).transform;
+			go.transform.parent = Field<UIGrid>(room, "_teamGrid").transform;
 			go.AddComponent<TeamSlot>();
 		}
 		PlayEnd("btnCreate");
@@ -238,7 +232,7 @@ public class ExpeditionTests
 			int actor = 0;
 			Action join = () =>
 			{
-				b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
+				b.Join(PhotonNetwork.room.name);
 				actor = (int)b.Read("joined")["actor"];
 				b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
 				Wait(() => Character.ins.GetOtherPlayersCount() == 1);
@@ -246,13 +240,13 @@ public class ExpeditionTests
 			};
 			join();
 			TeamSlot slotB = room.GetComponentsInChildren<TeamSlot>()[2];
-			Wait(() => ((UILabel)Field(slotB, "_lbPlayerName").GetValue(slotB)).text == "B");
-			UIButton kick = (UIButton)Field(slotB, "_btnRemove").GetValue(slotB);
+			Wait(() => Field<UILabel>(slotB, "_lbPlayerName").text == "B");
+			UIButton kick = Field<UIButton>(slotB, "_btnRemove");
 			UIEventListener.Get(kick.gameObject).onClick(kick.gameObject);
 			Assert.True((bool)b.Read("left")["kicked"]);
 			Wait(() => PhotonNetwork.playerList.Length == 1 && Character.ins.GetOtherPlayersCount() == 0);
 			join();
-			UIInput.current = (UIInput)Field(room, "_input").GetValue(room);
+			UIInput.current = Field<UIInput>(room, "_input");
 			UIInput.current.value = "你是笨蛋";
 			room.OnCommentSubmit();
 			Assert.Equal("你是**", PhotonNetwork.room.customProperties["customComment"]);
@@ -285,13 +279,13 @@ public class ExpeditionTests
 			TeamPlay.Room room = CreateTeamRoom();
 			FriendSelect select = Exp.GetComponentInChildren<FriendSelect>(true);
 			GameObject row = new GameObject("0");
-			row.transform.parent = ((UIGrid)Field(select, "_dataGridFriend").GetValue(select)).transform;
+			row.transform.parent = Field<UIGrid>(select, "_dataGridFriend").transform;
 			row.AddComponent<UIButton>();
 			GameObject picture = new GameObject("t", typeof(UITexture), typeof(UIPlayTween));
 			picture.transform.parent = new GameObject("lbName", typeof(UILabel)).transform;
 			picture.transform.parent.parent = row.transform;
 			Field(row.AddComponent<FriendSelectSlot>(), "_room").SetValue(row.GetComponent<FriendSelectSlot>(), room);
-			GameObject add = ((UIButton)Field(room.GetComponentsInChildren<TeamSlot>()[1], "_btnAddFriend").GetValue(room.GetComponentsInChildren<TeamSlot>()[1])).gameObject;
+			GameObject add = Field<UIButton>(room.GetComponentsInChildren<TeamSlot>()[1], "_btnAddFriend").gameObject;
 			UIEventListener.Get(add).onClick(add);
 			Wait(() => select.gameObject.activeSelf);
 			select.OnOpenTweenEnd();
@@ -383,7 +377,7 @@ public class ExpeditionTests
 			hosts[1].Create("RC", "fbC", 20001, false);
 			hosts[2].Create("RD", "fbD", 20002, true);
 			Connecting connecting = Exp.GetComponentInChildren<Connecting>(true);
-			GameObject retry = ((UIButton)Field(connecting, "_btnRetry").GetValue(connecting)).gameObject;
+			GameObject retry = Field<UIButton>(connecting, "_btnRetry").gameObject;
 			TcpListener closed = new TcpListener(System.Net.IPAddress.Loopback, 0);
 			closed.Start();
 			Environment.SetEnvironmentVariable("PHOTON_RELAY", "127.0.0.1:" + ((System.Net.IPEndPoint)closed.LocalEndpoint).Port);
@@ -392,7 +386,7 @@ public class ExpeditionTests
 			for (int i = 0; i < 3; i++)
 			{
 				GameObject slot = new GameObject("row");
-				slot.transform.parent = ((UIGrid)Field(list, "_dataGrid").GetValue(list)).transform;
+				slot.transform.parent = Field<UIGrid>(list, "_dataGrid").transform;
 				slot.AddComponent<TeamPlay.RoomSlot>();
 			}
 			PlayEnd("btnJoin");
@@ -401,7 +395,7 @@ public class ExpeditionTests
 			UIEventListener.Get(retry).onClick(retry);
 			Wait(() => list.gameObject.activeInHierarchy && TRM.instance.roomList.Count == 3);
 
-			UIButton reset = UIButton.current = (UIButton)Field(list, "_btnReset").GetValue(list);
+			UIButton reset = UIButton.current = Field<UIButton>(list, "_btnReset");
 			reset.name = "btnReset";
 			list.OnBtnClick();
 			Wait(() => !reset.isEnabled);

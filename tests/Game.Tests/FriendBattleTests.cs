@@ -1,10 +1,10 @@
 // The friend battle between two players: the game hosts the room, a raw relay client joins as the
 // friend and plays the other side of the lock-step battle.
 using System.Collections.Generic;
-using System.Text.Json.Nodes;
 using BelsaLix.Socket;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class FriendBattleTests
 {
@@ -64,7 +64,7 @@ public class FriendBattleTests
 					if (method == "RPC_Answer2P")
 						later("{'op':'rpc','view':" + questionView + ",'method':'RPC_Answer2P','to':'others','args':[['b',true],['f',2.5]]}");
 				});
-				b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
+				b.Join(PhotonNetwork.room.name);
 				Assert.True(until(() => RoomManager.instance.roomPlayer != null && RoomManager.instance.roomPlayer.playerName == "B", 2000), GameRun.Tail());
 				lock (got) Assert.Contains(got, s => s.StartsWith("SyncPlayerData") && s.Contains(Character.ins.shortPlayName));
 
@@ -97,8 +97,6 @@ public class FriendBattleTests
 			Engine.Frame();
 		}
 	}
-
-	static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o); }
 
 	// A relay client's profile for the game, as SyncPlayerDataToOthers sends it (gate 1).
 	static string Profile(string name) { return "{'op':'rpc','view':2,'method':'SyncPlayerData','to':'others','args':[['s','{\\'playerName\\':\\'" + name + "\\',\\'charID\\':2}'],['i',1]]}"; }
@@ -198,7 +196,7 @@ public class FriendBattleTests
 					lock (got) got.Add(method);
 					if (method == "SyncPlayerData") b.Send(Profile("B"));
 				});
-				b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
+				b.Join(PhotonNetwork.room.name);
 				Assert.True(GameRun.Until(() => RoomManager.instance.roomPlayer?.playerName == "B" && room.btnStart.isEnabled), GameRun.Tail());
 				body(room, got);
 			}

@@ -84,6 +84,17 @@ public static class GameRun
 		Assert.True(Until(() => InScene(Scenes.Main) && UIManager.instance != null && UIManager.instance.isReady), "Main not reached\n" + Tail());
 	}
 
+	/// <summary>A private field of a screen or slot, as the prefab's inspector sets it.</summary>
+	public static System.Reflection.FieldInfo Field(object o, string field)
+	{
+		return o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+	}
+
+	public static T Field<T>(object o, string field)
+	{
+		return (T)Field(o, field).GetValue(o);
+	}
+
 	/// <summary>The button of that name (with an extra component when one is given) is the one pressed while handler runs.</summary>
 	public static GameObject Press(string name, Action handler, Type part = null)
 	{

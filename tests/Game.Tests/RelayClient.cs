@@ -24,6 +24,9 @@ sealed class RelayClient : IDisposable
 	// JSON written with ' for ", and the player's FBID property as "me".
 	public void Send(string json) { lock (writer) writer.Write(json.Replace("$me", "{'[\\'i\\',0]':['s','fbB']}").Replace('\'', '"') + "\n"); }
 
+	// Joins the room of that name as player B.
+	public void Join(string room) { Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(room).ToJsonString().Replace('"', '\'') + "}"); }
+
 	public JsonObject Read(string op)
 	{
 		for (JsonObject m; ; )

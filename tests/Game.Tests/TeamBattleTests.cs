@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using TeamPlay;
 using TRM = BelsaLix.Socket.Team.TeamRoomManager;
 using UnityEngine;
@@ -29,20 +28,12 @@ public class TeamBattleTests
 	{
 		ToExpedition(a => a.roles[2] = new ServerAccount.Role { roleId = 2 });
 		SignInFacebook();
-		StageSlot slot = AddStageSlot();
-		TeamPlay.Room room = Exp.GetComponentInChildren<TeamPlay.Room>(true);
-		for (int i = 0; i < 3; i++)
-			new GameObject(i.ToString()) { transform = { parent = ((UIGrid)Field(room, "_teamGrid").GetValue(room)).transform } }.AddComponent<TeamSlot>();
-		PlayEnd("btnCreate");
-		Wait(() => slot.name == "20001" && Exp.stage.gameObject.activeInHierarchy);
-		slot.OnBtnClick(slot.gameObject);
-		PayIfAsked();
-		Wait(() => PhotonNetwork.inRoom && room.gameObject.activeInHierarchy);
+		TeamPlay.Room room = CreateTeamRoom();
 		room.nowPos = 1;
 		Press("2", room.OnSelectNpc);
 
 		b = new RelayClient();
-		b.Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(PhotonNetwork.room.name).ToJsonString().Replace('"', '\'') + "}");
+		b.Join(PhotonNetwork.room.name);
 		actor = (int)b.Read("joined")["actor"];
 		b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
 		Wait(() => Character.ins.GetOtherPlayersCount() == 1);
