@@ -30,7 +30,12 @@ public class ExpeditionBattleTests
 		else
 			UIExpeditionController.instance.EnterStageCallBack(); // the tutorial's start skips the server, as Room.GameStart does
 		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.ExpeditionBattle) && UIManager.instance != null && UIManager.instance.isReady && Battle.visible && Battle.mode != null), GameRun.Tail());
-		// The question panel's four option buttons and the nine cells of the grid, as the prefab holds.
+		BattleCells();
+	}
+
+	// The question panel's four option buttons and the nine cells of the grid, as the prefab holds; returns the options' grid.
+	internal static UIGrid BattleCells()
+	{
 		GameObject blank = Resources.Load<GameObject>("cell");
 		UIGrid options = Battle.questionPlay.transform.FindChild("_optionGrid").GetComponent<UIGrid>();
 		options.hideInactive = false; // the panel hides its options between questions and shows them again
@@ -38,6 +43,7 @@ public class ExpeditionBattleTests
 			NGUITools.AddChild(options.gameObject, blank).transform.FindChild("bg").parent.name = i.ToString();
 		for (int i = 0; i < 9; i++)
 			NGUITools.AddChild(Battle.transform.FindChild("_myGrid").gameObject, blank);
+		return options;
 	}
 
 	static readonly System.Collections.Generic.List<int> answering = new System.Collections.Generic.List<int>();

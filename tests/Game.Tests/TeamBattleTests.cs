@@ -61,13 +61,7 @@ public class TeamBattleTests
 		});
 		Press("btnStartGame", room.OnBtnClick);
 		Wait(() => GameRun.InScene(Scenes.ExpeditionBattle) && UIManager.instance != null && UIManager.instance.isReady && Battle.visible && Battle.mode != null);
-		GameObject blank = Resources.Load<GameObject>("cell");
-		options = Battle.questionPlay.transform.FindChild("_optionGrid").GetComponent<UIGrid>();
-		options.hideInactive = false;
-		for (int i = 0; i < 4; i++)
-			NGUITools.AddChild(options.gameObject, blank).transform.FindChild("bg").parent.name = i.ToString();
-		for (int i = 0; i < 9; i++)
-			NGUITools.AddChild(Battle.transform.FindChild("_myGrid").gameObject, blank);
+		options = ExpeditionBattleTests.BattleCells();
 	}
 
 	// The next question opened (false once the battle has ended), with its right option as UIButton.current.
