@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class CompanionShopTests
 {
@@ -14,11 +15,6 @@ public class CompanionShopTests
 	static void Press(string name, Action handler)
 	{
 		GameRun.Press(name, handler, typeof(UIPlayAnimation));
-	}
-
-	static void Ok(Component dialog)
-	{
-		dialog.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
 	}
 
 	static string Label(Component ui, string field)
@@ -49,7 +45,7 @@ public class CompanionShopTests
 
 		Press("2", npcs.OnNpcSelect);
 		Assert.True(GameRun.Until(() => UIChangeNpcDialogController.instance.visible));
-		Ok(UIChangeNpcDialogController.instance);
+		OK(UIChangeNpcDialogController.instance);
 		Assert.Equal(2, Character.ins.charID);
 		Assert.True(GameRun.Until(() => GameRun.server.api.accounts[Character.ins.uid].nowRole == 2, 200));
 
@@ -58,7 +54,7 @@ public class CompanionShopTests
 		Press("btnReset", npcs.OnBtnClick);
 		npcs.OnTweenEnd();
 		Assert.True(GameRun.Until(() => UIPayItemDialogController.instance.visible));
-		Ok(UIPayItemDialogController.instance);
+		OK(UIPayItemDialogController.instance);
 		Assert.True(GameRun.Until(() => Character.GetNpc(1).skillUpgradeList.Count == 1), GameRun.Tail());
 		Assert.Equal(coin - 200, Character.ins.coin);
 		Assert.Single(GameRun.server.api.accounts[Character.ins.uid].roles[1].skill);
@@ -90,7 +86,7 @@ public class CompanionShopTests
 		npcs.OnTweenEnd();
 		Assert.True(GameRun.Until(() => UICashFlowDialogController.instance.visible));
 		Assert.Equal(sent + 1, GameRun.Requests("lotteryRole"));
-		Ok(UICashFlowDialogController.instance);
+		OK(UICashFlowDialogController.instance);
 		Assert.True(GameRun.Until(() => UIShopController.instance.visible));
 
 		UIStoneDialogController.instance.OpenTween(2, "max", 1);
@@ -292,11 +288,11 @@ public class CompanionShopTests
 		Assert.Equal("7", Label(pay, "_lbPayItem0"));
 		Assert.Equal("3", Label(pay, "_lbPayItem1"));
 		Assert.False(pay.transform.Find("_uiPayItem2").gameObject.activeSelf);
-		Ok(pay);
+		OK(pay);
 		Assert.Equal(new object[] { 5 }, sink.got);
 		GameRun.Until(() => !pay.visible);
 		pay.Open("a", "b", 1, 0, 0, 0, "OnPay", sink);
-		Ok(pay);
+		OK(pay);
 		Assert.Empty(sink.got);
 
 		UIRewardDialogController reward = UIRewardDialogController.instance;

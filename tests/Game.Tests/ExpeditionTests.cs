@@ -70,11 +70,6 @@ public class ExpeditionTests
 		return slot;
 	}
 
-	static void OK(UIFrameWork.UIController dialog = null)
-	{
-		(dialog ?? UIDialogController.instance).GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
-	}
-
 	// Team stages cost what the running activity does not make free.
 	internal static void PayIfAsked()
 	{

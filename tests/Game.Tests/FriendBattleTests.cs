@@ -159,7 +159,7 @@ public class FriendBattleTests
 				Assert.Contains("UIDialog: 學力不足", GameRun.log);
 				Character.ins.schoolLv = 1;
 				room.OnClickJoinRoom();
-				UIDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+				OK();
 				Assert.True(GameRun.Until(() => room._lastMode == UIGameRoomController.Mode.Player && RoomManager.instance.roomPlayer?.playerName == "Fay"), GameRun.Tail());
 				Assert.True(GameRun.Until(() => got != null && got.Contains(Character.ins.shortPlayName)), GameRun.Tail());
 			}

@@ -95,6 +95,12 @@ public static class GameRun
 		return (T)Field(o, field).GetValue(o);
 	}
 
+	/// <summary>OK chosen in a dialog screen (the message box when none is named).</summary>
+	public static void OK(Component dialog = null)
+	{
+		(dialog ?? UIDialogController.instance).GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+	}
+
 	/// <summary>The button of that name (with an extra component when one is given) is the one pressed while handler runs.</summary>
 	public static GameObject Press(string name, Action handler, Type part = null)
 	{

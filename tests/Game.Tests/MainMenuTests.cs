@@ -110,7 +110,7 @@ public class MainMenuTests
 		ToMenu();
 		Press("btnFriend", UIMainController.instance.OnBtnClick);
 		Assert.True(!UIFriendController.instance.visible && UIDialogController.instance.visible);
-		UIDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+		OK();
 		Assert.True(GameRun.Until(() => UISettingController.instance.visible));
 	}
 

@@ -102,7 +102,7 @@ public class MainSceneTests
 			UISettingController.instance.OpenTween();
 			Press("btnBinding", UISettingController.instance.OnBtnClick);
 			Assert.True(GameRun.Until(() => UIDialogController.instance.visible), GameRun.Tail());
-			UIDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+			OK();
 			Assert.True(GameRun.Until(() => Character.ins.uid == first), GameRun.Tail());
 		});
 

@@ -182,7 +182,7 @@ public class SchoolBattleTests
 		UIGameRoomController.instance.OnBtnStartClick();
 		Assert.True(UIPayItemDialogController.instance.visible);
 		Assert.Equal(free, Character.ins.friendBattleCount);
-		UIPayItemDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+		OK(UIPayItemDialogController.instance);
 		Assert.Equal(free + 1, Character.ins.friendBattleCount);
 		Assert.Equal(gold - (uint)price, Character.ins.gold);
 

@@ -196,7 +196,7 @@ public class TeamBattleTests
 			TcpClient tcp = (TcpClient)typeof(ExitGames.Client.Photon.PhotonPeer).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PhotonNetwork.networkingPeer);
 			tcp.Client.Shutdown(SocketShutdown.Both);
 			WaitRelay(() => UIDialogController.instance.visible && GameRun.log.Contains("UIDialog: " + StrUtil.instance.Get(1958)));
-			UIDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.OK);
+			OK();
 			Wait(() => Battle._gameEnd);
 			Assert.Equal(0, Battle.player1P.nowHP);
 		}
