@@ -470,8 +470,7 @@ public class GameApi
 	{
 		if (r == null)
 			return;
-		if (Stamina(r) >= Int(Config, "DefaultHP"))
-			r.staminaTime = UnixNow;
+		Stamina(r);
 		r.stamina = Math.Max(r.stamina - value, 0);
 	}
 	#endregion
@@ -902,24 +901,13 @@ public class GameApi
 	}
 
 	/// <summary>
-	/// Last week's result, given once: reward_id -1 when there is none.
+	/// Last week's result: the stand-in keeps no past weeks, so reward_id is -1 (none) with this week's school and score.
 	/// </summary>
 	string LastRankingBoard(ServerAccount a, JsonData reply)
 	{
-		reply["reward_id"] = a.lastRewardId.ToString();
-		reply["school_id"] = (a.lastRewardId == -1 ? a.schoolId : a.lastSchoolId).ToString();
-		reply["score"] = (a.lastRewardId == -1 ? a.score : a.lastScore).ToString();
-		JsonData row = Row("ScoreBordRewardLib", a.lastRewardId);
-		if (row != null && Has(row, "Reward"))
-		{
-			for (int i = 0; i < row["Reward"].Count; i++)
-			{
-				int id, value;
-				Pair(row["Reward"][i], out id, out value);
-				Give(a, id, value);
-			}
-		}
-		a.lastRewardId = -1;
+		reply["reward_id"] = "-1";
+		reply["school_id"] = a.schoolId.ToString();
+		reply["score"] = a.score.ToString();
 		return OK;
 	}
 	#endregion
@@ -1030,10 +1018,7 @@ public class GameApi
 		else if (!Pay(a, Int(row, "PayItem"), Int(row, "Pay")))
 			return NOT_ENOUGH;
 		int itemId = Int(row, "ItemID");
-		int roleId = Int(d, "role_id");
-		if (itemId == STAMINA && !a.roles.ContainsKey(roleId))
-			roleId = a.nowRole;
-		Give(a, itemId, Int(row, "Value"), roleId);
+		Give(a, itemId, Int(row, "Value"), Int(d, "role_id"));
 		return OK;
 	}
 
@@ -1160,7 +1145,7 @@ public class GameApi
 		return OK;
 	}
 
-	void GiveList(ServerAccount a, JsonData list)
+	void GiveList(ServerAccount a, JsonData list, int times = 1)
 	{
 		if (list == null || !list.IsArray)
 			return;
@@ -1168,7 +1153,7 @@ public class GameApi
 		{
 			int item, value;
 			Pair(list[i], out item, out value);
-			Give(a, item, value);
+			Give(a, item, value * times);
 		}
 	}
 	#endregion
@@ -1497,13 +1482,7 @@ public class GameApi
 				if (((a.teamTreasure >> (int)bits) & 3) == 0)
 					a.teamTreasure |= 1L << (int)bits;
 			}
-			int times = ActivityFlag(a.anabasisActive, 2) ? 2 : 1;
-			for (int i = 0; i < row["Reward"].Count; i++)
-			{
-				int item, value;
-				Pair(row["Reward"][i], out item, out value);
-				Give(a, item, value * times);
-			}
+			GiveList(a, row["Reward"], ActivityFlag(a.anabasisActive, 2) ? 2 : 1);
 		}
 		else
 			Give(a, EXP, Int(row, "LoseExp"));

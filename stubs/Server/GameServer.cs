@@ -225,9 +225,7 @@ public class GameServer
 			}
 			else if (path == "/php" && ctx.Request.HttpMethod == "POST")
 			{
-				string request;
-				using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-					request = r.ReadToEnd();
+				string request = ReadBody(ctx);
 				string cmd;
 				string reply = api.Handle(request, out cmd);
 				lock (log)
@@ -256,7 +254,13 @@ public class GameServer
 		}
 	}
 
-	static void Reply(HttpListenerContext ctx, int status, string type, byte[] body)
+	internal static string ReadBody(HttpListenerContext ctx)
+	{
+		using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
+			return r.ReadToEnd();
+	}
+
+	internal static void Reply(HttpListenerContext ctx, int status, string type, byte[] body)
 	{
 		ctx.Response.StatusCode = status;
 		ctx.Response.ContentType = type;

@@ -6,7 +6,6 @@
 //   GET  /parse/poll?installationId=..  -> {"pushes": [data, ...]}  (and forgets them)
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -22,11 +21,10 @@ public class PushRelay
 	private readonly object _lock = new object();
 	private readonly Dictionary<string, Installation> _installations = new Dictionary<string, Installation>();
 
-	// Answers a /parse/* request and returns true; returns false (and leaves ctx alone) for any other path.
-	public bool Handle(HttpListenerContext ctx)
+	// Answers a /parse/* request.
+	public void Handle(HttpListenerContext ctx)
 	{
 		string path = ctx.Request.Url.AbsolutePath;
-		if (!path.StartsWith("/parse/")) return false;
 		string action = path.Substring("/parse/".Length).TrimEnd('/');
 		string method = ctx.Request.HttpMethod;
 		try
@@ -40,7 +38,6 @@ public class PushRelay
 		{
 			Reply(ctx, 400, Error(e.Message));
 		}
-		return true;
 	}
 
 	private JsonObject SaveInstallation(JsonObject body)
@@ -118,10 +115,7 @@ public class PushRelay
 
 	private static JsonObject ReadBody(HttpListenerContext ctx)
 	{
-		using (StreamReader reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-		{
-			return JsonNode.Parse(reader.ReadToEnd()).AsObject();
-		}
+		return JsonNode.Parse(GameServer.ReadBody(ctx)).AsObject();
 	}
 
 	private static JsonObject Error(string text)
@@ -133,11 +127,6 @@ public class PushRelay
 
 	private static void Reply(HttpListenerContext ctx, int status, JsonObject body)
 	{
-		byte[] bytes = new UTF8Encoding(false).GetBytes(body.ToJsonString());
-		ctx.Response.StatusCode = status;
-		ctx.Response.ContentType = "application/json";
-		ctx.Response.ContentLength64 = bytes.Length;
-		ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-		ctx.Response.Close();
+		GameServer.Reply(ctx, status, "application/json", Encoding.UTF8.GetBytes(body.ToJsonString()));
 	}
 }

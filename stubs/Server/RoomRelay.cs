@@ -58,7 +58,11 @@ public static class RoomRelay
 		public List<string> lobbyKeys = new List<string>();
 		public List<Client> players = new List<Client>();
 		public int nextActor = 1;
-		public int master;
+		// The lowest actor number: players join in rising actor order, so it is the first one's.
+		public int master
+		{
+			get { return players[0].actor; }
+		}
 
 		public bool Full
 		{
@@ -71,18 +75,14 @@ public static class RoomRelay
 	private static readonly List<Room> _rooms = new List<Room>();
 	private static TcpListener _listener;
 
-	// The port listened on (useful after Start(0), which takes a free one).
-	public static int Port { get; private set; }
-
 	public static void Start(int port)
 	{
 		TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 		lock (_lock)
 		{
-			if (_listener != null) throw new InvalidOperationException("RoomRelay already runs on port " + Port);
+			if (_listener != null) throw new InvalidOperationException("RoomRelay already runs on port " + ((IPEndPoint)_listener.LocalEndpoint).Port);
 			listener.Start();
 			_listener = listener;
-			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
 		}
 		Thread thread = new Thread(() => Accept(listener));
 		thread.IsBackground = true;
@@ -321,7 +321,6 @@ public static class RoomRelay
 	{
 		client.room = room;
 		client.actor = room.nextActor++;
-		if (room.players.Count == 0) room.master = client.actor;
 		SendToRoom(room, Entered(client), null);
 		room.players.Add(client);
 		JsonObject joined = Message("joined");
@@ -352,14 +351,6 @@ public static class RoomRelay
 		}
 		else
 		{
-			if (room.master == actor)
-			{
-				room.master = int.MaxValue;
-				foreach (Client player in room.players)
-				{
-					room.master = Math.Min(room.master, player.actor);
-				}
-			}
 			JsonObject exit = Message("exit");
 			exit["actor"] = actor;
 			exit["master"] = room.master;

@@ -96,13 +96,6 @@ public class ServerAccount
 	public List<int> inviteReward = new List<int>();
 	public List<int> firstReward = new List<int>();
 
-	/// <summary>
-	/// Last week's leaderboard reward row for this player (-1 none); sent once by lastRankingBoard.
-	/// </summary>
-	public int lastRewardId = -1;
-	public int lastSchoolId;
-	public long lastScore;
-
 	public ServerAccount()
 	{
 		for (int i = 0; i < sentences.Length; i++)

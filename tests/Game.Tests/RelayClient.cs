@@ -22,7 +22,9 @@ sealed class RelayClient : IDisposable
 	}
 
 	// JSON written with ' for ", and the player's FBID property as "me".
-	public void Send(string json) { lock (writer) writer.Write(json.Replace("$me", "{'[\\'i\\',0]':['s','fbB']}").Replace('\'', '"') + "\n"); }
+	public void Send(string json) { Line(json.Replace("$me", "{'[\\'i\\',0]':['s','fbB']}").Replace('\'', '"')); }
+
+	void Line(string json) { lock (writer) writer.Write(json + "\n"); }
 
 	// Joins the room of that name as player B.
 	public void Join(string room) { Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(room).ToJsonString().Replace('"', '\'') + "}"); }
@@ -58,7 +60,7 @@ sealed class RelayClient : IDisposable
 		JsonArray lobby = new JsonArray();
 		foreach (string key in props.Select(p => p.Key).ToArray()) lobby.Add(key);
 		JsonObject op = new JsonObject { ["op"] = "create", ["room"] = name, ["max"] = 3, ["visible"] = true, ["open"] = true, ["name"] = label, ["lobby"] = lobby, ["props"] = props };
-		lock (writer) writer.Write(op.ToJsonString() + "\n");
+		Line(op.ToJsonString());
 		Read("joined");
 		return name;
 	}
