@@ -406,6 +406,12 @@ public class GameApi
 		return a.roles.TryGetValue(npcId, out r) && r.lv >= Int(Config, "RoleMaxLv", 1);
 	}
 
+	// The companion's stones the player does not hold.
+	List<int> MissingStones(ServerAccount a, int npcId)
+	{
+		return StonesOf(npcId).FindAll(s => Count(a, s) <= 0);
+	}
+
 	List<int> StonesOf(int npcId)
 	{
 		List<int> stones = new List<int>();
@@ -657,11 +663,8 @@ public class GameApi
 		List<int> stones = StonesOf(npcId);
 		if (stones.Count == 0 || AtMaxLevel(a, npcId))
 			return NOT_ALLOWED;
-		foreach (int s in stones)
-		{
-			if (Count(a, s) <= 0)
-				return NOT_ENOUGH;
-		}
+		if (MissingStones(a, npcId).Count > 0)
+			return NOT_ENOUGH;
 		foreach (int s in stones)
 			Pay(a, s, 1);
 		NpcUp(a, npcId);
@@ -1184,12 +1187,7 @@ public class GameApi
 		else
 		{
 			state = "3";
-			List<int> free = new List<int>();
-			foreach (int s in StonesOf(npcId))
-			{
-				if (Count(a, s) <= 0)
-					free.Add(s);
-			}
+			List<int> free = MissingStones(a, npcId);
 			if (free.Count > 0 && !AtMaxLevel(a, npcId))
 				item = free[_random.Next(free.Count)];
 			else
@@ -1572,11 +1570,7 @@ public class GameApi
 		List<int> given = new List<int>();
 		if (table == "ItemStoneData")
 		{
-			foreach (int s in StonesOf(Int(item, "NpcID")))
-			{
-				if (Count(a, s) <= 0)
-					given.Add(s);
-			}
+			given = MissingStones(a, Int(item, "NpcID"));
 			if (given.Count == 0)
 				return NOT_ALLOWED;
 			given = new List<int> { given[_random.Next(given.Count)] };
