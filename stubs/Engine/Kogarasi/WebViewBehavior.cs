@@ -1,4 +1,4 @@
-// Stands in for Kogarasi's Kogarasi.WebView.WebViewBehavior: a native web view overlay; here it holds the address, margins and visibility and reports each load to its callback.
+// Stands in for Kogarasi's Kogarasi.WebView.WebViewBehavior: a native web view overlay; here it holds the address and visibility and reports each load to its callback.
 using UnityEngine;
 
 namespace Kogarasi.WebView
@@ -8,10 +8,6 @@ namespace Kogarasi.WebView
 		private IWebViewCallback _callback;
 		private string _url;
 		private bool _visibility;
-		private int _marginLeft;
-		private int _marginTop;
-		private int _marginRight;
-		private int _marginBottom;
 
 		public string url
 		{
@@ -21,11 +17,6 @@ namespace Kogarasi.WebView
 		public bool visibility
 		{
 			get { return _visibility; }
-		}
-
-		public int[] margins
-		{
-			get { return new int[] { _marginLeft, _marginTop, _marginRight, _marginBottom }; }
 		}
 
 		public void setCallback(IWebViewCallback callback)
@@ -52,12 +43,9 @@ namespace Kogarasi.WebView
 			});
 		}
 
+		// No overlay is drawn, so its margins do not matter.
 		public void SetMargins(int left, int top, int right, int bottom)
 		{
-			_marginLeft = left;
-			_marginTop = top;
-			_marginRight = right;
-			_marginBottom = bottom;
 		}
 
 		public void SetVisibility(bool state)

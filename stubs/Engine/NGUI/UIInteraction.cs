@@ -97,13 +97,12 @@ public class UIToggle : UIWidgetContainer
 	}
 }
 
-/// <summary>Text field: a changed value runs onChange, Submit runs onSubmit, each with current set.</summary>
+/// <summary>Text field: a changed value runs onChange with current set.</summary>
 public class UIInput : MonoBehaviour
 {
 	public static UIInput current;
 
 	public List<EventDelegate> onChange = new List<EventDelegate>();
-	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 
 	string mValue = string.Empty;
 
@@ -121,12 +120,6 @@ public class UIInput : MonoBehaviour
 			mValue = value;
 			NGUITools.Raise(ref current, this, onChange);
 		}
-	}
-
-	/// <summary>What pressing Enter in the field does.</summary>
-	public void Submit()
-	{
-		NGUITools.Raise(ref current, this, onSubmit);
 	}
 }
 

@@ -4,7 +4,6 @@ using UnityEngine;
 
 public class UIGrid : UIWidgetContainer
 {
-	public bool repositionNow = false;
 	public bool hideInactive = true;
 
 	/// <summary>The children in transform order; only the active ones when hideInactive (a prefab may clear it).</summary>
@@ -24,16 +23,15 @@ public class UIGrid : UIWidgetContainer
 		return index >= 0 && index < list.Count ? list[index] : null;
 	}
 
+	// Positions are not laid out here.
 	public void Reposition()
 	{
-		repositionNow = false;
 	}
 }
 
 public class UITable : UIWidgetContainer
 {
 	public Vector2 padding = new Vector2(0f, 0f);
-	public bool repositionNow = false;
 
 	public List<Transform> GetChildList()
 	{
@@ -42,7 +40,6 @@ public class UITable : UIWidgetContainer
 
 	public void Reposition()
 	{
-		repositionNow = false;
 	}
 }
 
@@ -70,7 +67,6 @@ public class UIWrapContent : MonoBehaviour
 {
 	public delegate void OnInitializeItem(GameObject go, int wrapIndex, int realIndex);
 
-	public int itemSize = 100;
 	public int minIndex = 0;
 	public int maxIndex = 0;
 	public OnInitializeItem onInitializeItem;

@@ -13,12 +13,9 @@ namespace OnePF
 #pragma warning restore CS0649
 		private static int _lastOrder;
 		private static readonly Dictionary<string, Purchase> _owned = new Dictionary<string, Purchase>();
-		// Game SKU -> the store's SKU (mapSku); the receipt names the store's.
-		private static readonly Dictionary<string, string> _storeSkus = new Dictionary<string, string>();
-
+		// The store's own SKU names are not needed here: receipts name the game's SKU.
 		public static void mapSku(string sku, string storeName, string storeSku)
 		{
-			_storeSkus[sku] = storeSku;
 		}
 
 		public static void init(Options options)
@@ -48,18 +45,12 @@ namespace OnePF
 				Engine.Post(() => OpenIABEventManager.RaisePurchaseFailed(6, "unpaid stand-in: the store takes no payment"));
 				return;
 			}
-			string storeSku;
-			if (!_storeSkus.TryGetValue(sku, out storeSku)) storeSku = sku;
 			Purchase purchase = new Purchase();
 			purchase.ItemType = "inapp";
 			purchase.Sku = sku;
 			purchase.OrderId = "STANDIN." + (++_lastOrder);
-			purchase.PurchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-			purchase.DeveloperPayload = developerPayload;
 			purchase.Token = "token." + purchase.OrderId;
 			purchase.AppstoreName = OpenIAB_Android.STORE_GOOGLE;
-			purchase.OriginalJson = "{\"orderId\":\"" + purchase.OrderId + "\",\"productId\":\"" + storeSku + "\",\"purchaseToken\":\"" + purchase.Token + "\"}";
-			purchase.Signature = "stand-in";
 			_owned[sku] = purchase;
 			Engine.Post(() => OpenIABEventManager.RaisePurchaseSucceeded(purchase));
 		}

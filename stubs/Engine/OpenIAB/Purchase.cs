@@ -6,11 +6,7 @@ namespace OnePF
 		public string ItemType { get; internal set; }
 		public string OrderId { get; internal set; }
 		public string Sku { get; internal set; }
-		public long PurchaseTime { get; internal set; }
-		public string DeveloperPayload { get; internal set; }
 		public string Token { get; internal set; }
-		public string OriginalJson { get; internal set; }
-		public string Signature { get; internal set; }
 		public string AppstoreName { get; internal set; }
 
 		public override string ToString()

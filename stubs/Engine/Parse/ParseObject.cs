@@ -14,11 +14,6 @@ namespace Parse
 			_className = className;
 		}
 
-		public string ClassName
-		{
-			get { return _className; }
-		}
-
 		// Reading a field that was never set throws KeyNotFoundException, as the SDK does.
 		public object this[string key]
 		{

@@ -27,7 +27,7 @@ namespace Parse
 			IDictionary<string, object> payload = (IDictionary<string, object>)ParseClient.FromJson(data);
 			if (ParsePushNotificationReceived != null)
 			{
-				ParsePushNotificationReceived(ParseInstallation.CurrentInstallation, new ParsePushNotificationEventArgs(payload, data.ToJsonString()));
+				ParsePushNotificationReceived(ParseInstallation.CurrentInstallation, new ParsePushNotificationEventArgs(payload));
 			}
 		}
 	}

@@ -7,22 +7,15 @@ namespace Parse
 	public class ParsePushNotificationEventArgs : EventArgs
 	{
 		private readonly IDictionary<string, object> _payload;
-		private readonly string _stringPayload;
 
-		internal ParsePushNotificationEventArgs(IDictionary<string, object> payload, string stringPayload)
+		internal ParsePushNotificationEventArgs(IDictionary<string, object> payload)
 		{
 			_payload = payload;
-			_stringPayload = stringPayload;
 		}
 
 		public IDictionary<string, object> Payload
 		{
 			get { return _payload; }
-		}
-
-		public string StringPayload
-		{
-			get { return _stringPayload; }
 		}
 	}
 }

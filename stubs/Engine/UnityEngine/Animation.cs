@@ -30,10 +30,6 @@ namespace UnityEngine
 
 		public string stringParameter { get; set; }
 
-		public int intParameter { get; set; }
-
-		public float floatParameter { get; set; }
-
 		public float time { get; set; }
 	}
 
@@ -109,11 +105,6 @@ namespace UnityEngine
 			get { return Time.timeD < playingUntil; }
 		}
 
-		public bool IsPlaying(string name)
-		{
-			return isPlaying && State(name).enabled;
-		}
-
 		public bool Play()
 		{
 			return Play(clip.name, PlayMode.StopSameLayer);
@@ -183,12 +174,6 @@ namespace UnityEngine
 		public void SetInteger(string name, int value)
 		{
 			parameters[name] = value;
-		}
-
-		public int GetInteger(string name)
-		{
-			int v;
-			return parameters.TryGetValue(name, out v) ? v : 0;
 		}
 
 		/// <summary>A placeholder controller has no states, so no clip is playing.</summary>

@@ -113,16 +113,6 @@ namespace UnityEngine
 		{
 			return button == 0 && Engine.tapNow;
 		}
-
-		public static bool GetMouseButtonDown(int button)
-		{
-			return button == 0 && Engine.tapNow;
-		}
-
-		public static bool GetKeyDown(KeyCode key)
-		{
-			return key == KeyCode.Mouse0 && Engine.tapNow;
-		}
 	}
 
 	public sealed class Resources

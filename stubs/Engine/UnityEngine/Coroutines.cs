@@ -30,8 +30,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
-		internal string method;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal readonly List<Coroutine> waiters = new List<Coroutine>();
 		internal bool done;
@@ -86,9 +84,9 @@ namespace UnityEngine
 		internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static int phaseId;
 
-		internal static Coroutine StartRoutine(MonoBehaviour mb, IEnumerator e, string method)
+		internal static Coroutine StartRoutine(MonoBehaviour mb, IEnumerator e)
 		{
-			Coroutine c = new Coroutine { owner = mb, root = e, method = method };
+			Coroutine c = new Coroutine { owner = mb };
 			if (e == null)
 			{
 				c.done = true;

@@ -325,7 +325,7 @@ namespace UnityEngine
 				object r = m.Invoke(mb, a);
 				if (runRoutine && r is IEnumerator)
 				{
-					StartRoutine(mb, (IEnumerator)r, name);
+					StartRoutine(mb, (IEnumerator)r);
 				}
 				return r;
 			}

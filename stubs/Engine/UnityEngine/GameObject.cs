@@ -75,11 +75,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal bool InScene
-		{
-			get { return !_transform.root.gameObject.asset && !destroyed; }
-		}
-
 		public void SetActive(bool value)
 		{
 			if (activeFlag != value)

@@ -81,11 +81,6 @@ namespace UnityEngine
 			}
 			return i;
 		}
-
-		public static string LayerToName(int layer)
-		{
-			return layer >= 0 && layer < names.Count ? names[layer] : "";
-		}
 	}
 
 	/// <summary>Legacy Unity networking's connection error codes (parameter of OnFailedToConnect).</summary>

@@ -11,26 +11,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			return Engine.StartRoutine(this, routine, null);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null && routines.Contains(routine))
-			{
-				Engine.Finish(routine);
-			}
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in routines.ToArray())
-			{
-				if (c.root == routine)
-				{
-					Engine.Finish(c);
-				}
-			}
+			return Engine.StartRoutine(this, routine);
 		}
 
 		public void StopAllCoroutines()

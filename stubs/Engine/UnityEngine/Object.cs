@@ -16,11 +16,6 @@ namespace UnityEngine
 			set { _name = value; }
 		}
 
-		public int GetInstanceID()
-		{
-			return id;
-		}
-
 		public override string ToString()
 		{
 			return name + " (" + GetType().FullName + ")";

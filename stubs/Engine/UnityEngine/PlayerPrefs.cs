@@ -92,30 +92,6 @@ namespace UnityEngine
 			return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
 		}
 
-		public static void SetFloat(string key, float value)
-		{
-			Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture));
-		}
-
-		public static bool HasKey(string key)
-		{
-			return Values.ContainsKey(key);
-		}
-
-		public static void DeleteKey(string key)
-		{
-			if (Values.Remove(key))
-			{
-				Save();
-			}
-		}
-
-		public static void DeleteAll()
-		{
-			Values.Clear();
-			Save();
-		}
-
 		public static void Save()
 		{
 			Directory.CreateDirectory(Engine.dataPath);

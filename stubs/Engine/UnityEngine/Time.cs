@@ -33,29 +33,9 @@ namespace UnityEngine
 			get { return delta; }
 		}
 
-		public static float unscaledTime
-		{
-			get { return (float)unscaledD; }
-		}
-
-		public static float unscaledDeltaTime
-		{
-			get { return frames > 0 ? Engine.frameStep : 0f; }
-		}
-
 		public static float realtimeSinceStartup
 		{
 			get { return (float)unscaledD; }
-		}
-
-		public static float fixedDeltaTime
-		{
-			get { return Engine.frameStep; }
-		}
-
-		public static float fixedTime
-		{
-			get { return (float)timeD; }
 		}
 
 		public static float timeScale
