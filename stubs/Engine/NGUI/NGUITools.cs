@@ -84,11 +84,6 @@ public static class NGUITools
 		return list;
 	}
 
-	internal static float Lerp(float from, float to, float f)
-	{
-		return from + (to - from) * f;
-	}
-
 	/// <summary>Sets current, runs the list, then puts current back.</summary>
 	internal static void Raise<T>(ref T current, T sender, List<EventDelegate> list) where T : class
 	{

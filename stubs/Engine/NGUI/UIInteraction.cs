@@ -57,15 +57,7 @@ public class UIButton : UIButtonColor
 	{
 		if (current != null || !isEnabled)
 			return;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onClick);
-		}
-		finally
-		{
-			current = null;
-		}
+		NGUITools.Raise(ref current, this, onClick);
 	}
 }
 

@@ -20,7 +20,7 @@ public abstract class UITweener : MonoBehaviour
 	public float tweenFactor
 	{
 		get { return mFactor; }
-		set { mFactor = value < 0f ? 0f : value > 1f ? 1f : value; }
+		set { mFactor = Mathf.Clamp01(value); }
 	}
 
 	void Update()
@@ -112,7 +112,7 @@ public class TweenAlpha : UITweener
 
 	protected override void OnUpdate(float factor)
 	{
-		value = NGUITools.Lerp(from, to, factor);
+		value = Mathf.Lerp(from, to, factor);
 	}
 
 	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
@@ -151,8 +151,8 @@ public class TweenColor : UITweener
 
 	protected override void OnUpdate(float factor)
 	{
-		value = new Color(NGUITools.Lerp(from.r, to.r, factor), NGUITools.Lerp(from.g, to.g, factor),
-			NGUITools.Lerp(from.b, to.b, factor), NGUITools.Lerp(from.a, to.a, factor));
+		value = new Color(Mathf.Lerp(from.r, to.r, factor), Mathf.Lerp(from.g, to.g, factor),
+			Mathf.Lerp(from.b, to.b, factor), Mathf.Lerp(from.a, to.a, factor));
 	}
 
 	public static TweenColor Begin(GameObject go, float duration, Color color)
@@ -185,7 +185,7 @@ public class TweenPosition : UITweener
 
 	protected override void OnUpdate(float factor)
 	{
-		value = new Vector3(NGUITools.Lerp(from.x, to.x, factor), NGUITools.Lerp(from.y, to.y, factor), NGUITools.Lerp(from.z, to.z, factor));
+		value = new Vector3(Mathf.Lerp(from.x, to.x, factor), Mathf.Lerp(from.y, to.y, factor), Mathf.Lerp(from.z, to.z, factor));
 	}
 
 	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos, bool worldSpace)
@@ -212,7 +212,7 @@ public class TweenScale : UITweener
 
 	protected override void OnUpdate(float factor)
 	{
-		value = new Vector3(NGUITools.Lerp(from.x, to.x, factor), NGUITools.Lerp(from.y, to.y, factor), NGUITools.Lerp(from.z, to.z, factor));
+		value = new Vector3(Mathf.Lerp(from.x, to.x, factor), Mathf.Lerp(from.y, to.y, factor), Mathf.Lerp(from.z, to.z, factor));
 	}
 
 	public static TweenScale Begin(GameObject go, float duration, Vector3 scale)

@@ -128,6 +128,6 @@ public class UIProgressBar : UIWidgetContainer
 	public float value
 	{
 		get { return mValue; }
-		set { mValue = value < 0f ? 0f : value > 1f ? 1f : value; }
+		set { mValue = Mathf.Clamp01(value); }
 	}
 }

@@ -134,10 +134,7 @@ namespace UnityEngine
 			object[] a = args ?? new object[] { null };
 			foreach (GameObject go in objects.ToArray())
 			{
-				if (!go.destroyed && go.activeInHierarchy)
-				{
-					Send(go, message, a);
-				}
+				Send(go, message, a);
 			}
 		}
 
@@ -293,10 +290,11 @@ namespace UnityEngine
 			foreach (Component c in go.components.ToArray())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
-				if ((object)mb != null && !mb.destroyed && FindMethod(mb.GetType(), name, args.Length) != null)
+				MethodInfo m = (object)mb != null && !mb.destroyed ? FindMethod(mb.GetType(), name, args.Length) : null;
+				if (m != null)
 				{
 					any = true;
-					CallMethod(mb, name, args, true);
+					Invoke(mb, m, args, true);
 				}
 			}
 			return any;
@@ -306,23 +304,15 @@ namespace UnityEngine
 		internal static object CallMethod(MonoBehaviour mb, string name, object[] args, bool runRoutine)
 		{
 			MethodInfo m = FindMethod(mb.GetType(), name, args.Length);
-			if (m == null)
-			{
-				return null;
-			}
-			ParameterInfo[] ps = m.GetParameters();
-			object[] a = null;
-			if (ps.Length > 0)
-			{
-				a = new object[ps.Length];
-				for (int i = 0; i < ps.Length; i++)
-				{
-					a[i] = i < args.Length ? args[i] : ps[i].HasDefaultValue ? ps[i].DefaultValue : null;
-				}
-			}
+			return m == null ? null : Invoke(mb, m, args, runRoutine);
+		}
+
+		// m takes either all of args or none (FindMethod's two passes).
+		static object Invoke(MonoBehaviour mb, MethodInfo m, object[] args, bool runRoutine)
+		{
 			try
 			{
-				object r = m.Invoke(mb, a);
+				object r = m.Invoke(mb, args.Length > 0 && m.GetParameters().Length > 0 ? (object[])args.Clone() : null);
 				if (runRoutine && r is IEnumerator)
 				{
 					StartRoutine(mb, (IEnumerator)r);

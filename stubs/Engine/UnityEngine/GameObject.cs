@@ -270,10 +270,7 @@ namespace UnityEngine
 			bool any = false;
 			foreach (GameObject go in Subtree())
 			{
-				if (go.activeInHierarchy)
-				{
-					any |= Engine.Send(go, methodName, new[] { parameter });
-				}
+				any |= Engine.Send(go, methodName, new[] { parameter });
 			}
 			if (!any && options == SendMessageOptions.RequireReceiver)
 			{

@@ -84,7 +84,7 @@ namespace UnityEngine
 							if (sized.GetValue(i) == null)
 							{
 								GameObject child = Blank(f.Name + i, go);
-								sized.SetValue(et == typeof(GameObject) ? (object)child : et == typeof(Transform) ? child.transform : child.AddComponent(et), i);
+								sized.SetValue(Reference(child, et), i);
 							}
 						}
 						// A sized array of a plain [Serializable] class gets an element whose references are blank children.
@@ -99,7 +99,7 @@ namespace UnityEngine
 									if (Serialized(ef) && ef.GetValue(e) == null && (ef.FieldType == typeof(GameObject) || CanCreate(ef.FieldType)))
 									{
 										GameObject child = Blank(ef.Name, holder);
-										ef.SetValue(e, ef.FieldType == typeof(GameObject) ? (object)child : ef.FieldType == typeof(Transform) ? child.transform : child.AddComponent(ef.FieldType));
+										ef.SetValue(e, Reference(child, ef.FieldType));
 									}
 								}
 								sized.SetValue(e, i);
@@ -127,10 +127,16 @@ namespace UnityEngine
 					else if (go.phDepth < MaxDepth && (ft == typeof(GameObject) || CanCreate(ft)))
 					{
 						GameObject child = Blank(f.Name, go);
-						f.SetValue(c, ft == typeof(GameObject) ? (object)child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
+						f.SetValue(c, Reference(child, ft));
 					}
 				}
 			}
+		}
+
+		// What a field of that type holds for a blank child: the object itself or its component of that type.
+		static object Reference(GameObject child, Type type)
+		{
+			return type == typeof(GameObject) ? (object)child : child.AddComponent(type);
 		}
 
 		static Component Enclosing(GameObject go, Type type)
