@@ -180,10 +180,35 @@ namespace UnityEngine
 			{
 				return;
 			}
+			Drop(c);
+			Wake(c);
+		}
+
+		internal static void StopRoutines(MonoBehaviour mb)
+		{
+			Coroutine[] all = mb.routines.ToArray();
+			foreach (Coroutine c in all)
+			{
+				Drop(c);
+			}
+			foreach (Coroutine c in all)
+			{
+				Wake(c);
+			}
+		}
+
+		// Ends the routine: out of its owner's and the engine's lists.
+		static void Drop(Coroutine c)
+		{
 			c.done = true;
 			c.stack.Clear();
 			c.owner.routines.Remove(c);
 			routines.Remove(c);
+		}
+
+		// Resumes the routines that waited for it.
+		static void Wake(Coroutine c)
+		{
 			foreach (Coroutine w in c.waiters.ToArray())
 			{
 				if (!w.done && w.wait == Wait.Routine && w.on == c)
@@ -192,29 +217,6 @@ namespace UnityEngine
 				}
 			}
 			c.waiters.Clear();
-		}
-
-		internal static void StopRoutines(MonoBehaviour mb)
-		{
-			Coroutine[] all = mb.routines.ToArray();
-			foreach (Coroutine c in all)
-			{
-				c.done = true;
-				c.stack.Clear();
-				routines.Remove(c);
-			}
-			mb.routines.Clear();
-			foreach (Coroutine c in all)
-			{
-				foreach (Coroutine w in c.waiters.ToArray())
-				{
-					if (!w.done && w.on == c)
-					{
-						Step(w);
-					}
-				}
-				c.waiters.Clear();
-			}
 		}
 
 		static void Resume(Wait phase)
