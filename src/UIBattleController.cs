@@ -60,7 +60,6 @@ public class UIBattleController : UIExpeditionBattleController
     private BattleModeB _modeB;
     private GameInfo _gameInfoB;
     private int _gateID = -1;
-    private bool _showChatB = true;
     private BattleNpc _npc;
 
     /// <summary>
@@ -125,13 +124,13 @@ public class UIBattleController : UIExpeditionBattleController
         if (json.Keys.Contains("Conversation") && !onlineMode)
         {
             vibrate = json["Vibrate"].ToString() == "True";
-            _showChatB = json["Conversation"].ToString() == "True";
+            _showChat = json["Conversation"].ToString() == "True";
             custom = json["ConversationDefault"].ToString() == "False";
         }
         else
         {
             vibrate = false;
-            _showChatB = true;
+            _showChat = true;
         }
 
         CreateBattlePlayer(gate, opponent, custom);
@@ -386,27 +385,9 @@ public class UIBattleController : UIExpeditionBattleController
         ChangeNpcMotion(1, b ? NpcMotion.Battle : NpcMotion.Idle);
     }
 
-    public new IEnumerator Chat1()
-    {
-        if (_showChatB)
-        {
-            yield return new WaitForSeconds(1.0f);
-
-            SoundManager.instance.PlayEventSound(11, true);
-            ChangeNpcMotion(0, NpcMotion.Chat);
-            yield return StartCoroutine(effectCtrl1P.ShowChat(_player1P.talk.InGame, 2.0f, true));
-            ChangeNpcMotion(0, NpcMotion.Idle);
-
-            SoundManager.instance.PlayEventSound(11, true);
-            ChangeNpcMotion(1, NpcMotion.Chat);
-            yield return StartCoroutine(effectCtrl2P.ShowChat(_player2P.talk.InGame, 2.0f, true));
-            ChangeNpcMotion(1, NpcMotion.Idle);
-        }
-    }
-
     public new IEnumerator Chat2(int side)
     {
-        if (_showChatB)
+        if (_showChat)
         {
             BattlePlayer player = side == 0 ? _player1P : _player2P;
             // Drawn even when there is nothing to say, so both players' randoms stay in step.
@@ -416,17 +397,6 @@ public class UIBattleController : UIExpeditionBattleController
                 EffectControl ctrl = side == 0 ? effectCtrl1P : effectCtrl2P;
                 yield return StartCoroutine(ctrl.ShowChat(player.talk.ansRight[idx], 1.5f, false));
             }
-        }
-    }
-
-    public new IEnumerator Chat3(int side)
-    {
-        // side 2 is a tie: nobody speaks.
-        if (_showChatB && side != 2)
-        {
-            BattlePlayer player = side == 0 ? _player1P : _player2P;
-            EffectControl ctrl = side == 0 ? effectCtrl1P : effectCtrl2P;
-            yield return StartCoroutine(ctrl.ShowChat(player.talk.win, 2.5f, false));
         }
     }
 
@@ -540,52 +510,6 @@ public class UIBattleController : UIExpeditionBattleController
         ChangeNpcMotion_Hp(1, Mathf.CeilToInt((float)_player2P.nowHP / (float)_player2P.maxHP * 100));
     }
 
-    public new IEnumerator ShowBattleSkillAni(int side, int skillPer)
-    {
-        BattleInfo bi = GetBattleInfo(side);
-        EffectControl ctrl = side == 0 ? effectCtrl1P : effectCtrl2P;
-        EffectControl otherCtrl = side == 1 ? effectCtrl1P : effectCtrl2P;
-        BattlePlayer player = side == 0 ? _player1P : _player2P;
-        UIPanel panelNpc = side == 0 ? npcPanel1P : npcPanel2P;
-
-        if (bi.lineLinked > 0)
-        {
-            SkillLib sk = DBFManager.skillLib.Data(player.skillID) as SkillLib;
-            if (sk != null)
-            {
-                SkillLib.LinkInfo linkInfo = sk.GetLinkInfo(bi.lineLinked);
-                string skillName = linkInfo == null ? string.Empty : linkInfo.Name;
-                string skillEffect = linkInfo == null ? string.Empty : string.Format(sk.Desc, skillPer);
-
-                int layer = panelNpc.depth;
-                panelNpc.depth = 7;
-
-                ChangeNpcMotion(side, NpcMotion.Battle);
-
-                //攝影機搖拍
-                Animation CameraAni = UICamera.list[0].GetComponent<Animation>();
-                CameraAni.clip = CameraAni.GetClip(side == 0 ? "CameraScale1P" : "CameraScale2P");
-                CameraAni.Play();
-
-                yield return StartCoroutine(ctrl.ShowSkill(skillName, GetLinkText(bi.lineLinked)));
-                panelNpc.depth = layer;
-
-                otherCtrl.CloseSkillEffectAni();
-                ctrl.ShowSkillEffectAni(skillEffect);
-            }
-        }
-    }
-
-    string GetLinkText(int num)
-    {
-        switch (num)
-        {
-            case 2: return StrUtil.instance.Get(1102);
-            case 3: return StrUtil.instance.Get(1103);
-            case 4: return StrUtil.instance.Get(1104);
-        }
-        return string.Empty;
-    }
     #endregion
 
     #region End

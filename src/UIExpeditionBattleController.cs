@@ -220,7 +220,7 @@ public class UIExpeditionBattleController : UIController
     }
 
     //顯示Chat
-    bool _showChat = true;
+    protected bool _showChat = true;
 
     //是否為焦點
     bool _focus1P = true;
@@ -843,7 +843,7 @@ public class UIExpeditionBattleController : UIController
         BattleInfo bi = side == 0 ? battleInfo1P : battleInfo2P;
         EffectControl ctrl = side == 0 ? effectCtrl1P : effectCtrl2P;
         EffectControl effectMyCtrl2P = side == 1 ? effectCtrl1P : effectCtrl2P;
-        BattlePlayer player = (side == 0 ? player1P : _boss);
+        BattlePlayer player = (side == 0 ? player1P : player2P);
         int skillID = player.skillID;
 
         SkillLib sk = null;
@@ -928,7 +928,7 @@ public class UIExpeditionBattleController : UIController
 
             SoundManager.instance.PlayEventSound(11, true);
             ChangeNpcMotion(1, NpcMotion.Chat);      
-            yield return StartCoroutine(effectCtrl2P.ShowChat(_boss.talk.InGame, 2.0f, true));
+            yield return StartCoroutine(effectCtrl2P.ShowChat(player2P.talk.InGame, 2.0f, true));
             ChangeNpcMotion(1, NpcMotion.Idle);
         }
     }
