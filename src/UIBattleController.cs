@@ -1,11 +1,10 @@
 /*
  * The screen of the two-player battle (BattleModeB): the expedition battle screen with a second
- * grid for the opponent and a fight intro for rounds where a number can make a line. Open takes
- * the gate (a ChallengeStageLib id), whose degree sets the question difficulty and the answer
- * time, and the opponent: a BattlePlayer, or an NPC id, as second value. Without values both come
- * from the battle info saved before the battle (PlayerPrefManager.GetBattleInfo). In a friend
- * battle (RoomManager active) the opponent is the room's other player; with neither, an NPC is
- * drawn from the gate's Appear weights. Rounds show both sides' attacks, the faster right answer
+ * grid for the opponent and a fight intro for rounds where a number can make a line. Open reads
+ * the battle info saved before the battle (PlayerPrefManager.GetBattleInfo): the gate (a
+ * ChallengeStageLib id), whose degree sets the question difficulty and the answer time, and the
+ * opponent NPC. In a friend battle (RoomManager active) the opponent is the room's other player
+ * instead. Rounds show both sides' attacks, the faster right answer
  * first. At the end the gate's experience and school points are computed and SendCleanStage
  * reports the result; its reply (ProcGameEnd) gives them and opens the result screen.
  */
@@ -96,18 +95,8 @@ public class UIBattleController : UIExpeditionBattleController
         NGUITools.SetActiveSelf(goFightAttack, false);
         SetTTTVisible(false);
 
-        object opponent = null;
-        if (values.Length > 0)
-        {
-            _gateID = (int)values[0];
-            opponent = values.Length > 1 ? values[1] : null;
-        }
-        else
-        {
-            LitJson.JsonData info = PlayerPrefManager.instance.GetBattleInfo();
-            _gateID = info.Keys.Contains("gateID") ? (int)info["gateID"] : -1;
-            opponent = info.Keys.Contains("charID") ? (object)(int)info["charID"] : null;
-        }
+        LitJson.JsonData info = PlayerPrefManager.instance.GetBattleInfo();
+        _gateID = info.Keys.Contains("gateID") ? (int)info["gateID"] : -1;
         ChallengeStageLib gate = DBFManager.challengeStageLib.Data(_gateID) as ChallengeStageLib;
         if (gate == null) throw new Exception("wrong gate");
         diffcultLib = DBFManager.diffcultLib.Data(gate.Degree) as DiffcultLib;
@@ -133,7 +122,7 @@ public class UIBattleController : UIExpeditionBattleController
             _showChat = true;
         }
 
-        CreateBattlePlayer(gate, opponent, custom);
+        CreateBattlePlayer(gate, (int)info["charID"], custom);
         lbName1P.text = Character.ins.shortPlayName;
         lbName2P.text = _opponentName;
         UpdateNpc(0);
@@ -193,7 +182,7 @@ public class UIBattleController : UIExpeditionBattleController
     }
 
     //生成玩家
-    void CreateBattlePlayer(ChallengeStageLib gate, object opponent, bool custom)
+    void CreateBattlePlayer(ChallengeStageLib gate, int opponent, bool custom)
     {
         Character.NpcInfo npc = Character.GetNpc(Character.ins.charID);
         _player1P = new BattlePlayer(Character.ins.lv, Character.ins.charID, npc == null ? 1 : npc.lv);
@@ -202,11 +191,7 @@ public class UIBattleController : UIExpeditionBattleController
         string[] sentences2P = new string[12];
         RoomPlayer rp = RoomManager.instance != null && RoomManager.instance.isActive ? RoomManager.instance.roomPlayer : null;
         _opponentName = string.Empty;
-        if (opponent is BattlePlayer)
-        {
-            _player2P = (BattlePlayer)opponent;
-        }
-        else if (rp != null)
+        if (rp != null)
         {
             _player2P = new BattlePlayer(rp.playerLv, rp.charID, rp.charLv, rp.skillPower, rp.buff4Lv, rp.buff7Lv);
             _player2P.FBID = rp.fbID;
@@ -215,7 +200,7 @@ public class UIBattleController : UIExpeditionBattleController
         }
         else
         {
-            _player2P = new BattlePlayer(opponent is int ? (int)opponent : PickGateNpc(gate), gate.Degree);
+            _player2P = new BattlePlayer(opponent, gate.Degree);
         }
 
         if (string.IsNullOrEmpty(_opponentName))
@@ -234,30 +219,6 @@ public class UIBattleController : UIExpeditionBattleController
         Character.GetSentences(sentences2P, _player2P.charID, _player1P.charID, 1, false,
             ref sentence, ref ansRight, ref win);
         _player2P.InitTalk(sentence, ansRight, win);
-    }
-
-    // An NPC of the gate drawn by its Appear weights.
-    int PickGateNpc(ChallengeStageLib gate)
-    {
-        int total = 0;
-        for (int i = 0; i < gate.Appear.Length; i++)
-        {
-            total += Math.Max(0, gate.Appear[i].Weight);
-        }
-        if (total <= 0)
-        {
-            return gate.Appear.Length > 0 ? gate.Appear[0].NpcID : gate.BOSS;
-        }
-        int per = random.Next(0, total);
-        for (int i = 0; i < gate.Appear.Length; i++)
-        {
-            per -= Math.Max(0, gate.Appear[i].Weight);
-            if (per < 0)
-            {
-                return gate.Appear[i].NpcID;
-            }
-        }
-        return gate.Appear[gate.Appear.Length - 1].NpcID;
     }
 
     //更新NPC模型
