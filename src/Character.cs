@@ -298,10 +298,6 @@ public class Character : MonoBehaviour
     public static int totalPlayer;
     private static SchoolInfo[] _schoolArray = new SchoolInfo[0];
     private static PlayerScoreInfo[] _playerScoreInfo = new PlayerScoreInfo[0];
-    //上週排行結果
-    public static int lastRewardID = -1;
-    public static string lastSchoolID = string.Empty;
-    public static string lastScore = string.Empty;
     #endregion
 
     #region properties
@@ -607,17 +603,12 @@ public class Character : MonoBehaviour
     }
 
     /// <summary>
-    /// Last week's result for the player: reward_id (a ScoreBordRewardLib row, -1 for none),
-    /// school_id and score. The reward's items are given here.
+    /// Last week's result for the player: reward_id (a ScoreBordRewardLib row, -1 for none); the
+    /// reward's items are given here.
     /// </summary>
     public static void SyncLastSchoolLeaderBoardFromServer(string json)
     {
-        JsonData data = JsonMapper.ToObject(json);
-
-        lastRewardID = ReadInt(data, "reward_id", -1);
-        lastSchoolID = ReadString(data, "school_id", string.Empty);
-        lastScore = ReadString(data, "score", string.Empty);
-
+        int lastRewardID = ReadInt(JsonMapper.ToObject(json), "reward_id", -1);
         if (lastRewardID == -1)
         {
             return;

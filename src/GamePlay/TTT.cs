@@ -54,13 +54,7 @@ namespace GamePlay
 			{
 				nums[i] = i + 1;
 			}
-			for (int i = nums.Length - 1; i > 0; i--)
-			{
-				int j = random.Next(i + 1);
-				int t = nums[i];
-				nums[i] = nums[j];
-				nums[j] = t;
-			}
+			NLToolLib.ToolLib.Shuffle(nums, random);
 			for (int i = 0; i < grids.Length; i++)
 			{
 				grids[i] = new TTTData(nums[i]);
