@@ -1521,7 +1521,7 @@ public class Character : MonoBehaviour
     {
         for (int i = 0; i < expeditionInfo.teamList.Count; i++)
         {
-            LeaveTeam(i);
+            expeditionInfo.teamList[i] = null;
         }
         foreach (NpcInfo npc in _npcs.Values)
         {
