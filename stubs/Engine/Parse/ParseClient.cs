@@ -19,9 +19,7 @@ namespace Parse
 			string url = Environment.GetEnvironmentVariable("PARSE_URL");
 			if (string.IsNullOrEmpty(url))
 			{
-				int port;
-				if (!int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_PORT"), out port)) port = 8600;
-				url = "http://127.0.0.1:" + port + "/parse";
+				url = "http://127.0.0.1:" + UnityEngine.Engine.GameServerPort() + "/parse";
 			}
 			return url.TrimEnd('/');
 		}

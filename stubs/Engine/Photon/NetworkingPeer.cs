@@ -22,9 +22,7 @@ public class NetworkingPeer : PhotonPeer
 	{
 		string address = Environment.GetEnvironmentVariable("PHOTON_RELAY");
 		if (!string.IsNullOrEmpty(address)) return address;
-		int port;
-		if (!int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_PORT"), out port)) port = 8600;
-		return "127.0.0.1:" + (port + 1);
+		return "127.0.0.1:" + (Engine.GameServerPort() + 1);
 	}
 
 	internal bool ConnectToRelay(string gameVersion)
@@ -57,7 +55,7 @@ public class NetworkingPeer : PhotonPeer
 
 	internal bool CreateRoom(string roomName, RoomOptions options)
 	{
-		if (!PhotonNetwork.connectedAndReady || state == global::PeerState.Joined) return false;
+		if (state != global::PeerState.JoinedLobby) return false;
 		options = options ?? new RoomOptions();
 		JsonArray lobbyKeys = new JsonArray();
 		if (options.customRoomPropertiesForLobby != null)
@@ -79,7 +77,7 @@ public class NetworkingPeer : PhotonPeer
 
 	internal bool JoinRoom(string roomName)
 	{
-		if (!PhotonNetwork.connectedAndReady || state == global::PeerState.Joined) return false;
+		if (state != global::PeerState.JoinedLobby) return false;
 		JsonObject op = Op("join");
 		op["room"] = roomName;
 		return SendJoin(op);
@@ -87,7 +85,7 @@ public class NetworkingPeer : PhotonPeer
 
 	internal bool JoinRandomRoom(Hashtable expected, byte expectedMaxPlayers)
 	{
-		if (!PhotonNetwork.connectedAndReady || state == global::PeerState.Joined) return false;
+		if (state != global::PeerState.JoinedLobby) return false;
 		JsonObject op = Op("random");
 		op["match"] = PhotonCodec.EncodeProps(expected);
 		op["max"] = (int)expectedMaxPlayers;
@@ -281,8 +279,7 @@ public class NetworkingPeer : PhotonPeer
 				if (switched && room.players.ContainsKey(master)) Engine.SendToAll("OnMasterClientSwitched", room.players[master]);
 				break;
 			case "roomprops":
-				PhotonCodec.Merge(room.customProperties, PhotonCodec.DecodeProps(msg["props"]));
-				room.SetState((bool)msg["visible"], (bool)msg["open"], (byte)(int)msg["max"], room.players.Count);
+				ReadRoom(room, msg, room.players.Count);
 				break;
 			case "playerprops":
 				PhotonPlayer target;
@@ -358,14 +355,13 @@ public class NetworkingPeer : PhotonPeer
 	{
 		JsonNode info = msg["room"];
 		room = new Room((string)info["name"]);
-		PhotonCodec.Merge(room.customProperties, PhotonCodec.DecodeProps(info["props"]));
 		localPlayer.SetID((int)msg["actor"]);
 		foreach (JsonNode node in msg["players"].AsArray())
 		{
 			room.AddPlayer((int)node["id"] == localPlayer.ID ? localPlayer : ReadPlayer(node));
 		}
 		room.masterId = (int)msg["master"];
-		room.SetState((bool)info["visible"], (bool)info["open"], (byte)(int)info["max"], room.players.Count);
+		ReadRoom(room, info, room.players.Count);
 		state = global::PeerState.Joined;
 	}
 
@@ -382,11 +378,17 @@ public class NetworkingPeer : PhotonPeer
 		{
 			JsonNode node = list[i];
 			RoomInfo info = new RoomInfo((string)node["name"]);
-			PhotonCodec.Merge(info.customProperties, PhotonCodec.DecodeProps(node["props"]));
-			info.SetState((bool)node["visible"], (bool)node["open"], (byte)(int)node["max"], (int)node["count"]);
+			ReadRoom(info, node, (int)node["count"]);
 			result[i] = info;
 		}
 		rooms = result;
+	}
+
+	// A room's properties and state as the relay describes it.
+	private static void ReadRoom(RoomInfo info, JsonNode node, int count)
+	{
+		PhotonCodec.Merge(info.customProperties, PhotonCodec.DecodeProps(node["props"]));
+		info.SetState((bool)node["visible"], (bool)node["open"], (byte)(int)node["max"], count);
 	}
 
 	private static PhotonPlayer ReadPlayer(JsonNode node)

@@ -1,4 +1,4 @@
-// The stand-in engine's host API and frame loop (object lifecycle, messages, destroys, scene loading); see /work/contract.md.
+// The stand-in engine's host API and frame loop (object lifecycle, messages, destroys, scene loading).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -10,6 +10,13 @@ namespace UnityEngine
 {
 	public static partial class Engine
 	{
+		/// <summary>The server stand-in's port: setting GAME_SERVER_PORT, else 8600.</summary>
+		internal static int GameServerPort()
+		{
+			int port;
+			return int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_PORT"), out port) ? port : 8600;
+		}
+
 		/// <summary>Seconds the clock advances each frame.</summary>
 		public const float frameStep = 0.05f;
 
