@@ -474,31 +474,9 @@ namespace BelsaLix.Socket.Team
         /// </summary>
         public void SyncTeamPlayerToOthers()
         {
-            JsonData list = new JsonData();
-            list.SetJsonType(JsonType.Array);
-            List<Character.ExpeditionPlayer> team = Character.ins.expeditionInfo.teamList;
-            for (int i = 0; i < team.Count; i++)
-            {
-                Character.ExpeditionPlayer p = team[i];
-                if (p == null)
-                {
-                    list.Add(null);
-                    continue;
-                }
-                JsonData d = new JsonData();
-                d["FBID"] = p.FBID;
-                d["playerName"] = p.playerName;
-                d["playerRank"] = p.playerRank;
-                d["charID"] = p.charID;
-                d["charLv"] = p.charLv;
-                d["SkillPower"] = p.SkillPower;
-                d["ATK"] = p.ATK;
-                list.Add(d);
-            }
-
             if (PhotonNetwork.inRoom)
             {
-                _networkView.RPC("RpcSyncTeamPlayer", PhotonTargets.Others, list.ToJson());
+                _networkView.RPC("RpcSyncTeamPlayer", PhotonTargets.Others, JsonMapper.ToJson(Character.ins.expeditionInfo.teamList));
             }
             OnUpdateTeamList();
         }
@@ -506,27 +484,9 @@ namespace BelsaLix.Socket.Team
         [PunRPC]
         void RpcSyncTeamPlayer(string json)
         {
-            JsonData list = JsonMapper.ToObject(json);
             List<Character.ExpeditionPlayer> team = Character.ins.expeditionInfo.teamList;
             team.Clear();
-            for (int i = 0; i < list.Count; i++)
-            {
-                JsonData d = list[i];
-                if (d == null)
-                {
-                    team.Add(null);
-                    continue;
-                }
-                Character.ExpeditionPlayer p = new Character.ExpeditionPlayer();
-                p.FBID = d["FBID"].ToString();
-                p.playerName = d["playerName"] == null ? string.Empty : d["playerName"].ToString();
-                p.playerRank = (int)d["playerRank"];
-                p.charID = (int)d["charID"];
-                p.charLv = (int)d["charLv"];
-                p.SkillPower = (int)d["SkillPower"];
-                p.ATK = (int)d["ATK"];
-                team.Add(p);
-            }
+            team.AddRange(JsonMapper.ToObject<List<Character.ExpeditionPlayer>>(json));
             OnUpdateTeamList();
         }
 
