@@ -294,26 +294,28 @@ namespace UnityEngine
 
 		public static GameObject Find(string name)
 		{
+			// A path names a root object and a child path under it.
+			string path = name.TrimStart('/');
+			int cut = name.Contains("/") ? path.IndexOf('/') : -1;
 			foreach (GameObject go in Engine.objects.ToArray())
 			{
-				if (!go.destroyed && go.activeInHierarchy)
+				if (!go.activeInHierarchy)
 				{
-					if (name.Contains("/"))
-					{
-						string path = name.TrimStart('/');
-						int cut = path.IndexOf('/');
-						if ((object)go.transform.parentT == null && go.name == path.Substring(0, cut))
-						{
-							Transform t = go.transform.Find(path.Substring(cut + 1));
-							if ((object)t != null && t.gameObject.activeInHierarchy)
-							{
-								return t.gameObject;
-							}
-						}
-					}
-					else if (go.name == name)
+					continue;
+				}
+				if (cut < 0)
+				{
+					if (go.name == name)
 					{
 						return go;
+					}
+				}
+				else if ((object)go.transform.parentT == null && go.name == path.Substring(0, cut))
+				{
+					Transform t = go.transform.Find(path.Substring(cut + 1));
+					if ((object)t != null && t.gameObject.activeInHierarchy)
+					{
+						return t.gameObject;
 					}
 				}
 			}
