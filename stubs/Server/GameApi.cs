@@ -162,6 +162,14 @@ public class GameApi
 		return a;
 	}
 
+	static JsonData Sentences(ServerAccount a)
+	{
+		JsonData s = Arr();
+		foreach (string line in a.sentences)
+			s.Add(line ?? string.Empty);
+		return s;
+	}
+
 	static string Reply(string res, JsonData data)
 	{
 		JsonData r = Obj();
@@ -605,10 +613,7 @@ public class GameApi
 		p["friend_battle"] = a.friendBattle;
 		p["ad_reward"] = a.adReward;
 		p["teach"] = a.teach;
-		JsonData s = Arr();
-		foreach (string line in a.sentences)
-			s.Add(line ?? string.Empty);
-		p["sentences"] = s;
+		p["sentences"] = Sentences(a);
 		p["userRoles"] = Roles(a);
 		JsonData items = Arr();
 		foreach (KeyValuePair<int, long> it in a.items)
@@ -852,10 +857,7 @@ public class GameApi
 			o["connect_id"] = a.connectId;
 			o["uid"] = a.uid;
 			o["school_id"] = a.schoolId;
-			JsonData s = Arr();
-			foreach (string line in a.sentences)
-				s.Add(line ?? string.Empty);
-			o["sentences"] = s;
+			o["sentences"] = Sentences(a);
 			list.Add(o);
 		}
 		reply["strager"] = list;
