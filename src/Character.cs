@@ -1284,14 +1284,10 @@ public class Character : MonoBehaviour
         }
         if (ids.Count > 0)
         {
-            int roll = UnityEngine.Random.Range(0, total);
-            for (int i = 0; i < ids.Count; i++)
+            int k = NLToolLib.ToolLib.IndexByWeight(weights, UnityEngine.Random.Range(0, total));
+            if (k >= 0)
             {
-                if (roll < weights[i])
-                {
-                    return ids[i];
-                }
-                roll -= weights[i];
+                return ids[k];
             }
         }
         if (all.Length == 0)

@@ -1,6 +1,6 @@
 /*
- * Small shared helpers: an in-place shuffle driven by a given random, and the colouring of the
- * value placeholders in a skill description with NGUI markup.
+ * Small shared helpers: an in-place shuffle driven by a given random, a weighted draw's pick, and
+ * the colouring of the value placeholders in a skill description with NGUI markup.
  */
 using System.Text;
 using System.Text.RegularExpressions;
@@ -9,6 +9,22 @@ namespace NLToolLib
 {
 	public static class ToolLib
 	{
+		/// <summary>
+		/// The index whose share of the weights, taken in order, holds roll (drawn below their sum); -1 past them.
+		/// </summary>
+		public static int IndexByWeight(System.Collections.Generic.IList<int> weights, int roll)
+		{
+			for (int i = 0; i < weights.Count; i++)
+			{
+				if (roll < weights[i])
+				{
+					return i;
+				}
+				roll -= weights[i];
+			}
+			return -1;
+		}
+
 		// A format item such as {0} or {0:N0}, with the '%' that may follow it.
 		private static readonly Regex _placeholder = new Regex(@"\{\d+(?:[,:][^}]*)?\}%?");
 

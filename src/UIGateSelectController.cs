@@ -144,17 +144,8 @@ public class UIGateSelectController : UIFrameWork.UIController
         for (int i = 0; i < gate.Appear.Length; i++)
             total += gate.Appear[i].Weight;
 
-        int roll = Random.Range(0, Mathf.Max(1, total));
-        int npcID = gate.BOSS;
-        for (int i = 0; i < gate.Appear.Length; i++)
-        {
-            if (roll < gate.Appear[i].Weight)
-            {
-                npcID = gate.Appear[i].NpcID;
-                break;
-            }
-            roll -= gate.Appear[i].Weight;
-        }
+        int k = NLToolLib.ToolLib.IndexByWeight(System.Array.ConvertAll(gate.Appear, x => x.Weight), Random.Range(0, Mathf.Max(1, total)));
+        int npcID = k >= 0 ? gate.Appear[k].NpcID : gate.BOSS;
         return DBFManager.challengeNpcLib.Data(npcID) as ChallengeNpcLib;
     }
 

@@ -127,16 +127,8 @@ namespace GamePlay
 			{
 				return catalogs[random.Next(catalogs.Count)];
 			}
-			int per = random.Next(total);
-			for (int i = 0; i < weights.Length; i++)
-			{
-				if (per < weights[i])
-				{
-					return catalogs[i];
-				}
-				per -= weights[i];
-			}
-			return catalogs[catalogs.Count - 1];
+			int k = NLToolLib.ToolLib.IndexByWeight(weights, random.Next(total));
+			return catalogs[k >= 0 ? k : catalogs.Count - 1];
 		}
 
 		static List<QuestionLib> NearestDifficult(List<QuestionLib> list, int diff)
