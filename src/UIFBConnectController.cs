@@ -1,11 +1,13 @@
 /*
  * The first-start sign-in screen: sign in through Facebook or play as a guest, then look the
- * account up on the server (SendInheritCharacter). NetworkLib carries on from the reply: a found
- * account logs in; none opens the inviters or creates the account.
+ * account up on the server (SendInheritCharacter). A Facebook player's app requests fill the
+ * invite screen's list first. NetworkLib carries on from the reply: a found account logs in; none
+ * opens the inviters or creates the account.
  */
 using UnityEngine;
 using Facebook;
 using BelsaLix;
+using LitJson;
 
 public class UIFBConnectController : UIFrameWork.UIController
 {
@@ -50,7 +52,7 @@ public class UIFBConnectController : UIFrameWork.UIController
         {
             case "btnFB":
                 if (FB.IsLoggedIn)
-                    Connect(FB.UserId, 1);
+                    ReadInvites();
                 else
                     FBManager.instance.CallFBLogin("public_profile,user_friends", OnFBLogin);
                 break;
@@ -63,9 +65,36 @@ public class UIFBConnectController : UIFrameWork.UIController
     void OnFBLogin(FBResult result)
     {
         if (FB.IsLoggedIn)
-            Connect(FB.UserId, 1);
+            ReadInvites();
         else
             Debug.Log("FB login failed: " + result.Error);
+    }
+
+    /// <summary>
+    /// The invitations sent to this Facebook player: uid from each request's data, fbId and name from its sender.
+    /// </summary>
+    void ReadInvites()
+    {
+        MouseLocker.instance.SetMouseLock(true);
+        FBManager.instance.CallFBAPI("me/apprequests", OnAppRequests);
+    }
+
+    void OnAppRequests(FBResult result)
+    {
+        UIInviteController.instance.InviteList.Clear();
+        if (string.IsNullOrEmpty(result.Error))
+        {
+            JsonData requests = JsonMapper.ToObject(result.Text)["data"];
+            for (int i = 0; i < requests.Count; i++)
+            {
+                UIInviteController.InviteInfo info = new UIInviteController.InviteInfo();
+                info.uid = requests[i]["data"].ToString();
+                info.fbId = requests[i]["from"]["id"].ToString();
+                info.name = requests[i]["from"]["name"].ToString();
+                UIInviteController.instance.InviteList.Add(info);
+            }
+        }
+        Connect(FB.UserId, 1);
     }
 
     /// <summary>

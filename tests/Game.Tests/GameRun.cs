@@ -34,6 +34,7 @@ public static class GameRun
 				probe.Stop();
 				Environment.SetEnvironmentVariable("PHOTON_RELAY", "127.0.0.1:" + (port + 1));
 				Environment.SetEnvironmentVariable("PARSE_URL", "http://127.0.0.1:" + port + "/parse");
+				Environment.SetEnvironmentVariable("FB_REQUESTS", Path.Combine(Path.GetTempPath(), "fb-requests-" + Guid.NewGuid().ToString("N") + ".jsonl"));
 				_server = new GameServer(port);
 				_server.Start();
 			}

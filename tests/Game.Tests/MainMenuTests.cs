@@ -69,6 +69,19 @@ public class MainMenuTests
 		UIFriendController.instance.OnTweenEnd();
 	}
 
+	// On the friends screen's invite tab, the first of that many invitable friends is chosen and invited.
+	static void InviteFirst(int invitable)
+	{
+		FriendTab("btnInvites");
+		Assert.True(GameRun.Until(() => FBManager.instance.inviteList.Count == invitable));
+		InviteSlot slot = new GameObject("1").AddComponent<InviteSlot>();
+		slot.SetData(FBManager.instance.inviteList[0]);
+		slot.transform.FindChild("_tog").GetComponent<UIToggle>().value = true;
+		slot.OnToggleValueChange();
+		FriendTab("btnSendInvite");
+		Assert.True(GameRun.Until(() => UIFriendController.instance.inviteIDList.Count == 0));
+	}
+
 	[Fact]
 	public void FriendsWhoPlayInviteGiftsAndFacebookInvitesNamesKept()
 	{
@@ -92,16 +105,31 @@ public class MainMenuTests
 		FriendTab("btnClear");
 		Assert.True(GameRun.Until(() => Character.ins.inviteTotal == 0 && Account().inviteReward.Count == 0));
 
-		FriendTab("btnInvites");
-		Assert.True(GameRun.Until(() => FBManager.instance.inviteList.Count == 2));
-		InviteSlot slot = new GameObject("1").AddComponent<InviteSlot>();
-		slot.SetData(FBManager.instance.inviteList[0]);
-		slot.transform.FindChild("_tog").GetComponent<UIToggle>().value = true;
-		slot.OnToggleValueChange();
-		FriendTab("btnSendInvite");
-		Assert.True(GameRun.Until(() => UIFriendController.instance.inviteIDList.Count == 0));
+		InviteFirst(2);
 		Assert.Equal("Amy Lee", PlayerPrefManager.instance.GetInviteFriendName()[0]["name"].ToString());
 		Assert.Equal("Bob Ray", FBManager.instance.inviteList.Single().name);
+	}
+
+	[Fact]
+	public void FacebookInvitationReachesTheFriendsFirstStartWhoseAccountCountsForTheInviter()
+	{
+		string amy = Id("fb-amy-"), bob = Id("fb-bob-");
+		ToMenu(amy, bob + ":Bob Ray");
+		ServerAccount inviter = Account();
+		Press("btnFriend", UIMainController.instance.OnBtnClick);
+		InviteFirst(1);
+
+		System.Environment.SetEnvironmentVariable("FB_USER_ID", bob);
+		GameRun.ToSignIn();
+		Press("btnFB", UIFBConnectController.instance.OnBtnClick);
+		Assert.True(GameRun.Until(() => UIInviteController.instance.visible), GameRun.Tail());
+		UIInviteController.InviteInfo info = UIInviteController.instance.InviteList.Single();
+		Assert.Equal(inviter.uid + " " + amy + " " + amy, info.uid + " " + info.fbId + " " + info.name);
+		Press(info.uid, UIInviteController.instance.OnBtnClick);
+		Assert.True(GameRun.Until(() => GameBase.login), GameRun.Tail());
+		Assert.Equal(inviter.uid, Account().inviteUid);
+		Assert.Equal(1, inviter.inviteTotal);
+		System.Environment.SetEnvironmentVariable("FB_USER_ID", null);
 	}
 
 	[Fact]

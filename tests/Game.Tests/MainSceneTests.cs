@@ -58,6 +58,14 @@ public class MainSceneTests
 	}
 
 	[Fact]
+	public void FacebookSignInIsKeptAtTheNextStart()
+	{
+		AsFacebook(fbId => GameRun.SignIn("btnFB", a => Environment.SetEnvironmentVariable("FB_USER_ID", null)));
+		Press("btnFriend", UIMainController.instance.OnBtnClick);
+		Assert.True(UIFriendController.instance.visible && !UIDialogController.instance.visible, GameRun.Tail());
+	}
+
+	[Fact]
 	public void NextStartLogsInWithTheStoredAccountAndAWrongPasswordStaysOut()
 	{
 		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));

@@ -1,6 +1,9 @@
-// Stands in for the Facebook SDK 6 static FB facade: sign-in as the user of setting FB_USER_ID, Graph friend lists from setting FB_FRIENDS ("id:name,id2"), feed posts and app requests that succeed.
+// Stands in for the Facebook SDK 6 static FB facade: sign-in as the user of setting FB_USER_ID, kept under the data folder from one start to
+// the next; Graph friend lists from setting FB_FRIENDS ("id:name,id2"); feed posts that succeed; app requests kept, one JSON line each, in the
+// file of setting FB_REQUESTS (default fb-requests.jsonl in the temp folder), which every game on this machine shares.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text.Json.Nodes;
 using Facebook;
 using UnityEngine;
@@ -31,6 +34,7 @@ public static class FB
 		Engine.Post(() =>
 		{
 			_isInitialized = true;
+			_userId = File.Exists(SignInPath) ? File.ReadAllText(SignInPath) : string.Empty;
 			if (onInitComplete != null) onInitComplete();
 		});
 	}
@@ -39,7 +43,21 @@ public static class FB
 	{
 	}
 
-	// A new start of the app (Engine.Reset): not initialized, nobody signed in.
+	private static string SignInPath
+	{
+		get { return Path.Combine(Engine.dataPath, "facebook.txt"); }
+	}
+
+	private static string RequestsPath
+	{
+		get
+		{
+			string path = Environment.GetEnvironmentVariable("FB_REQUESTS");
+			return string.IsNullOrEmpty(path) ? Path.Combine(Path.GetTempPath(), "fb-requests.jsonl") : path;
+		}
+	}
+
+	// A new start of the app (Engine.Reset): not initialized, nobody signed in until Init reads the kept sign-in.
 	internal static void Reset()
 	{
 		_isInitialized = false;
@@ -65,12 +83,18 @@ public static class FB
 		}
 		Engine.Post(() =>
 		{
-			if (result.Error == null) _userId = userId;
+			if (result.Error == null)
+			{
+				_userId = userId;
+				Directory.CreateDirectory(Engine.dataPath);
+				File.WriteAllText(SignInPath, userId);
+			}
 			if (callback != null) callback(result);
 		});
 	}
 
-	// Answers the Graph queries the game sends: "me", "me/feed" (a post), "me/friends" and "me/invitable_friends" (both lists from setting FB_FRIENDS).
+	// Answers the Graph queries the game sends: "me", "me/feed" (a post), "me/apprequests" (the kept requests to this user), "me/friends" and
+	// "me/invitable_friends" (both lists from setting FB_FRIENDS).
 	public static void API(string query, HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null)
 	{
 		FBResult result = AnswerGraph(query ?? string.Empty);
@@ -80,7 +104,7 @@ public static class FB
 		});
 	}
 
-	// Reports the request as sent to every recipient given.
+	// Keeps the request for every recipient given, from this user with its data, and reports it as sent.
 	public static void AppRequest(string message, string[] to = null, List<object> filters = null, string[] excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate callback = null)
 	{
 		FBResult result;
@@ -91,12 +115,22 @@ public static class FB
 		else
 		{
 			JsonArray recipients = new JsonArray();
+			string request = _userId + "-" + DateTime.UtcNow.Ticks;
+			List<string> lines = new List<string>();
 			foreach (string id in to ?? new string[0])
 			{
 				recipients.Add(JsonValue.Create(id));
+				JsonObject sent = new JsonObject();
+				sent["id"] = request + "_" + id;
+				sent["to"] = Person(id, id, false);
+				sent["from"] = Person(_userId, _userId, false);
+				sent["message"] = message;
+				sent["data"] = data;
+				lines.Add(sent.ToJsonString());
 			}
+			File.AppendAllLines(RequestsPath, lines);
 			JsonObject text = new JsonObject();
-			text["request"] = (++_lastRequestId).ToString();
+			text["request"] = request;
 			text["to"] = recipients;
 			result = new FBResult(text.ToJsonString(), null);
 		}
@@ -122,6 +156,18 @@ public static class FB
 			JsonObject post = new JsonObject();
 			post["id"] = _userId + "_" + (++_lastRequestId);
 			return new FBResult(post.ToJsonString(), null);
+		}
+		if (path == "me/apprequests")
+		{
+			JsonArray data = new JsonArray();
+			foreach (string line in File.Exists(RequestsPath) ? File.ReadAllLines(RequestsPath) : new string[0])
+			{
+				JsonObject sent = JsonNode.Parse(line).AsObject();
+				if ((string)sent["to"]["id"] == _userId) data.Add(sent);
+			}
+			JsonObject text = new JsonObject();
+			text["data"] = data;
+			return new FBResult(text.ToJsonString(), null);
 		}
 		if (path == "me/friends" || path == "me/invitable_friends")
 		{
