@@ -6,7 +6,8 @@
  * opponent NPC. In a friend battle (RoomManager active) the opponent is the room's other player
  * instead. Rounds show both sides' attacks, the faster right answer
  * first. At the end the gate's experience and school points are computed and SendCleanStage
- * reports the result; its reply (ProcGameEnd) gives them and opens the result screen.
+ * reports the result; its reply (ProcGameEnd) gives them, counts a challenge at the next school
+ * and opens the result screen.
  */
 using System;
 using System.Collections;
@@ -539,6 +540,12 @@ public class UIBattleController : UIExpeditionBattleController
         if (_gameInfoB.schoolPoint > 0)
         {
             Character.ins.AddPoint(_gameInfoB.schoolPoint);
+        }
+        // A challenge at the next school counts towards opening it, as the server counts it (not in a friend battle).
+        LitJson.JsonData info = PlayerPrefManager.instance.GetBattleInfo();
+        if (Convert.ToInt32(info["mode"].ToString()) != (int)Enum_BattleMode.ModeE && _gateID == Character.ins.schoolLv + 1)
+        {
+            Character.ins.schoolChallengeCount++;
         }
 
         UIBattleInfoController.instance.Open(_gameInfoB.winSide, _gameInfoB.winCoin, _gameInfoB.exp, _gameInfoB.stoneNpcID); //秀UI, 誰贏, exp

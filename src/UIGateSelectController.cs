@@ -3,7 +3,8 @@
  * cleared gates (with their daily stone) and locked ones. Choosing a gate checks its cost, picks
  * the opponent (the boss of the next challenge, the day's stone NPC on a cleared gate's right
  * button, else one of the gate's NPCs by weight), stores the battle info, asks the server to enter
- * the stage and shows UIFindTargetController until the reply.
+ * the stage and shows UIFindTargetController until the reply. When the next school's challenges
+ * are done, its level-up dialog opens over the list.
  */
 using UnityEngine;
 using System.Collections.Generic;
@@ -54,6 +55,8 @@ public class UIGateSelectController : UIFrameWork.UIController
         if (values.Length > 0)
             _mode = (int)values[0];
         UpdateUI();
+        if (Character.ins.CheckSchoolLvUp())
+            UIMapUnlockController.instance.OpenTween();
     }
 
     public override void Close()

@@ -50,6 +50,24 @@ public class SchoolBattleTests
 		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.Main) && UIManager.instance.isReady && UIGateSelectController.instance.visible), GameRun.Tail());
 	}
 
+	[Fact]
+	public void LastChallengeAtTheNextSchoolOpensItsLevelUpAndTheServerAgreesAfterARestart()
+	{
+		SignIn(setup: a => a.stageChallenge = 2);
+		Battle(GateRow(), true);
+		Press("btnOK", UIBattleInfoController.instance.OnBtnClick);
+		Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.Main) && UIManager.instance.isReady && UIMapUnlockController.instance.visible), GameRun.Tail());
+		Press("btnOK", UIMapUnlockController.instance.OnBtnClick, typeof(UIPlayAnimation));
+		ServerAccount account = GameRun.server.api.accounts[Character.ins.uid];
+		string state = "1 0 " + account.coin + " " + account.gold;
+		Assert.Equal(state, Character.ins.schoolLv + " " + Character.ins.schoolChallengeCount + " " + Character.ins.coin + " " + Character.ins.gold);
+
+		GameRun.Boot(dataPath: Engine.dataPath);
+		GameRun.StartToMain();
+		Assert.True(GameRun.Until(() => GameBase.login && UIMainController.instance.visible), GameRun.Tail());
+		Assert.Equal(state, Character.ins.schoolLv + " " + Character.ins.schoolChallengeCount + " " + Character.ins.coin + " " + Character.ins.gold);
+	}
+
 	/// <summary>Chooses the row's gate and plays the battle to its results, the player tapping
 	/// the right option of each multiple-choice question, or none.</summary>
 	static void Battle(GameObject row, bool answer)
