@@ -59,6 +59,16 @@ public class GameApi
 	{
 		get { return new DateTimeOffset(Now).ToUnixTimeSeconds(); }
 	}
+
+	/// <summary>
+	/// The end of this week, which the leaderboard counts down to: the next Sunday's midnight.
+	/// </summary>
+	public DateTime weekEnd = WeekEnd(DateTime.Now);
+
+	static DateTime WeekEnd(DateTime time)
+	{
+		return time.Date.AddDays(7 - (int)time.DayOfWeek);
+	}
 	#endregion
 
 	#region tables
@@ -214,6 +224,7 @@ public class GameApi
 	{
 		JsonData reply = Obj();
 		string res;
+		WeekRollover();
 		switch (cmd)
 		{
 			case "createAccount": res = CreateAccount(d, reply); break;
@@ -720,12 +731,26 @@ public class GameApi
 		return OK;
 	}
 
+	/// <summary>
+	/// Sets the tutorial's flag. The expedition's tutorial battle (the one tutorial 9 runs in, on
+	/// stage 30001) sends no passAnabasis: the coin, experience and school points that the game
+	/// gives for it are given when tutorial 9 is first reported done.
+	/// </summary>
 	string UpdateTeach(ServerAccount a, JsonData d)
 	{
 		int id = Int(d, "teach");
 		if (id < 1 || id > 32)
 			return BAD_REQUEST;
-		a.teach |= 1L << (id - 1);
+		long flag = 1L << (id - 1);
+		JsonData row = Row("AnabasisStageLib", 30001);
+		if (id == 9 && (a.teach & flag) == 0 && row != null)
+		{
+			for (int i = 0; i < row["Reward"].Count && Int(row["Reward"][i], "ItemID") > 0; i++)
+				if (Int(row["Reward"][i], "ItemID") == COIN || Int(row["Reward"][i], "ItemID") == EXP)
+					Give(a, Int(row["Reward"][i], "ItemID"), Int(row["Reward"][i], "Value"));
+			a.score += Int(row, "Score");
+		}
+		a.teach |= flag;
 		return OK;
 	}
 
@@ -906,13 +931,56 @@ public class GameApi
 	}
 
 	/// <summary>
-	/// Last week's result: the stand-in keeps no past weeks, so reward_id is -1 (none) with this week's school and score.
+	/// Settles the week once the clock passes its end. Each account keeps its school, its score and
+	/// the reward of its place among all players, as the leaderboard works it out from the scores
+	/// (the percent of players above it, plus itself; 100 at or below ScoreLimit). Then the new
+	/// week's scores and expedition resets start from 0, as the game's OnWeekChange does.
+	/// </summary>
+	void WeekRollover()
+	{
+		if (Now < weekEnd)
+			return;
+		weekEnd = WeekEnd(Now);
+		int limit = Int(Config, "ScoreLimit");
+		foreach (ServerAccount a in accounts.Values)
+		{
+			int above = 0;
+			foreach (ServerAccount other in accounts.Values)
+			{
+				if (other.score > a.score)
+					above++;
+			}
+			int place = a.score > limit ? (above + 1) * 100 / accounts.Count : 100;
+			a.lastReward = -1;
+			foreach (int id in Ids("ScoreBordRewardLib"))
+			{
+				JsonData range = Row("ScoreBordRewardLib", id)["Range"];
+				if (a.lastReward == -1 && place >= Int(range, "Min") && place <= Int(range, "Max"))
+					a.lastReward = id;
+			}
+			a.lastSchool = a.schoolId;
+			a.lastScore = a.score;
+		}
+		foreach (ServerAccount a in accounts.Values)
+		{
+			a.score = 0;
+			a.resetTimes = 0;
+		}
+	}
+
+	/// <summary>
+	/// Last week's result, once per account and week: its school, score and reward, given now as
+	/// the game gives it on this reply; then reward_id -1 (none) until the next week's end.
 	/// </summary>
 	string LastRankingBoard(ServerAccount a, JsonData reply)
 	{
-		reply["reward_id"] = "-1";
-		reply["school_id"] = a.schoolId.ToString();
-		reply["score"] = a.score.ToString();
+		reply["reward_id"] = a.lastReward.ToString();
+		reply["school_id"] = a.lastSchool.ToString();
+		reply["score"] = a.lastScore.ToString();
+		JsonData row = Row("ScoreBordRewardLib", a.lastReward);
+		if (row != null)
+			GiveList(a, row["Reward"]);
+		a.lastReward = -1;
 		return OK;
 	}
 	#endregion
@@ -1207,8 +1275,8 @@ public class GameApi
 	}
 
 	/// <summary>
-	/// Trains the companion's next skill level (SkillUpgradeLib id role*1000+n): the sure level
-	/// (EnsureUpgrade) for EnsuerPay, else one drawn by RandUpgrade's weights for Pay.
+	/// Trains the companion's next skill level (SkillUpgradeLib id role*1000+n) for Pay: the sure
+	/// level (EnsureUpgrade) for EnsuerPay on top, else one drawn by RandUpgrade's weights.
 	/// </summary>
 	string SkillUpgrade(ServerAccount a, JsonData d, JsonData reply)
 	{
@@ -1219,9 +1287,11 @@ public class GameApi
 		if (row == null || r.lv < Int(row, "RequireLV"))
 			return NOT_ALLOWED;
 		bool ensure = Int(d, "ensureFlag") == 1;
-		int item, value;
-		Pair(row[ensure ? "EnsuerPay" : "Pay"], out item, out value);
-		if (!Pay(a, item, value))
+		int item, value, ensureItem = 0, ensureValue = 0;
+		Pair(row["Pay"], out item, out value);
+		if (ensure)
+			Pair(row["EnsuerPay"], out ensureItem, out ensureValue);
+		if (!CanPay(a, item, value) || !CanPay(a, ensureItem, ensureValue) || !Pay(a, item, value) || !Pay(a, ensureItem, ensureValue))
 			return NOT_ENOUGH;
 		int idx = Int(row, "EnsureUpgrade");
 		if (!ensure && Has(row, "RandUpgrade") && row["RandUpgrade"].Count > 0)

@@ -37,7 +37,13 @@ public class ServerAccount
 	/// </summary>
 	public int stageCount;
 	public int stageChallenge;
+	/// <summary>
+	/// This week's school score; last week's school, score and reward (ScoreBordRewardLib, -1 none) are answered once by lastRankingBoard.
+	/// </summary>
 	public long score;
+	public int lastSchool;
+	public long lastScore;
+	public int lastReward = -1;
 	public int extraStoreCell;
 	public int friendBattle;
 	public int adReward;

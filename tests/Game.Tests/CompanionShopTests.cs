@@ -112,6 +112,8 @@ public class CompanionShopTests
 		Assert.Equal(3, Character.GetNpc(1).skillUpgradeList[0]);
 		Assert.Equal(800u, Character.ins.coin);
 		Assert.Equal(45u, Character.ins.gold);
+		ServerAccount account = GameRun.server.api.accounts[Character.ins.uid];
+		Assert.Equal("800 45", account.coin + " " + account.gold);
 		Assert.Equal("Lv.1", Label(dialog, "_lbSLvUpSkillLvNew"));
 	}
 

@@ -176,6 +176,14 @@ public class ExpeditionBattleTests
 		Assert.Equal(0, Character.ins.expeditionInfo.personalStage);
 		Assert.True(TutorialManager.instance.isActive);
 		Assert.NotNull(GameObject.Find("Tutorial10"));
+
+		// The server gave the same when the battle's tutorial was reported done: a restart shows it.
+		Func<string> shown = () => Character.ins.coin + " " + Character.ins.lv + " " + Character.ins.exp + " " + Character.ins.schoolScore;
+		string state = shown();
+		GameRun.Boot(dataPath: Engine.dataPath);
+		GameRun.StartToMain();
+		Assert.True(GameRun.Until(() => GameBase.login && UIMainInfoController.instance.visible), GameRun.Tail());
+		Assert.Equal(state, shown());
 	}
 
 	// ---- rules ----

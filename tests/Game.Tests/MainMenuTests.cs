@@ -174,6 +174,40 @@ public class MainMenuTests
 	}
 
 	[Fact]
+	public void WeeksEndSettlesTheScoresAndTheNextStartShowsLastWeeksResultOnce()
+	{
+		ToMenu();
+		ServerAccount a = Account();
+		string data = Engine.dataPath;
+		long coin = a.coin;
+		a.score = 30;
+		a.resetTimes = 1;
+		GameRun.server.api.timeShift = GameRun.server.api.weekEnd - System.DateTime.Now + System.TimeSpan.FromMinutes(1);
+		try
+		{
+			GameRun.Boot(dataPath: data);
+			GameRun.StartToMain();
+			Assert.True(GameRun.Until(() => UISpriteTitleDialogController.instance.visible), GameRun.Tail());
+			Assert.Contains("30", Label(UISpriteTitleDialogController.instance, "_lbContent"));
+			Assert.True(a.coin > coin);
+			Assert.Equal(a.coin + " " + a.gold + " 0 0", Character.ins.coin + " " + Character.ins.gold + " " + Character.ins.schoolScore + " " + Character.ins.expeditionInfo.resetTimes);
+
+			// Shown once: the next start has no result to show and gives nothing again.
+			coin = a.coin;
+			MessageManager.instance.lastUpdateLeaderBoardTick = 0;
+			GameRun.Boot(dataPath: data);
+			GameRun.StartToMain();
+			Assert.True(GameRun.Until(() => MessageManager.instance.lastUpdateLeaderBoardTick != 0), GameRun.Tail());
+			Assert.False(UISpriteTitleDialogController.instance.visible);
+			Assert.Equal(coin + " " + coin, a.coin + " " + Character.ins.coin);
+		}
+		finally
+		{
+			GameRun.server.api.timeShift = System.TimeSpan.Zero;
+		}
+	}
+
+	[Fact]
 	public void RewardedAdClaimsTheRewardAndGivesTheItemOnTheClaimButton()
 	{
 		ToMenu();
