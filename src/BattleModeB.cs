@@ -237,6 +237,7 @@ public class BattleModeB : MonoBehaviour, IBattleMode
 	{
 		if (RoomManager.instance.isActive && _mainController.leaveTimeTick == 0 && PhotonNetwork.otherPlayers.Length == 0) RpcGiveUp();
 		if (_lastMode == _mode) return;
+		_lastMode = _mode;
 		switch (_mode) {
 		case Mode.None:
 			StartCoroutine(ChangeMode(Mode.SyncSeed));
@@ -280,8 +281,6 @@ public class BattleModeB : MonoBehaviour, IBattleMode
 		case Mode.Quit:
 			break;
 		}
-		
-		_lastMode = _mode;
 	}
 
 	IEnumerator RoundLoop()

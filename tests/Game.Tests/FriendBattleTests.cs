@@ -22,26 +22,11 @@ public class FriendBattleTests
 			Character.ins.friendBattleCount = 0;
 			using (RelayClient b = new RelayClient())
 			{
-				// The friend answers the host's steps: its profile after the host's, ready after the start and
-				// after each step, a right answer after each miss of the host's. Like a remote player, it
-				// answers two frames after a message is seen, not within the host's frame.
+				// The friend answers the host's steps as soon as it sees them: its profile after the host's, ready after
+				// the start and after each step, a right answer after each miss of the host's.
 				List<string> got = new List<string>();
-				List<KeyValuePair<int, string>> replies = new List<KeyValuePair<int, string>>();
-				int battleView = 0, questionView = 0, actor = 0, frame = 0;
-				System.Action<string> later = json => { lock (replies) replies.Add(new KeyValuePair<int, string>(frame + 2, json)); };
-				System.Func<System.Func<bool>, int, bool> until = (cond, max) => GameRun.Until(() =>
-				{
-					List<KeyValuePair<int, string>> due;
-					lock (replies)
-					{
-						frame++;
-						due = replies.FindAll(r => r.Key <= frame);
-						replies.RemoveAll(r => r.Key <= frame);
-					}
-					foreach (KeyValuePair<int, string> r in due) b.Send(r.Value);
-					if (due.Count > 0) System.Threading.Thread.Sleep(10);
-					return cond();
-				}, max);
+				int battleView = 0, questionView = 0, actor = 0;
+				System.Action<string> reply = b.Send;
 				b.Listen(m =>
 				{
 					string method = (string)m["op"] == "rpc" ? (string)m["method"] : (string)m["op"];
@@ -49,34 +34,34 @@ public class FriendBattleTests
 					if (method == "joined")
 						actor = (int)m["actor"];
 					if (method == "playerprops" && (int)m["actor"] != actor && m["props"].ToJsonString().Contains("[\"b\",true]"))
-						later("{'op':'setplayer','actor':" + actor + ",'props':{'[\\'i\\',13]':['b',true]}}");
+						reply("{'op':'setplayer','actor':" + actor + ",'props':{'[\\'i\\',13]':['b',true]}}");
 					if (method == "SyncPlayerData")
-						later("{'op':'rpc','view':2,'method':'SyncPlayerData','to':'others','args':[['s','{\\'playerName\\':\\'B\\',\\'charID\\':2,\\'playerLv\\':3,\\'fbID\\':\\'fbB\\'}'],['i',1]]}");
+						reply("{'op':'rpc','view':2,'method':'SyncPlayerData','to':'others','args':[['s','{\\'playerName\\':\\'B\\',\\'charID\\':2,\\'playerLv\\':3,\\'fbID\\':\\'fbB\\'}'],['i',1]]}");
 					if (method == "GameStart")
-						later("{'op':'rpc','view':2,'method':'Ready','to':'others','args':[]}");
+						reply("{'op':'rpc','view':2,'method':'Ready','to':'others','args':[]}");
 					if (method == "SyncView_StoC")
 					{
 						battleView = (int)m["args"][0][1];
 						questionView = (int)m["args"][1][1];
 					}
 					if (method == "SyncView_StoC" || method == "ChangeMode_StoC")
-						later("{'op':'rpc','view':" + battleView + ",'method':'RecvClientReady_C','to':'master','args':[]}");
+						reply("{'op':'rpc','view':" + battleView + ",'method':'RecvClientReady_C','to':'master','args':[]}");
 					if (method == "RPC_Answer2P")
-						later("{'op':'rpc','view':" + questionView + ",'method':'RPC_Answer2P','to':'others','args':[['b',true],['f',2.5]]}");
+						reply("{'op':'rpc','view':" + questionView + ",'method':'RPC_Answer2P','to':'others','args':[['b',true],['f',2.5]]}");
 				});
 				b.Join(PhotonNetwork.room.name);
-				Assert.True(until(() => RoomManager.instance.roomPlayer != null && RoomManager.instance.roomPlayer.playerName == "B", 2000), GameRun.Tail());
+				Assert.True(GameRun.Until(() => RoomManager.instance.roomPlayer != null && RoomManager.instance.roomPlayer.playerName == "B", 2000), GameRun.Tail());
 				lock (got) Assert.Contains(got, s => s.StartsWith("SyncPlayerData") && s.Contains(Character.ins.shortPlayName));
 
 				int entered = GameRun.Requests("enterStage");
 				UIGameRoomController.instance.OnBtnStartClick();
-				Assert.True(until(() => GameRun.InScene(Scenes.Battle) && UIBattleController.instance != null && UIBattleController.instance.visible && UIBattleController.instance.questionPlay != null, 4000), GameRun.Tail());
+				Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.Battle) && UIBattleController.instance != null && UIBattleController.instance.visible && UIBattleController.instance.questionPlay != null, 4000), GameRun.Tail());
 				Assert.Equal(entered + 1, GameRun.Requests("enterStage"));
 				UIBattleController ui = UIBattleController.instance;
 				SchoolBattleTests.Cells(ui, typeof(UIExpeditionBattleController), "_myGrid", 9);
 				SchoolBattleTests.Cells(ui, typeof(UIBattleController), "_opponentGrid", 9);
 				SchoolBattleTests.Cells(ui.questionPlay, typeof(Expedition.Battle.QuestionPlay), "_optionGrid", 4);
-				Assert.True(until(() => UIBattleInfoController.instance != null && UIBattleInfoController.instance.visible, 20000), GameRun.Tail());
+				Assert.True(GameRun.Until(() => UIBattleInfoController.instance != null && UIBattleInfoController.instance.visible, 20000), GameRun.Tail());
 
 				// The host missed every question and the friend answered each right: the friend's side won.
 				lock (got)
