@@ -227,7 +227,7 @@ public class ExpeditionTests
 			int actor = 0;
 			Action join = () =>
 			{
-				b.Join(PhotonNetwork.room.name);
+				b.JoinTeam(PhotonNetwork.room.name);
 				actor = (int)b.Read("joined")["actor"];
 				b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
 				Wait(() => Character.ins.GetOtherPlayersCount() == 1);
@@ -346,7 +346,10 @@ public class ExpeditionTests
 			};
 			Assert.Equal("RB,RD", shown(RoomFilterType.All));
 			Assert.Equal("RB", shown(RoomFilterType.CanChallenge));
-			Character.ins.friendList["fbC"] = new Character.FriendData();
+			// C becomes a Facebook friend, as the expedition screen reads the friends.
+			Environment.SetEnvironmentVariable("FB_FRIENDS", "fbC:Cy");
+			FBManager.instance.CallGetFBList();
+			Wait(() => FBManager.instance.friendList.Count == 1);
 			Assert.Equal("RB,RC", shown(RoomFilterType.TargetStage));
 			Assert.Equal("RC", shown(RoomFilterType.Friend));
 			Character.ins.expeditionInfo.teamStage = 1;
@@ -354,6 +357,7 @@ public class ExpeditionTests
 		}
 		finally
 		{
+			Environment.SetEnvironmentVariable("FB_FRIENDS", null);
 			foreach (RelayClient h in hosts) h.Dispose();
 		}
 	}

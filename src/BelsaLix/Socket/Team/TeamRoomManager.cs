@@ -311,8 +311,8 @@ namespace BelsaLix.Socket.Team
         }
 
         /// <summary>
-        /// roomList as the room list shows it: friends-only rooms only when the host is a friend, then
-        /// by filterType.
+        /// roomList as the room list shows it: friends-only rooms only when the host is a Facebook
+        /// friend, then by filterType.
         /// </summary>
         public List<RoomInfo> RetrieveRoomList()
         {
@@ -322,7 +322,7 @@ namespace BelsaLix.Socket.Team
                 ExitGames.Client.Photon.Hashtable props = roomList[i].customProperties;
                 string fbID = props["fbID"] == null ? string.Empty : props["fbID"].ToString();
                 int stage = props["stage"] == null ? 0 : Convert.ToInt32(props["stage"]);
-                bool friend = Character.ins.friendList.ContainsKey(fbID);
+                bool friend = FBManager.instance.friendList.Exists(x => x.id == fbID);
                 bool isPublic = props["public"] == null || Convert.ToBoolean(props["public"]);
 
                 if (!isPublic && !friend) continue;
