@@ -29,6 +29,19 @@ sealed class RelayClient : IDisposable
 	// Joins the room of that name as player B.
 	public void Join(string room) { Send("{'op':'join','name':'B','me':$me,'room':" + JsonValue.Create(room).ToJsonString().Replace('"', '\'') + "}"); }
 
+	// Joins the team room of that name as player B, with B's team profile.
+	public void JoinTeam(string room) { Line(new JsonObject { ["op"] = "join", ["name"] = "B", ["me"] = TeamProfile("fbB"), ["room"] = room }.ToJsonString()); }
+
+	// A player's properties as a game publishes them for a team room (TeamRoomManager.SyncPlayerInfo: Facebook id, levels, school,
+	// rounds, companion, buffs, sentences and flags), encoded by the Photon stand-in as a game encodes them.
+	static JsonObject TeamProfile(string fbID)
+	{
+		object[] values = { fbID, 3, 1, 0, 0L, 2, 1, 2, 1, 0, 0, Enumerable.Range(1, 12).Select(i => "B" + i).ToArray(), false, false, false, false };
+		ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable();
+		for (int i = 0; i < values.Length; i++) props[i] = values[i];
+		return PhotonCodec.EncodeProps(props);
+	}
+
 	public JsonObject Read(string op)
 	{
 		for (JsonObject m; ; )
@@ -50,7 +63,7 @@ sealed class RelayClient : IDisposable
 		}) { IsBackground = true }.Start();
 	}
 
-	// Hosts a team room as the game's Stage.CreateRoom does: a JSON name and the host's lobby properties. Returns the room's name.
+	// Hosts a team room as the game's Stage.CreateRoom does: a JSON name, the host's lobby properties and its team profile. Returns the room's name.
 	public string Create(string label, string fbID, int stage, bool isPublic)
 	{
 		string name = new JsonObject { ["roomName"] = label, ["fbID"] = fbID, ["time"] = 0 }.ToJsonString();
@@ -59,7 +72,7 @@ sealed class RelayClient : IDisposable
 			props["[\"s\",\"" + key + "\"]"] = new JsonArray("s", key == "fbID" ? fbID : key == "type" ? "teamRoom" : key == "name" ? label : "1");
 		JsonArray lobby = new JsonArray();
 		foreach (string key in props.Select(p => p.Key).ToArray()) lobby.Add(key);
-		JsonObject op = new JsonObject { ["op"] = "create", ["room"] = name, ["max"] = 3, ["visible"] = true, ["open"] = true, ["name"] = label, ["lobby"] = lobby, ["props"] = props };
+		JsonObject op = new JsonObject { ["op"] = "create", ["room"] = name, ["max"] = 3, ["visible"] = true, ["open"] = true, ["name"] = label, ["lobby"] = lobby, ["props"] = props, ["me"] = TeamProfile(fbID) };
 		Line(op.ToJsonString());
 		Read("joined");
 		return name;

@@ -33,7 +33,7 @@ public class TeamBattleTests
 		Press("2", room.OnSelectNpc);
 
 		b = new RelayClient();
-		b.Join(PhotonNetwork.room.name);
+		b.JoinTeam(PhotonNetwork.room.name);
 		actor = (int)b.Read("joined")["actor"];
 		b.Send("{'op':'rpc','view':1,'method':'RpcJoinTeam','to':'master','args':[['s','fbB'],['s','B'],['i',3],['i',1],['i',1],['i',0]]}");
 		Wait(() => Character.ins.GetOtherPlayersCount() == 1);

@@ -34,7 +34,7 @@ internal static class PhotonCodec
 			JsonArray items = new JsonArray();
 			foreach (object item in (Array)value)
 			{
-				items.Add(value is object[] ? Encode(item) : value is int[] ? JsonValue.Create((int)item) : JsonValue.Create((string)item));
+				items.Add(value is string[] ? JsonValue.Create((string)item) : value is int[] ? JsonValue.Create((int)item) : Encode(item));
 			}
 			return Tag(value is string[] ? "S" : value is int[] ? "I" : "A", items);
 		}
