@@ -745,9 +745,13 @@ public class GameApi
 		JsonData row = Row("AnabasisStageLib", 30001);
 		if (id == 9 && (a.teach & flag) == 0 && row != null)
 		{
-			for (int i = 0; i < row["Reward"].Count && Int(row["Reward"][i], "ItemID") > 0; i++)
-				if (Int(row["Reward"][i], "ItemID") == COIN || Int(row["Reward"][i], "ItemID") == EXP)
-					Give(a, Int(row["Reward"][i], "ItemID"), Int(row["Reward"][i], "Value"));
+			int item = 1, value;
+			for (int i = 0; i < row["Reward"].Count && item > 0; i++)
+			{
+				Pair(row["Reward"][i], out item, out value);
+				if (item == COIN || item == EXP)
+					Give(a, item, value);
+			}
 			a.score += Int(row, "Score");
 		}
 		a.teach |= flag;
