@@ -27,6 +27,8 @@ public class FriendBattleTests
 				List<string> got = new List<string>();
 				int battleView = 0, questionView = 0, actor = 0;
 				System.Action<string> reply = b.Send;
+				// Each of the host's frames takes real time, so the relay carries the friend's replies as it would between two games.
+				System.Func<System.Func<bool>, int, bool> until = (cond, max) => GameRun.Until(() => { System.Threading.Thread.Sleep(1); return cond(); }, max);
 				b.Listen(m =>
 				{
 					string method = (string)m["op"] == "rpc" ? (string)m["method"] : (string)m["op"];
@@ -50,18 +52,18 @@ public class FriendBattleTests
 						reply("{'op':'rpc','view':" + questionView + ",'method':'RPC_Answer2P','to':'others','args':[['b',true],['f',2.5]]}");
 				});
 				b.Join(PhotonNetwork.room.name);
-				Assert.True(GameRun.Until(() => RoomManager.instance.roomPlayer != null && RoomManager.instance.roomPlayer.playerName == "B", 2000), GameRun.Tail());
+				Assert.True(until(() => RoomManager.instance.roomPlayer != null && RoomManager.instance.roomPlayer.playerName == "B", 2000), GameRun.Tail());
 				lock (got) Assert.Contains(got, s => s.StartsWith("SyncPlayerData") && s.Contains(Character.ins.shortPlayName));
 
 				int entered = GameRun.Requests("enterStage");
 				UIGameRoomController.instance.OnBtnStartClick();
-				Assert.True(GameRun.Until(() => GameRun.InScene(Scenes.Battle) && UIBattleController.instance != null && UIBattleController.instance.visible && UIBattleController.instance.questionPlay != null, 4000), GameRun.Tail());
+				Assert.True(until(() => GameRun.InScene(Scenes.Battle) && UIBattleController.instance != null && UIBattleController.instance.visible && UIBattleController.instance.questionPlay != null, 4000), GameRun.Tail());
 				Assert.Equal(entered + 1, GameRun.Requests("enterStage"));
 				UIBattleController ui = UIBattleController.instance;
 				SchoolBattleTests.Cells(ui, typeof(UIExpeditionBattleController), "_myGrid", 9);
 				SchoolBattleTests.Cells(ui, typeof(UIBattleController), "_opponentGrid", 9);
 				SchoolBattleTests.Cells(ui.questionPlay, typeof(Expedition.Battle.QuestionPlay), "_optionGrid", 4);
-				Assert.True(GameRun.Until(() => UIBattleInfoController.instance != null && UIBattleInfoController.instance.visible, 20000), GameRun.Tail());
+				Assert.True(until(() => UIBattleInfoController.instance != null && UIBattleInfoController.instance.visible, 20000), GameRun.Tail());
 
 				// The host missed every question and the friend answered each right: the friend's side won.
 				lock (got)

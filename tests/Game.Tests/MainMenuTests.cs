@@ -176,7 +176,9 @@ public class MainMenuTests
 	[Fact]
 	public void WeeksEndSettlesTheScoresAndTheNextStartShowsLastWeeksResultOnce()
 	{
+		MessageManager.instance.lastUpdateLeaderBoardTick = 0;
 		ToMenu();
+		Assert.True(GameRun.Until(() => MessageManager.instance.lastUpdateLeaderBoardTick != 0)); // this start's week result is in
 		ServerAccount a = Account();
 		string data = Engine.dataPath;
 		long coin = a.coin;
