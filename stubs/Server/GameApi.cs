@@ -742,8 +742,8 @@ public class GameApi
 		if (id < 1 || id > 32)
 			return BAD_REQUEST;
 		long flag = 1L << (id - 1);
-		JsonData row = Row("AnabasisStageLib", 30001);
-		if (id == 9 && (a.teach & flag) == 0 && row != null)
+		JsonData row = id == 9 && (a.teach & flag) == 0 ? Row("AnabasisStageLib", 30001) : null;
+		if (row != null)
 		{
 			int item = 1, value;
 			for (int i = 0; i < row["Reward"].Count && item > 0; i++)

@@ -180,8 +180,7 @@ public class ExpeditionBattleTests
 		// The server gave the same when the battle's tutorial was reported done: a restart shows it.
 		Func<string> shown = () => Character.ins.coin + " " + Character.ins.lv + " " + Character.ins.exp + " " + Character.ins.schoolScore;
 		string state = shown();
-		GameRun.Boot(dataPath: Engine.dataPath);
-		GameRun.StartToMain();
+		GameRun.Restart();
 		Assert.True(GameRun.Until(() => GameBase.login && UIMainInfoController.instance.visible), GameRun.Tail());
 		Assert.Equal(state, shown());
 	}

@@ -26,7 +26,6 @@ public class FriendBattleTests
 				// the start and after each step, a right answer after each miss of the host's.
 				List<string> got = new List<string>();
 				int battleView = 0, questionView = 0, actor = 0;
-				System.Action<string> reply = b.Send;
 				// Each of the host's frames takes real time, so the relay carries the friend's replies as it would between two games.
 				System.Func<System.Func<bool>, int, bool> until = (cond, max) => GameRun.Until(() => { System.Threading.Thread.Sleep(1); return cond(); }, max);
 				b.Listen(m =>
@@ -36,20 +35,20 @@ public class FriendBattleTests
 					if (method == "joined")
 						actor = (int)m["actor"];
 					if (method == "playerprops" && (int)m["actor"] != actor && m["props"].ToJsonString().Contains("[\"b\",true]"))
-						reply("{'op':'setplayer','actor':" + actor + ",'props':{'[\\'i\\',13]':['b',true]}}");
+						b.Send("{'op':'setplayer','actor':" + actor + ",'props':{'[\\'i\\',13]':['b',true]}}");
 					if (method == "SyncPlayerData")
-						reply("{'op':'rpc','view':2,'method':'SyncPlayerData','to':'others','args':[['s','{\\'playerName\\':\\'B\\',\\'charID\\':2,\\'playerLv\\':3,\\'fbID\\':\\'fbB\\'}'],['i',1]]}");
+						b.Send("{'op':'rpc','view':2,'method':'SyncPlayerData','to':'others','args':[['s','{\\'playerName\\':\\'B\\',\\'charID\\':2,\\'playerLv\\':3,\\'fbID\\':\\'fbB\\'}'],['i',1]]}");
 					if (method == "GameStart")
-						reply("{'op':'rpc','view':2,'method':'Ready','to':'others','args':[]}");
+						b.Send("{'op':'rpc','view':2,'method':'Ready','to':'others','args':[]}");
 					if (method == "SyncView_StoC")
 					{
 						battleView = (int)m["args"][0][1];
 						questionView = (int)m["args"][1][1];
 					}
 					if (method == "SyncView_StoC" || method == "ChangeMode_StoC")
-						reply("{'op':'rpc','view':" + battleView + ",'method':'RecvClientReady_C','to':'master','args':[]}");
+						b.Send("{'op':'rpc','view':" + battleView + ",'method':'RecvClientReady_C','to':'master','args':[]}");
 					if (method == "RPC_Answer2P")
-						reply("{'op':'rpc','view':" + questionView + ",'method':'RPC_Answer2P','to':'others','args':[['b',true],['f',2.5]]}");
+						b.Send("{'op':'rpc','view':" + questionView + ",'method':'RPC_Answer2P','to':'others','args':[['b',true],['f',2.5]]}");
 				});
 				b.Join(PhotonNetwork.room.name);
 				Assert.True(until(() => RoomManager.instance.roomPlayer != null && RoomManager.instance.roomPlayer.playerName == "B", 2000), GameRun.Tail());

@@ -75,6 +75,13 @@ public static class GameRun
 		return GameObject.Find(name);
 	}
 
+	/// <summary>The game started again with the same data folder, to the Main scene.</summary>
+	public static void Restart()
+	{
+		Boot(dataPath: Engine.dataPath);
+		StartToMain();
+	}
+
 	/// <summary>From the boot scene through the start screen's tap and click to the Main scene.</summary>
 	public static void StartToMain()
 	{
@@ -133,8 +140,7 @@ public static class GameRun
 			return;
 		lock (server.log)
 			setup(server.api.accounts[Character.ins.uid]);
-		Boot(dataPath: data);
-		StartToMain();
+		Restart();
 		Assert.True(Until(atMenu), "no main menu again\n" + Tail());
 	}
 

@@ -180,15 +180,13 @@ public class MainMenuTests
 		ToMenu();
 		Assert.True(GameRun.Until(() => MessageManager.instance.lastUpdateLeaderBoardTick != 0)); // this start's week result is in
 		ServerAccount a = Account();
-		string data = Engine.dataPath;
 		long coin = a.coin;
 		a.score = 30;
 		a.resetTimes = 1;
 		GameRun.server.api.timeShift = GameRun.server.api.weekEnd - System.DateTime.Now + System.TimeSpan.FromMinutes(1);
 		try
 		{
-			GameRun.Boot(dataPath: data);
-			GameRun.StartToMain();
+			GameRun.Restart();
 			Assert.True(GameRun.Until(() => UISpriteTitleDialogController.instance.visible), GameRun.Tail());
 			Assert.Contains("30", Label(UISpriteTitleDialogController.instance, "_lbContent"));
 			Assert.True(a.coin > coin);
@@ -197,8 +195,7 @@ public class MainMenuTests
 			// Shown once: the next start has no result to show and gives nothing again.
 			coin = a.coin;
 			MessageManager.instance.lastUpdateLeaderBoardTick = 0;
-			GameRun.Boot(dataPath: data);
-			GameRun.StartToMain();
+			GameRun.Restart();
 			Assert.True(GameRun.Until(() => MessageManager.instance.lastUpdateLeaderBoardTick != 0), GameRun.Tail());
 			Assert.False(UISpriteTitleDialogController.instance.visible);
 			Assert.Equal(coin + " " + coin, a.coin + " " + Character.ins.coin);

@@ -62,8 +62,7 @@ public class SchoolBattleTests
 		string state = "1 0 " + account.coin + " " + account.gold;
 		Assert.Equal(state, Character.ins.schoolLv + " " + Character.ins.schoolChallengeCount + " " + Character.ins.coin + " " + Character.ins.gold);
 
-		GameRun.Boot(dataPath: Engine.dataPath);
-		GameRun.StartToMain();
+		GameRun.Restart();
 		Assert.True(GameRun.Until(() => GameBase.login && UIMainController.instance.visible), GameRun.Tail());
 		Assert.Equal(state, Character.ins.schoolLv + " " + Character.ins.schoolChallengeCount + " " + Character.ins.coin + " " + Character.ins.gold);
 	}
