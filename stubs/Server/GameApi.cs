@@ -734,7 +734,9 @@ public class GameApi
 	/// <summary>
 	/// Sets the tutorial's flag. The expedition's tutorial battle (the one tutorial 9 runs in, on
 	/// stage 30001) sends no passAnabasis: the coin, experience and school points that the game
-	/// gives for it are given when tutorial 9 is first reported done.
+	/// gives for it are given when tutorial 9 is first reported done. Tutorial 11 passes stage 10001
+	/// in the game and gives stage 30001's Box with no server call: the server does the same when
+	/// tutorial 11 is first reported done.
 	/// </summary>
 	string UpdateTeach(ServerAccount a, JsonData d)
 	{
@@ -742,8 +744,13 @@ public class GameApi
 		if (id < 1 || id > 32)
 			return BAD_REQUEST;
 		long flag = 1L << (id - 1);
-		JsonData row = id == 9 && (a.teach & flag) == 0 ? Row("AnabasisStageLib", 30001) : null;
-		if (row != null)
+		JsonData row = (id == 9 || id == 11) && (a.teach & flag) == 0 ? Row("AnabasisStageLib", 30001) : null;
+		if (row != null && id == 11)
+		{
+			PassStage(a, 10001);
+			GiveList(a, row["Box"]);
+		}
+		else if (row != null)
 		{
 			int item = 1, value;
 			for (int i = 0; i < row["Reward"].Count && item > 0; i++)
@@ -1532,36 +1539,44 @@ public class GameApi
 
 	/// <summary>
 	/// Ends the expedition battle: state 1 is a win, which passes the stage, readies its treasure
-	/// and gives its Reward (twice with a double-reward activity, Flag bit 2); a loss gives LoseExp.
+	/// and gives its Reward and its Score as school points (twice with a double-reward activity,
+	/// Flag bit 2); a loss gives LoseExp.
 	/// </summary>
 	string PassAnabasis(ServerAccount a, JsonData d)
 	{
 		JsonData row = Row("AnabasisStageLib", a.anabasisStage);
 		if (row == null)
 			return NOT_ALLOWED;
-		int sid = a.anabasisStage;
 		if (Int(d, "state") == 1)
 		{
-			int stage = sid % 10000;
-			long bits = (stage - 1) * 2;
-			if (sid / 10000 == 1)
-			{
-				a.personalStage = Math.Max(a.personalStage, stage);
-				if (((a.personalTreasure >> (int)bits) & 3) == 0)
-					a.personalTreasure |= 1L << (int)bits;
-			}
-			else if (sid / 10000 == 2)
-			{
-				a.teamStage = Math.Max(a.teamStage, stage);
-				if (((a.teamTreasure >> (int)bits) & 3) == 0)
-					a.teamTreasure |= 1L << (int)bits;
-			}
-			GiveList(a, row["Reward"], ActivityFlag(a.anabasisActive, 2) ? 2 : 1);
+			PassStage(a, a.anabasisStage);
+			int times = ActivityFlag(a.anabasisActive, 2) ? 2 : 1;
+			GiveList(a, row["Reward"], times);
+			a.score += Int(row, "Score") * times;
 		}
 		else
 			Give(a, EXP, Int(row, "LoseExp"));
 		a.anabasisStage = 0;
 		return OK;
+	}
+
+	/// <summary>Passes an expedition stage and readies its treasure, as Character.PassTheStage does.</summary>
+	void PassStage(ServerAccount a, int sid)
+	{
+		int stage = sid % 10000;
+		long bits = (stage - 1) * 2;
+		if (sid / 10000 == 1)
+		{
+			a.personalStage = Math.Max(a.personalStage, stage);
+			if (((a.personalTreasure >> (int)bits) & 3) == 0)
+				a.personalTreasure |= 1L << (int)bits;
+		}
+		else if (sid / 10000 == 2)
+		{
+			a.teamStage = Math.Max(a.teamStage, stage);
+			if (((a.teamTreasure >> (int)bits) & 3) == 0)
+				a.teamTreasure |= 1L << (int)bits;
+		}
 	}
 
 	string KeepAnabasis(ServerAccount a)

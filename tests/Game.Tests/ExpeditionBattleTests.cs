@@ -99,6 +99,7 @@ public class ExpeditionBattleTests
 		ToBattle(true);
 		uint coin = Character.ins.coin;
 		int passes = GameRun.Requests("passAnabasis");
+		long score = Account().score;
 		Play(() => true, () => Battle._gameEnd);
 		int streak = Battle.mode.maxContinueWin1P;
 		Assert.True(answering.Count >= 2);
@@ -113,6 +114,7 @@ public class ExpeditionBattleTests
 		Assert.Equal(coin + (uint)won, Character.ins.coin);
 		Assert.Equal("+" + won, Label(info, "_lbCoin"));
 		Assert.Equal("+20", Label(info, "_lbSchoolPoint"));
+		Assert.Equal(score + 20, Account().score);
 
 		info.OnClickOthers();
 		Assert.Equal(UIExpeditionController.Mode.Stage, Character.ins.backToMode);

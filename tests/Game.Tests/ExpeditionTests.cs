@@ -186,6 +186,24 @@ public class ExpeditionTests
 		Assert.Equal(0, Account().personalTreasure);
 	}
 
+	[Fact]
+	public void TutorialElevensPassedStageAndBoxAreOnTheServerAtTheNextStart()
+	{
+		GameRun.SignIn(setup: a => a.teach = 0x3FF); // tutorials 1-10 done: the start loads tutorial 11
+		Assert.True(TutorialManager.instance.isActive && GameObject.Find("Tutorial11") != null);
+		Press("btnExpedition", UIMainController.instance.OnBtnClick);
+		int coin = (int)Character.ins.coin;
+		AddStageSlot().OnGetReward("10001"); // the tutorial's tap on the box, before its blank frames end it
+		Assert.Equal(coin + 200, (int)Character.ins.coin);
+		Wait(() => !TutorialManager.instance.isActive && (Account().teach & 0x400) != 0);
+		Func<string> shown = () => Character.ins.coin + " " + Character.ins.gold + " " + Character.ins.expeditionInfo.personalStage
+			+ " " + Character.ins.expeditionInfo.personalTreasure.GetFlagValue(0, 2) + " " + Character.ins.tutorialFlag.GetFlag(10);
+		string state = shown();
+		GameRun.Restart();
+		Wait(() => GameBase.login && UIMainInfoController.instance.visible);
+		Assert.Equal(state, shown());
+	}
+
 	internal static void SignInFacebook()
 	{
 		Environment.SetEnvironmentVariable("FB_USER_ID", "fbA" + Guid.NewGuid().ToString("N").Substring(0, 6));
