@@ -26,7 +26,8 @@ public class DBFLoader
 
     public IEnumerator Load<T>(string fileName, AssetBundle assetBundle = null)
     {
-        string strData = string.Empty;
+        // Without a bundle the text stays an empty JSON object, which loads no rows.
+        string strData = "{}";
         if (null != assetBundle)
         {
             AssetBundleRequest abr = assetBundle.LoadAssetAsync<TextAsset>(fileName);

@@ -15,7 +15,7 @@ public sealed class GameBase {
 	public static string configUrl = "https://storage.example/WitCombat/config.xml";
 	public static string versionFileUrl = "https://storage.example/WitCombat/{0}/version";
 	public static string rootUrl = "https://cdn.example/WitCombat";
-	public static string php = "http://game.example/WitCombat/swoole/swooleClient.php";
+	public static string php = "https://game.example/WitCombat/swoole/swooleClient.php";
 	public static string fansUrl = "https://www.facebook.com/YOUR_PAGE_ID";
 
 	public static string adAndroidGameId = "YOUR_ANDROID_GAME_ID";

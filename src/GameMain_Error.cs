@@ -11,7 +11,7 @@ public class GameMain_Error : MonoBehaviour {
 		
 	}
 	
-	private void Destroy()
+	private void OnDestroy()
 	{
 		Resources.UnloadUnusedAssets();
 	}

@@ -40,6 +40,7 @@ public class GameMain_Main : MonoBehaviour {
 	private void OnDestroy()
 	{
 		Parse.ParsePush.ParsePushNotificationReceived -= OnPushReceived;
+		Destroy();
 	}
 
 	// A friend's room invitation reaches the expedition screen's dialog.

@@ -61,7 +61,7 @@ public class GameMain_Start : MonoBehaviour
         _dataLoading.onDownLoadComplete += OnDownLoadComplete;
     }
     
-    void Destroy()
+    void OnDestroy()
     {
         _dataLoading.onDownLoadComplete -= OnDownLoadComplete;
     }
@@ -153,11 +153,11 @@ public class GameMain_Start : MonoBehaviour
         reader.Read();
         xd.Load(reader);
         string version = GameBase.newVersion = xd.SelectSingleNode("data/" + platform + "/version").InnerText;
-        // Concatenates the first two dot-separated parts, e.g. "1.3.0" gives 13 and a bundle
-        // version "1.2" gives 12, so 13 > 12 shows the store panel; a version with fewer than two
-        // parts throws here.
-        lastAppVer = int.Parse(version.Split('.')[0] + version.Split('.')[1]);
-        int nowAppVer = int.Parse(GameBase.bundleVersion.Split('.')[0] + GameBase.bundleVersion.Split('.')[1]);
+        // Weighs the first two dot-separated parts as major * 1000 + minor, e.g. "1.3.0" gives 1003
+        // and a bundle version "1.2" gives 1002, so 1003 > 1002 shows the store panel; a version
+        // with fewer than two parts throws here.
+        lastAppVer = int.Parse(version.Split('.')[0]) * 1000 + int.Parse(version.Split('.')[1]);
+        int nowAppVer = int.Parse(GameBase.bundleVersion.Split('.')[0]) * 1000 + int.Parse(GameBase.bundleVersion.Split('.')[1]);
         
         if (lastAppVer > nowAppVer)
         {                        

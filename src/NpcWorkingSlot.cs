@@ -78,13 +78,12 @@ public class NpcWorkingSlot : MonoBehaviour
             ///
             InStoreRoleLib _buffData = DBFManager.inStoreRoleLib.Data(_npcData.lv) as InStoreRoleLib;
             
-            // With no buff row for the character's level, the method returns here, leaving the
-            // name, portrait, level and toggle as they were.
-            if(_buffData == null)
-                return;
-
-            _lbCoinBuff.text = _buffData.CoinBuff + " %";
-            _lbScoreBuff.text = _buffData.ScoreBuff + " %";
+            // With no buff row for the character's level, the buff labels stay as they were.
+            if(_buffData != null)
+            {
+                _lbCoinBuff.text = _buffData.CoinBuff + " %";
+                _lbScoreBuff.text = _buffData.ScoreBuff + " %";
+            }
         }
         
 		_lbName.text = _data.NAME;

@@ -231,8 +231,13 @@ public class SnatchSlot : MonoBehaviour
             case "btnExerciseSkill":
                 // The upgrade record key is roleID * 1000 plus the next upgrade number. For
                 // example, role 12 with two upgrades looks up 12003. If the fighter's level is
-                // below its RequireLV, a dialog shows the required level and the method stops.
+                // below its RequireLV, a dialog shows the required level and the method stops; with
+                // no next record every upgrade is trained and nothing opens.
                 var skillUpgradeLib = DBFManager.skillUpgradeLib.Data(_npcInfo.roleID * 1000 + _npcInfo.skillUpgradeList.Count + 1) as Model.DBF.SkillUpgradeLib;
+                if (skillUpgradeLib == null)
+                {
+                    return;
+                }
 
                 if (_npcInfo.lv < skillUpgradeLib.RequireLV)
                 {

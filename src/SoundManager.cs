@@ -178,6 +178,10 @@ public class SoundManager : MonoBehaviour
             _inScondChangeVol = -(audioPlayerBGM.volume / time);
             _needChangeVol = true;
         }
+        else
+        {
+            _needChangeVol = false;
+        }
 
         if (!_needChangeVol)
         {
@@ -220,6 +224,7 @@ public class SoundManager : MonoBehaviour
         else
         {
             audioPlayerTimer.loop = false;
+            CancelInvoke("PlayAudioPlayerTimer");
             InvokeRepeating("PlayAudioPlayerTimer", time, repeatRate);
         }
     }

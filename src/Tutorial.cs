@@ -125,7 +125,6 @@ public class Tutorial : MonoBehaviour {
 		tEvent.oneShot = true;
 		// The one-shot delegate calls NpcTalkEnd with stop false when typing finishes by itself.
 		_typewritter.onFinished.Add(tEvent);
-		_lbNpcTalk.text = string.Empty;
 		_talkingStatus = 1;
 	}
 

@@ -112,7 +112,7 @@ public class TutorialManager : MonoBehaviour {
 		string path = "Assets/TutorialPrefabs/" + tPrefabName + ".prefab";
 		string fileName = "Assets/TutorialPrefabs/" + tPrefabName.ToLower() + ".ab";
 		string filePath = Application.persistentDataPath + "/" + fileName;
-		AssetBundle tAB = null;
+		AssetBundle tAB = AssetBundle.LoadFromFile(filePath);
 		GameObject tPrefab = tAB.LoadAsset<GameObject>(path);
 		tPrefab = NGUITools.AddChild(uiRoot.gameObject, tPrefab);
 		tPrefab.name = tPrefabName;

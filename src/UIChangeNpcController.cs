@@ -4,8 +4,8 @@
  * Picking an entry asks Character whether it may be selected and opens the confirm dialog; on OK
  * the entry is selected locally, the list is redrawn and the server is told. SetResetUI opens the
  * skill-reset panel and loads the NPC and its current upgrade row into _npcID, _npc and _skillObj.
- * OnTweenEnd and OnPayItemConfirm read that state, and ResetSkillSucces applies the deduction and
- * level change, then clears it.
+ * OnTweenEnd and OnPayItemConfirm read that state, OnPayItemConfirm keeps the NPC and row with the
+ * request, and ResetSkillSucces applies the deduction and level change to them, then clears it.
  */
 using UnityEngine;
 using UIFrameWork;
@@ -66,6 +66,9 @@ public class UIChangeNpcController : UIController
     /// yet; OnPayItemConfirm sets it and ResetSkillSucces reads it.
     /// </summary>
     int _resetType = -1;
+    /// <summary>The NPC and cost row of the sent reset, kept if the panel closes before the reply.</summary>
+    Character.NpcInfo _resetNpc;
+    SkillUpgradeLib _resetSkillObj;
 
 	private static UIChangeNpcController _instance = null;
 	public static UIChangeNpcController instance
@@ -362,7 +365,6 @@ public class UIChangeNpcController : UIController
         }
         if(open)
         {
-            LockBackKeyBinding();
             _npcID = npcID;
             _npc = Character.GetNpc(_npcID);
             if(_npc == null)
@@ -376,6 +378,7 @@ public class UIChangeNpcController : UIController
             {
                 return;
             }
+            LockBackKeyBinding();
         }
         else
         {
@@ -398,26 +401,28 @@ public class UIChangeNpcController : UIController
             return ;
         }
         _resetType = (int)param[0];
+        _resetNpc = _npc;
+        _resetSkillObj = _skillObj;
         // Nothing is deducted yet; ResetSkillSucces takes the cost.
         BelsaLix.NetworkLib.instance.SendRoleSkillReset(Character.ins.uid, _npcID, _resetType);
     }
 
     /// <summary>
-    /// Uses the _resetType and _skillObj left by the request. Type 0 takes the Rollback cost and
-    /// drops the last upgrade, and type 1 takes the ToZero cost and clears them all; the panel then
-    /// closes and the slots refresh.
+    /// Uses the _resetType, _resetNpc and _resetSkillObj left by the request. Type 0 takes the
+    /// Rollback cost and drops the last upgrade, and type 1 takes the ToZero cost and clears them
+    /// all; the panel then closes and the slots refresh.
     /// </summary>
     public void ResetSkillSucces()
     {
         if(_resetType == 0)
         {
-            Character.DelItem(_skillObj.Rollback.ItemID, _skillObj.Rollback.Value);
-            _npc.skillUpgradeList.RemoveAt(_npc.skillUpgradeList.Count - 1);
+            Character.DelItem(_resetSkillObj.Rollback.ItemID, _resetSkillObj.Rollback.Value);
+            _resetNpc.skillUpgradeList.RemoveAt(_resetNpc.skillUpgradeList.Count - 1);
         }
         else if (_resetType == 1)
         {
-            Character.DelItem(_skillObj.ToZero.ItemID, _skillObj.ToZero.Value);
-            _npc.skillUpgradeList.Clear();
+            Character.DelItem(_resetSkillObj.ToZero.ItemID, _resetSkillObj.ToZero.Value);
+            _resetNpc.skillUpgradeList.Clear();
         }
         SetResetUI(false);
         UpdateSlot();

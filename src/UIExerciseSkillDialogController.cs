@@ -208,7 +208,7 @@ public class UIExerciseSkillDialogController : UIController
     {
         switch(UIPlayAnimation.current.name)
         {
-		    case "btnOk":
+		    case "btnOK":
                 // The normal cost is always checked and the extra cost only when the option is on;
                 // a shortfall shows a message and nothing is sent.
                 if (!Character.CheckDelItem(_skillUpgradeObj.Pay.ItemID, _skillUpgradeObj.Pay.Value))

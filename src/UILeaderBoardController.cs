@@ -157,7 +157,7 @@ public class UILeaderBoardController: UIController {
     /// </summary>
     private void SetRanking() {
         int rank = 0;
-        string last = "0";
+        string last = null;
         for (int i = 0; i < _dataList.Count; i++) {
             if (_dataList[i].total != last) {
                 rank = i + 1;
@@ -225,7 +225,8 @@ public class UILeaderBoardController: UIController {
         // 學院列表
         _wrap.maxIndex = Mathf.Max(5, _dataList.Count - 1);
         // maxIndex is at least 5 even with fewer schools. Rows past the data count are deactivated
-        // below, and ItemChange skips inactive rows, so those rows do not index past the list.
+        // below, and ItemChange skips inactive rows, so those rows do not index past the list; rows
+        // within it are shown again.
         List<Transform> transList = _dataGrid.GetChildList();
         Transform trans = null;
         SchoolSlot slot = null;
@@ -234,6 +235,7 @@ public class UILeaderBoardController: UIController {
             trans = transList[i];
             if (i < _dataList.Count) {
                 data = _dataList[i];
+                NGUITools.SetActiveSelf(trans.gameObject, true);
                 slot = trans.GetComponent<SchoolSlot>();
                 // Rows are named by rank, and ItemChange renames reused rows the same way.
                 slot.gameObject.name = _dataList[i].rank.ToString();

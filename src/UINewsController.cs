@@ -145,6 +145,7 @@ public class UINewsController : UIController
             childTrans = childList[i];
             if (i < _annList.Count)
             {
+                NGUITools.SetActiveSelf(childTrans.gameObject, true);
                 newsSlot = childTrans.GetComponent<NewsSlot>();
                 newsSlot.SetData(_annList[i], _readNewsID.Contains(_annList[i].GUID));
                 childTrans.name = _annList[i].GUID.ToString();

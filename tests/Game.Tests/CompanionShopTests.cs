@@ -12,9 +12,9 @@ public class CompanionShopTests
 		return new GameObject(name).AddComponent<T>();
 	}
 
-	static void Press(string name, Action handler)
+	static GameObject Press(string name, Action handler)
 	{
-		GameRun.Press(name, handler, typeof(UIPlayAnimation));
+		return GameRun.Press(name, handler, typeof(UIPlayAnimation));
 	}
 
 	static string Label(Component ui, string field)
@@ -65,6 +65,16 @@ public class CompanionShopTests
 		npcs.OnTweenEnd();
 		Assert.True(GameRun.Until(() => UICashFlowDialogController.instance.visible));
 		Assert.Single(Character.GetNpc(1).skillUpgradeList);
+
+		// The panel cancelled after the payment is confirmed: the reply still resets the skill.
+		Character.ins.gold = 100;
+		npcs.SetResetUI(true, 1);
+		Press("btnZero", npcs.OnBtnClick);
+		npcs.OnTweenEnd();
+		OK(UIPayItemDialogController.instance);
+		Press("btnCancel", npcs.OnBtnClick);
+		npcs.OnTweenEnd();
+		Assert.True(GameRun.Until(() => Character.GetNpc(1).skillUpgradeList.Count == 0), GameRun.Tail());
 	}
 
 	[Fact]
@@ -106,7 +116,7 @@ public class CompanionShopTests
 		UIExerciseSkillDialogController dialog = UIExerciseSkillDialogController.instance;
 		Assert.True(GameRun.Until(() => dialog.visible));
 		dialog.transform.Find("_togEnsure").GetComponent<UIToggle>().value = true;
-		UIPlayAnimation.current = Named<UIPlayAnimation>("btnOk");
+		UIPlayAnimation.current = Press("btnOK", dialog.OnBtnClick).GetComponent<UIPlayAnimation>();
 		dialog.OnAniEnd();
 		Assert.True(GameRun.Until(() => Character.GetNpc(1).skillUpgradeList.Count == 1), GameRun.Tail());
 		Assert.Equal(3, Character.GetNpc(1).skillUpgradeList[0]);
@@ -115,6 +125,13 @@ public class CompanionShopTests
 		ServerAccount account = GameRun.server.api.accounts[Character.ins.uid];
 		Assert.Equal("800 45", account.coin + " " + account.gold);
 		Assert.Equal("Lv.1", Label(dialog, "_lbSLvUpSkillLvNew"));
+
+		// Every upgrade trained: the button opens nothing.
+		dialog.Close();
+		Character.GetNpc(1).skillUpgradeList.AddRange(new[] { 3, 3, 3, 3 });
+		UIPlayAnimation.current = Named<UIPlayAnimation>("btnExerciseSkill");
+		slot.OnAniEnd();
+		Assert.False(GameRun.Until(() => dialog.visible || UIDialogController.instance.visible, 20));
 	}
 
 	[Fact]
@@ -230,7 +247,7 @@ public class CompanionShopTests
 		Assert.Equal("200", Label(dialog, "_lbItemVal"));
 		Assert.Equal("5", Label(dialog, "_lbSaveItemVal"));
 		UIToggle ensure = dialog.transform.Find("_togEnsure").GetComponent<UIToggle>();
-		UIPlayAnimation.current = Named<UIPlayAnimation>("btnOk");
+		UIPlayAnimation.current = Named<UIPlayAnimation>("btnOK");
 
 		Character.ins.coin = 199;
 		dialog.OnAniEnd();

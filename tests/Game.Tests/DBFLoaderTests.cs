@@ -1,4 +1,4 @@
-// DBFLoader's rules: rows by id, a missing id, Last, Count and a repeated id.
+// DBFLoader's rules: rows by id, a missing id, Last, Count, a repeated id and no bundle.
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -56,5 +56,17 @@ public class DBFLoaderTests
 		loader.Clear();
 		Load(loader, bundle);
 		Assert.Equal(1, loader.Count);
+	}
+
+	[Fact]
+	public void LoadWithoutABundleEndsWithAnEmptyTable()
+	{
+		Engine.Reset();
+		DBFLoader loader = new DBFLoader();
+		System.Collections.IEnumerator load = loader.Load<SchoolLib>("SchoolLib");
+		while (load.MoveNext())
+		{
+		}
+		Assert.Equal(0, loader.Count);
 	}
 }

@@ -50,6 +50,18 @@ public class MainMenuTests
 
 		Press("btnFans", UINewsController.instance.OnBtnClick);
 		Assert.Contains("OpenURL " + GameBase.fansUrl, GameRun.log);
+
+		// Opened in 2019 with one announcement, then again now with two: the row hidden before shows.
+		Field<UIGrid>(UINewsController.instance, "_dataGrid").hideInactive = false; // as the wrapped list's prefab has it
+		Row<NewsSlot>(UINewsController.instance, "_dataGrid", "a");
+		NewsSlot second = Row<NewsSlot>(UINewsController.instance, "_dataGrid", "b");
+		foreach (int year in new[] { 2019, System.DateTime.Now.Year })
+		{
+			UINewsController.instance.Close();
+			NLServerTime.ins.SetServerTime((int)new System.DateTimeOffset(year, 6, 1, 0, 0, 0, System.TimeSpan.Zero).ToUnixTimeSeconds());
+			Press("btnNews", UIMainController.instance.OnBtnClick);
+			Assert.True(GameRun.Until(() => UINewsController.instance.visible && second.gameObject.activeSelf == (year != 2019)), year.ToString());
+		}
 	}
 
 	static string Id(string prefix)
@@ -161,7 +173,8 @@ public class MainMenuTests
 		UILeaderBoardController board = UILeaderBoardController.instance;
 		SchoolSlot first = Row<SchoolSlot>(board, "_dataGrid", "row");
 		LeaderBoardRewardSlot tier = Row<LeaderBoardRewardSlot>(board, "_gridReward", "tier");
-		Account().score = 1000000;
+		foreach (ServerAccount a in GameRun.server.api.accounts.Values)
+			a.score = 0; // a week's start: every school ties at zero and ranks first
 		Press("btnLeaderBoard", UIMainController.instance.OnBtnClick);
 		Assert.True(GameRun.Until(() => board.visible && first.name == "1" && Label(board, "_lbNextTime") != ""));
 		Assert.Equal((DBFManager.schoolLib.Data(Character.ins.schoolID) as SchoolLib).Name, Label(board, "_mySchoolSlot/_lbSchoolName"));

@@ -32,11 +32,13 @@ public class StartTests
 		Assert.False(File.Exists(Path.Combine(data, "npc_01.ab")));
 	}
 
-	[Fact]
-	public void AppOlderThanTheConfigShowsTheStorePanelAndStops()
+	[Theory]
+	[InlineData("2.005.0")]
+	[InlineData("3.1.0")]
+	public void AppOlderThanTheConfigShowsTheStorePanelAndStops(string newer)
 	{
 		string version = GameRun.server.contentVersion;
-		GameRun.server.contentVersion = "2.005.0";
+		GameRun.server.contentVersion = newer;
 		try
 		{
 			GameRun.Boot();

@@ -55,6 +55,12 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The bundle in that file.</summary>
+		public static AssetBundle LoadFromFile(string path)
+		{
+			return FromBytes(File.ReadAllBytes(path), Path.GetFileName(path));
+		}
+
 		/// <summary>The entry for an asset name: full entry name, or the same without extension or folder.</summary>
 		string Entry(string name)
 		{
