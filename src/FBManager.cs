@@ -107,12 +107,12 @@ public class FBManager : MonoBehaviour
 
     void FBFriendsCallBack(FBResult result)
     {
-        // On error the list is cleared and the request is sent again, so listeners are only
-        // notified after a successful reply.
+        // On error the list is cleared and listeners are notified as after an empty reply; the
+        // next call queries again.
         if (string.IsNullOrEmpty(result.Error) == false)
         {
             friendList.Clear();
-            CallGetFBList();
+            onGetFriendList();
             return;
         }
 
@@ -143,7 +143,7 @@ public class FBManager : MonoBehaviour
     {
         if (result.Error != null)
         {
-            CallGetInviteList();
+            onGetInviteList();
             return;
         }
         

@@ -1,7 +1,8 @@
 /*
  * One selectable friend in the invite list. Its toggle adds or removes the friend's ID and name in
  * UIFriendController's inviteIDList and nameList, always at the same position in both, so the two
- * lists stay parallel. _idx remembers where this slot's entry sits, with -1 meaning not selected.
+ * lists stay parallel. _idx remembers where this slot's entry sits, with -1 meaning not selected;
+ * other slots' removals shift it, so a removal finds the entry again by ID.
  */
 using UnityEngine;
 using Model.DBF;
@@ -46,6 +47,7 @@ public class InviteSlot : MonoBehaviour
 
         if (_tog.value == false && _idx != -1)
         {
+            _idx = UIFriendController.instance.inviteIDList.IndexOf(_data.ID);
             UIFriendController.instance.inviteIDList.RemoveAt (_idx);
             UIFriendController.instance.nameList.RemoveAt (_idx);
             _idx = -1;

@@ -445,6 +445,7 @@ public class UIFriendController : UIFrameWork.UIController
     {
         LoadingManager.instance.SetLoading(true);
         inviteIDList.Clear();
+        nameList.Clear();
         NGUITools.SetActiveSelf(_scrollViewInvite.gameObject, false);
         NGUITools.SetActiveSelf(_goFriend, false);
         NGUITools.SetActiveSelf(_goGift, false);
@@ -586,7 +587,7 @@ public class UIFriendController : UIFrameWork.UIController
         if(inviteIDList.Count == 0)
             return;
 
-        for(int i = inviteIDList.Count / 50; i >= 0; --i)
+        for(int i = 0; i * 50 < inviteIDList.Count; ++i)
         {
             if(i == inviteIDList.Count / 50)
             {
@@ -651,11 +652,13 @@ public class UIFriendController : UIFrameWork.UIController
             for (int i = 0; i < _dataInvite.Count; i++)
             {
                 inviteIDList.Add(_dataInvite[i].ID);
+                nameList.Add(_dataInvite[i].name);
             }
         }
         else
         {
             inviteIDList.Clear();
+            nameList.Clear();
         }
 
         List<Transform> childList = _dataGridInvite.GetChildList();

@@ -82,6 +82,7 @@ public class UIInviteController : UIFrameWork.UIController
                 t.gameObject.name = InviteList[i].uid;
                 t.FindChild("lbName").GetComponent<UILabel>().text = InviteList[i].name;
                 StartCoroutine(DownPic(t, InviteList[i].fbId));
+                NGUITools.SetActiveSelf(t.gameObject, true);
 
                 continue;
             }

@@ -81,15 +81,28 @@ public class MainMenuTests
 		UIFriendController.instance.OnTweenEnd();
 	}
 
+	// An invite slot's toggle set by the player.
+	static void Toggle(InviteSlot slot, bool on)
+	{
+		slot.transform.FindChild("_tog").GetComponent<UIToggle>().value = on;
+		slot.OnToggleValueChange();
+	}
+
+	// The invite tab's slot of that invitable friend, chosen.
+	static InviteSlot Choose(int friend)
+	{
+		InviteSlot slot = new GameObject("1").AddComponent<InviteSlot>();
+		slot.SetData(FBManager.instance.inviteList[friend]);
+		Toggle(slot, true);
+		return slot;
+	}
+
 	// On the friends screen's invite tab, the first of that many invitable friends is chosen and invited.
 	static void InviteFirst(int invitable)
 	{
 		FriendTab("btnInvites");
 		Assert.True(GameRun.Until(() => FBManager.instance.inviteList.Count == invitable));
-		InviteSlot slot = new GameObject("1").AddComponent<InviteSlot>();
-		slot.SetData(FBManager.instance.inviteList[0]);
-		slot.transform.FindChild("_tog").GetComponent<UIToggle>().value = true;
-		slot.OnToggleValueChange();
+		Choose(0);
 		FriendTab("btnSendInvite");
 		Assert.True(GameRun.Until(() => UIFriendController.instance.inviteIDList.Count == 0));
 	}
@@ -123,6 +136,38 @@ public class MainMenuTests
 	}
 
 	[Fact]
+	public void FacebookInvitesGoInBatchesOfFiftyEachAnsweredForItsOwnFriends()
+	{
+		ToMenu(Id("fb-me-"), string.Join(",", Enumerable.Range(0, 101).Select(i => "f" + i + ":N" + i)));
+		Press("btnFriend", UIMainController.instance.OnBtnClick);
+		FriendTab("btnInvites");
+		Assert.True(GameRun.Until(() => FBManager.instance.inviteList.Count == 101));
+		// Two chosen are let go in the order chosen; one chosen is let go when the tab opens again.
+		InviteSlot first = Choose(0), second = Choose(1);
+		Toggle(first, false);
+		Toggle(second, false);
+		Choose(0);
+		FriendTab("btnInvites");
+		Assert.Empty(UIFriendController.instance.nameList);
+
+		// 50 chosen, then all 51 left: each answer read is for the friends the game takes as its batch.
+		bool paired = true;
+		Engine.onLog += line => paired &= !line.Contains("\"request\"") || line.Contains("\"" + UIFriendController.instance.inviteIDList.FirstOrDefault() + "\"");
+		for (int i = 0; i < 50; i++)
+			Choose(i);
+		FriendTab("btnSendInvite");
+		Assert.True(GameRun.Until(() => UIFriendController.instance.inviteIDList.Count == 0));
+		UIToggle all = new GameObject("all").AddComponent<UIToggle>();
+		all.value = true;
+		UIToggle.current = all;
+		UIFriendController.instance.OnToggleValueChange();
+		FriendTab("btnSendInvite");
+		Assert.True(GameRun.Until(() => UIFriendController.instance.inviteIDList.Count == 0), GameRun.Tail());
+		Assert.True(paired);
+		Assert.Equal(101, PlayerPrefManager.instance.GetInviteFriendName().Count);
+	}
+
+	[Fact]
 	public void FacebookInvitationReachesTheFriendsFirstStartWhoseAccountCountsForTheInviter()
 	{
 		string amy = Id("fb-amy-"), bob = Id("fb-bob-");
@@ -152,6 +197,14 @@ public class MainMenuTests
 		Assert.True(!UIFriendController.instance.visible && UIDialogController.instance.visible);
 		OK();
 		Assert.True(GameRun.Until(() => UISettingController.instance.visible));
+
+		// Without a sign-in both Facebook lists fail, and their listeners still hear of it.
+		int told = 0;
+		FBManager.instance.onGetFriendList += () => told++;
+		FBManager.instance.onGetInviteList += () => told += 10;
+		FBManager.instance.CallGetFBList();
+		FBManager.instance.CallGetInviteList();
+		Assert.True(GameRun.Until(() => told == 11, 20), GameRun.Tail());
 	}
 
 	static string Label(Component screen, string path)

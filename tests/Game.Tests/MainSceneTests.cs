@@ -47,14 +47,25 @@ public class MainSceneTests
 			Assert.Equal(a.uid + " " + a.pwd, info["UID"] + " " + info["PWD"]);
 		});
 
-		// With inviters to choose from, no account is made yet: the invite list opens.
+		// With inviters to choose from, no account is made yet: the invite list opens in its prefab's two rows.
 		ToSignIn();
-		UIInviteController.instance.InviteList.Add(new UIInviteController.InviteInfo { uid = "1", name = "A" });
+		UIInviteController invite = UIInviteController.instance;
+		var rows = Field<System.Collections.Generic.List<Transform>>(invite, "_childList");
+		Transform grid = Field<UIGrid>(invite, "_dataGrid").transform;
+		rows.AddRange(new[] { grid.FindChild("0"), grid.FindChild("1") });
+		FBManager.instance.picDic[""] = new Texture2D(); // the inviters' picture, already loaded
+		invite.InviteList.Add(new UIInviteController.InviteInfo { uid = "1", name = "A" });
 		int created = GameRun.Requests("createAccount");
 		Press("btnGuest", UIFBConnectController.instance.OnBtnClick);
-		Assert.True(GameRun.Until(() => UIInviteController.instance.visible), GameRun.Tail());
+		Assert.True(GameRun.Until(() => invite.visible), GameRun.Tail());
 		Assert.False(UIFBConnectController.instance.visible);
 		Assert.Equal(created, GameRun.Requests("createAccount"));
+		Assert.False(rows[1].gameObject.activeSelf);
+		// Opened again with a second inviter, the row the first open hid shows it.
+		invite.Close();
+		invite.InviteList.Add(new UIInviteController.InviteInfo { uid = "2", name = "B" });
+		invite.OpenTween();
+		Assert.True(rows[1].gameObject.activeSelf && rows[1].name == "2");
 	}
 
 	[Fact]
