@@ -537,7 +537,7 @@ public class UIExpeditionBattleController : UIController
 
             if (Mathf.Abs(_hpRed1POld - _hp1POld) > 0.005f)
             {
-                for (int i = 0; i < pbHp1P.Length; i++)
+                for (int i = 0; i < pbRedHp1P.Length; i++)
                 {
                     if (i + 1 < idx) pbRedHp1P[i].value = 1.0f;
                     else if (i < idx) pbRedHp1P[i].value = rest;
@@ -572,7 +572,7 @@ public class UIExpeditionBattleController : UIController
 
             if (Mathf.Abs(_hpRed2POld - _hp2POld) > 0.005f)
             {
-                for (int i = 0; i < pbHp1P.Length; i++)
+                for (int i = 0; i < pbRedHp2P.Length; i++)
                 {
                     if (i + 1 < idx) pbRedHp2P[i].value = 1.0f;
                     else if (i < idx) pbRedHp2P[i].value = rest;
@@ -744,6 +744,10 @@ public class UIExpeditionBattleController : UIController
             }
             DestroyImmediate(copyGo);
             NGUITools.SetActiveSelf(ani.gameObject, true);
+        }
+        else
+        {
+            DestroyImmediate(copyGo);
         }
 
         while (ani != null && ani.isPlaying)
@@ -1298,6 +1302,10 @@ public class UIExpeditionBattleController : UIController
                 LogUtil.instance.Log("原來贏的錢: " + oldWinCoin + ", 連續答題加成: " +
                     GetWinTimsBonus(_gameInfo.winTimes) + ", Buff加成: " +
                     Character.ins.abilityF.BonusPer + ", 最終的錢: " + _gameInfo.winCoin);
+            }
+            else
+            {
+                _gameInfo.winCoin *= bonus;
             }
 
             if (_gameInfo.exp > 0)

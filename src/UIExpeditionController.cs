@@ -284,13 +284,13 @@ public class UIExpeditionController : UIController {
         string roomName = param[0].ToString();
         int sid = (int)param[1];
 
-        bool hasTeamTimeItem = true;
-        bool hasTeamActionItem = true;
+        bool hasTeamTimeItem = false;
+        bool hasTeamActionItem = false;
         var currentActivityList = ActivityTimeManager.instance.GetNowActivity();
         for (var i = 0; i < currentActivityList.Count; i++)
         {
-            hasTeamTimeItem = currentActivityList[i].Preferential[1];
-            hasTeamActionItem = currentActivityList[i].Preferential[0];
+            hasTeamTimeItem |= currentActivityList[i].Preferential[1];
+            hasTeamActionItem |= currentActivityList[i].Preferential[0];
         }
 
         //檢查權限

@@ -65,6 +65,7 @@ public class UIFriendGateSelectController : UIFrameWork.UIController
             fgss = childTs.GetComponent<FriendGateSelectSlot>();
             if(i < _data.Length && i <= Character.ins.schoolLv)
             {
+                NGUITools.SetActiveSelf(childTs.gameObject, true);
                 childTs.GetComponent<UIButton>().isEnabled = i < Character.ins.schoolLv;
                 fgss.SetData(_data[i] as Model.DBF.ChallengeStageLib);
             }

@@ -199,7 +199,7 @@ namespace TeamPlay
 			{
 				var FS = go.GetComponent < FriendSelectSlot > ( );
 				uit = go.transform.FindChild("lbName/t").GetComponent<UITexture>();
-				uit.alpha = 0;
+				if(go.name != _fbList[realIndex].id) uit.alpha = 0;
 				
 				FS.SetData(_fbList[realIndex].id, _fbList[realIndex].name);
 				UpdateFriends(go.transform,realIndex);

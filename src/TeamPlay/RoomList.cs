@@ -48,9 +48,9 @@ namespace TeamPlay
             NGUITools.SetActiveSelf(_btnReset.transform.FindChild("lbTime").gameObject, false);
             NGUITools.SetActiveSelf(_btnReset.transform.FindChild("uiReset").gameObject, true);
             _btnReset.isEnabled = true;
+            TeamRoomManager.instance.filterType = RoomFilterType.All;
             TeamRoomManager.instance.RequestRoom();
             UpdateUI();
-            TeamRoomManager.instance.filterType = RoomFilterType.All;
             _popupList.value = GetTypeString(RoomFilterType.All);
             _firstUpdate = true;
             _active = true;
@@ -130,8 +130,7 @@ namespace TeamPlay
                     break;
                 case "btnRandNowJoinRoom":
                     ExitGames.Client.Photon.Hashtable op = new ExitGames.Client.Photon.Hashtable();//取得Room的相關設定
-                    op["stage"] = 20000 + Character.ins.expeditionInfo.teamStage;
-                    op["stage"] = 20001;
+                    op["stage"] = 20000 + Character.ins.expeditionInfo.teamStage + 1;
                     op["public"] = true;
                     op["type"] = "teamRoom";
                     PhotonNetwork.JoinRandomRoom(op, 3);
@@ -256,13 +255,13 @@ namespace TeamPlay
             ExitGames.Client.Photon.Hashtable roomProperties = roomData.customProperties;
             int stageID = (int)roomProperties["stage"];
             
-            bool isSave = true;
-            bool isFull = true;
+            bool isSave = false;
+            bool isFull = false;
             List<ActivityTimeManager.Activity> nowActivity = ActivityTimeManager.instance.GetNowActivity();
             for (int i = 0; i < nowActivity.Count; i++)
             {
-                isSave = nowActivity[i].Preferential[1];
-                isFull = nowActivity[i].Preferential[0];
+                isSave |= nowActivity[i].Preferential[1];
+                isFull |= nowActivity[i].Preferential[0];
             }
             
             //等级需求检查

@@ -84,7 +84,7 @@ namespace TeamPlay
             {
                 System.Collections.Generic.List<ActivityTimeManager.Activity> actList = ActivityTimeManager.instance.GetNowActivity();
                 for (int i = 0; i < actList.Count; i++)
-                    free_hp = actList[i].Preferential[0];
+                    free_hp |= actList[i].Preferential[0];
             }
 
             _lbCost.text = free_hp ? "免費" : _data.RequireCoin.ToString();
@@ -146,16 +146,16 @@ namespace TeamPlay
 
             if (go == gameObject || go == _btnBoss.gameObject)
             {
-                bool free_hp = true;
-                bool free_coin = true;
+                bool free_hp = false;
+                bool free_coin = false;
 
                 if (Character.ins.expeditionInfo.type == Character.ExpeditionType.Team)
                 {
                     System.Collections.Generic.List<ActivityTimeManager.Activity> actList = ActivityTimeManager.instance.GetNowActivity();
                     for (int i = 0; i < actList.Count; i++)
                     {
-                        free_hp = actList[i].Preferential[1];
-                        free_coin = actList[i].Preferential[0];
+                        free_hp |= actList[i].Preferential[1];
+                        free_coin |= actList[i].Preferential[0];
                     }
                 }
 

@@ -88,7 +88,7 @@ namespace TeamPlay
 
 			if (Character.ins.GetOtherPlayersCount() >= 2)
 				_btnAddFriend.isEnabled = false;
-			else if (Character.ins.GetCharCount() >= 2)
+			if (Character.ins.GetCharCount() >= 2)
 				_btnAdd.isEnabled = false;
 		}
 

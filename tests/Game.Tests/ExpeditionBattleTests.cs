@@ -166,6 +166,10 @@ public class ExpeditionBattleTests
 		Assert.True(GameRun.Until(() => Battle.QAStart, 3000), GameRun.Tail());
 		Engine.RunUntil(() => false, 300);
 		Assert.True(Battle.QAStart);
+		// A yes/no question answered right counts as right.
+		Field(Battle.questionPlay, "questionLib").SetValue(Battle.questionPlay, DBFManager.questionList.Data(QuestionSys.instance.RandQuestion(Model.DBF.QuestionLib.QuestionType.YorN, 0, 1)));
+		Press(QuestionSys.instance.GetAns(), Battle.questionPlay.OnAnswer);
+		Assert.Equal(2, Battle.questionPlay.status1P.status);
 		Play(() => true, () => Battle._gameEnd);
 		Assert.Equal(0, Battle.player2P.nowHP);
 		Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 }, Array.ConvertAll(Battle.mode.GetMyTTT().grids, g => g.ID));

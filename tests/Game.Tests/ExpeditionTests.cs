@@ -76,6 +76,20 @@ public class ExpeditionTests
 		if (UIPayItemDialogController.instance.visible) OK(UIPayItemDialogController.instance);
 	}
 
+	// The stage's price asked and paid.
+	internal static void Pay()
+	{
+		Assert.True(UIPayItemDialogController.instance.visible, GameRun.Tail());
+		OK(UIPayItemDialogController.instance);
+	}
+
+	// The game's clock at that time of day (HHMM), none of the day's activities run yet.
+	static void At(int hhmm)
+	{
+		NLServerTime.ins.SetServerTime((int)new DateTimeOffset(DateTime.Today.AddMinutes(hhmm / 100 * 60 + hhmm % 100)).ToUnixTimeSeconds());
+		ActivityTimeManager.instance.ResetActivity();
+	}
+
 	[Fact]
 	public void MenuStoresPushAndSendsCreateWithoutFacebookToSettings()
 	{
@@ -101,6 +115,7 @@ public class ExpeditionTests
 		Assert.Equal("10001", slot.name);
 		int coin = (int)Character.ins.coin, hp = Character.GetNpc(Character.ins.charID).stamina;
 		slot.OnBtnClick(slot.gameObject);
+		Pay();
 		TeamPlay.Room room = Exp.GetComponentInChildren<TeamPlay.Room>(true);
 		Wait(() => room.gameObject.activeSelf);
 
@@ -132,6 +147,7 @@ public class ExpeditionTests
 		}
 		PlayEnd("btnSelf");
 		stageSlot.OnBtnClick(stageSlot.gameObject);
+		Pay();
 		Wait(() => room.gameObject.activeSelf);
 		GameObject add = Field<UIButton>(places[1], "_btnAdd").gameObject;
 		UIEventListener.Get(add).onClick(add);
@@ -330,11 +346,19 @@ public class ExpeditionTests
 			Parse.ParsePush push = new Parse.ParsePush();
 			push.Query = Parse.ParseInstallation.Query.WhereEqualTo("fbid", FB.UserId);
 			push.Data = new Dictionary<string, object> { { "alert", "B" }, { "param", new JsonObject { ["type"] = 0, ["roomName"] = name, ["playName"] = "B", ["stageId"] = 20001 }.ToJsonString() } };
+			At(1000); // no activity runs: the stage's coin and stamina are asked
 			push.SendAsync().Wait();
-
 			Wait(() => UIDialogController.instance.visible);
 			OK();
-			PayIfAsked();
+			Assert.True(UIPayItemDialogController.instance.visible);
+			UIPayItemDialogController.instance.GetComponent<DialogRoot>().OnChooseOption(DialogOption.OptionType.Cancel);
+			Wait(() => !UIPayItemDialogController.instance.visible && !UIDialogController.instance.visible);
+			At(1230); // activities 1 (free coin) and 2 (free stamina) run at once: the stage is free
+			ActivityTimeManager.instance.GetActivityByID(2).StartTime = 1200;
+			push.SendAsync().Wait();
+			Wait(() => UIDialogController.instance.visible);
+			OK();
+			Assert.False(UIPayItemDialogController.instance.visible);
 			Wait(() => PhotonNetwork.inRoom);
 			Assert.Equal("RpcJoinTeam", (string)b.Read("rpc")["method"]);
 
@@ -424,8 +448,9 @@ public class ExpeditionTests
 			Assert.True(Engine.Click(row("RD")));
 			Assert.Contains("UIDialog: " + StrUtil.instance.Get(1724), GameRun.log);
 			OK();
+			At(1000);
 			Assert.True(Engine.Click(row("RB")));
-			PayIfAsked();
+			Pay();
 			Wait(() => PhotonNetwork.inRoom && Exp.GetComponentInChildren<TeamPlay.Room>() != null && !Exp.tweening);
 			Assert.Contains("RB", PhotonNetwork.room.name);
 			Press("btnBack", Exp.GetComponentInChildren<TeamPlay.Room>().OnBtnClick);
@@ -433,9 +458,10 @@ public class ExpeditionTests
 
 			PlayEnd("btnJoin");
 			Wait(() => list.gameObject.activeInHierarchy && TRM.instance.roomList.Count == 3);
+			Character.ins.expeditionInfo.teamStage = 1; // the quick join takes a room of the stage the player is at
 			Press("btnRandNowJoinRoom", list.OnBtnClick);
 			Wait(() => PhotonNetwork.inRoom && Exp.GetComponentInChildren<TeamPlay.Room>() != null);
-			Assert.Contains("RB", PhotonNetwork.room.name);
+			Assert.Contains("RD", PhotonNetwork.room.name);
 		}
 		finally
 		{

@@ -84,6 +84,24 @@ public class FriendBattleTests
 		}
 	}
 
+	// The gate list opened again after the school level rose shows the gate that opened.
+	[Fact]
+	public void GateListShowsTheGatesOpenedSinceItLastOpened()
+	{
+		GameRun.SignIn();
+		UIFriendGateSelectController gates = UIFriendGateSelectController.instance;
+		UIGrid grid = Field<UIGrid>(gates, "_dataGrid");
+		grid.hideInactive = false; // the list prefab's grid keeps hidden rows
+		GameObject row = null;
+		for (int i = 0; i < 2; i++)
+			(row = new GameObject(i.ToString(), typeof(UIButton), typeof(FriendGateSelectSlot))).transform.parent = grid.transform;
+		gates.OpenTween();
+		Assert.False(row.activeSelf);
+		Character.ins.schoolLv = 1;
+		gates.OpenTween();
+		Assert.True(row.activeSelf);
+	}
+
 	// A relay client's profile for the game, as SyncPlayerDataToOthers sends it (gate 1).
 	static string Profile(string name) { return "{'op':'rpc','view':2,'method':'SyncPlayerData','to':'others','args':[['s','{\\'playerName\\':\\'" + name + "\\',\\'charID\\':2}'],['i',1]]}"; }
 

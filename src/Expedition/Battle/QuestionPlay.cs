@@ -338,6 +338,8 @@ namespace Expedition.Battle
                 btnIdx = int.Parse( btn.name );
                 break;
             }
+            // A yes/no or sort answer has no option of its own: a right one counts as the right option, a wrong one as another.
+            if( questionLib.Type != 2 ) btnIdx = GamePlay.QuestionSys.instance.Answer( answer ) ? _correctIdx : ( _correctIdx + 1 ) % 4;
 
             if( btnIdx < 0 ) return;
 
@@ -397,7 +399,7 @@ namespace Expedition.Battle
             var remotePlayer = TeamRoomManager.GetPlayerByFBID( _mainController.player1P.FBID );
             if( remotePlayer == null ) yield break;
 
-            _networkView.RPC( "RPC_AreYouOk", remotePlayer, remotePlayer.ID );
+            _networkView.RPC( "RPC_AreYouOk", remotePlayer, PhotonNetwork.player.ID );
             _IamOk = false;
             while( !_IamOk && !TeamRoomManager.GetPlayerProp<bool>( remotePlayer, PlayerField.Signal ) )
             {

@@ -38,6 +38,7 @@ namespace BelsaLix.Socket.Team
             {
                 rInfo = infoList[i];
                 roomProperties = rInfo.customProperties;
+                roomType = fbID = string.Empty;
 
                 if (roomProperties.ContainsKey("type"))
                 {
