@@ -742,13 +742,10 @@ public class UIExpeditionBattleController : UIController
             {
                 yield return new WaitForSeconds(0.1f);
             }
-            DestroyImmediate(copyGo);
             NGUITools.SetActiveSelf(ani.gameObject, true);
         }
-        else
-        {
-            DestroyImmediate(copyGo);
-        }
+        // The copy goes once it has flown to the grid, and at once when the number is not on it.
+        DestroyImmediate(copyGo);
 
         while (ani != null && ani.isPlaying)
         {
