@@ -69,10 +69,10 @@ public class GameMain_Start : MonoBehaviour
 	// Use this for initialization
 	void Start ()
     {
-        var obj = PlayerPrefManager.instance.GetLoginInfo();
-        if (obj.Keys.Contains("UID"))
+        var loginInfo = PlayerPrefManager.instance.GetLoginInfo();
+        if (loginInfo.Keys.Contains("UID"))
         {
-            _lbUID.text = ("學籍編號：" + obj["UID"].ToString());
+            _lbUID.text = ("學籍編號：" + loginInfo["UID"].ToString());
         }
         else
         {
