@@ -143,13 +143,13 @@ public class SoundManager : MonoBehaviour
         LoadSettingVol();
     }
 
-    public void PlayBGM(int k, bool loop = true, float time = 0)
+    public void PlayBGM(int musicID, bool loop = true, float time = 0)
     {
-        string name = string.Format("Music{0:000}", k);
+        string name = string.Format("Music{0:000}", musicID);
         AudioClip clip = Resources.Load<AudioClip>("Sounds/" + name);
         if (null == clip)
         {
-            UnityEngine.Debug.Log("No find the music :" + k);
+            UnityEngine.Debug.Log("No find the music :" + musicID);
             return;
         }
         
@@ -198,16 +198,16 @@ public class SoundManager : MonoBehaviour
     /// 반복 재생 시간이 있는 음원 용
     /// 0 = 끝까지
     /// </summary>
-    /// <param name="k">The k.</param>
+    /// <param name="soundID">The sound id.</param>
     /// <param name="time">The time.</param>
     /// <param name="repeatRate">The repeat rate.</param> 
-    public void PlayTimerSound(int k, float time, float repeatRate)
+    public void PlayTimerSound(int soundID, float time, float repeatRate)
     {
-        string name = string.Format("Sound{0:000}", k);
+        string name = string.Format("Sound{0:000}", soundID);
         AudioClip clip = AssetsManager.instance.GetAsset<AudioClip>( "Sounds/" + name );
         if (null == clip)
         {
-            UnityEngine.Debug.Log("No find the music :" + k);
+            UnityEngine.Debug.Log("No find the music :" + soundID);
             return;
         }
 
@@ -240,13 +240,13 @@ public class SoundManager : MonoBehaviour
         audioPlayerTimer.Stop();
     }
 
-    public void PlayEventSound(int k, bool loop = true)
+    public void PlayEventSound(int soundID, bool loop = true)
     {
-        string name = string.Format("Sound{0:000}", k);
+        string name = string.Format("Sound{0:000}", soundID);
         AudioClip clip = AssetsManager.instance.GetAsset<AudioClip>("Sounds/" + name);
         if (null == clip)
         {
-            UnityEngine.Debug.Log("No find the music :" + k);
+            UnityEngine.Debug.Log("No find the music :" + soundID);
             return;
         }
 
@@ -262,13 +262,13 @@ public class SoundManager : MonoBehaviour
         audioPlayerEvent.Stop();
     }
 
-    public void PlayAniEventSound(int k, bool loop = true)
+    public void PlayAniEventSound(int soundID, bool loop = true)
     {
-        string name = string.Format("Sound{0:000}", k);
+        string name = string.Format("Sound{0:000}", soundID);
         AudioClip clip = AssetsManager.instance.GetAsset<AudioClip>("Sounds/" + name);
         if (null == clip)
         {
-            UnityEngine.Debug.Log("No find the music :" + k);
+            UnityEngine.Debug.Log("No find the music :" + soundID);
             return;
         }
 
