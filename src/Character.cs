@@ -1284,10 +1284,10 @@ public class Character : MonoBehaviour
         }
         if (ids.Count > 0)
         {
-            int k = NLToolLib.ToolLib.IndexByWeight(weights, UnityEngine.Random.Range(0, total));
-            if (k >= 0)
+            int index = NLToolLib.ToolLib.IndexByWeight(weights, UnityEngine.Random.Range(0, total));
+            if (index >= 0)
             {
-                return ids[k];
+                return ids[index];
             }
         }
         if (all.Length == 0)
