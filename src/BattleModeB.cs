@@ -290,7 +290,7 @@ public class BattleModeB : MonoBehaviour, IBattleMode
 		_questPlay.canGiveUp = true;
 		PickNum();
 		RoundStart();
-		yield return (StartCoroutine(ShowPickNumAni()));
+		yield return StartCoroutine(ShowPickNumAni());
 
 		TTTLineFlag newLine1P = _myTTT.CheckNewLine(toggleNum);
 		TTTLineFlag newLine2P = _opponentTTT.CheckNewLine(toggleNum);
@@ -351,7 +351,7 @@ public class BattleModeB : MonoBehaviour, IBattleMode
 
 	IEnumerator ShowPickNumAni()
 	{
-		yield return (StartCoroutine(_mainController.ShowPickNumEffect(toggleNum)));
+		yield return StartCoroutine(_mainController.ShowPickNumEffect(toggleNum));
 	}
 
 	public TTT GetMyTTT()

@@ -219,7 +219,7 @@ public class BattlePlayer
 		switch ((SkillLib.SkillType)skillLib.Type)
 		{
 		case SkillLib.SkillType.Type1:
-			atkVal = Mathf.CeilToInt((CalAtk(ansTime) * (1+per/100f)));
+			atkVal = Mathf.CeilToInt(CalAtk(ansTime) * (1+per/100f));
 			break;
 		case SkillLib.SkillType.Type3:
 			skillEffect.AddEffect(SkillLib.SkillType.Type3, per);
