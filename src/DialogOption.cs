@@ -32,11 +32,11 @@ public class DialogOption : MonoBehaviour
 	{
 		if (type == OptionType.OK)
 		{
-			SoundManager.instance.PlayEventSound(28);
+			SoundManager.instance.PlayEventSound(EventSource.button_sound_check);
 		}
 		else
 		{
-			SoundManager.instance.PlayEventSound(29);
+			SoundManager.instance.PlayEventSound(EventSource.button_sound_back);
 		}
 		UIPlayAnimation play = transform.GetComponent<UIPlayAnimation>();
 		if (null != play)

@@ -97,7 +97,7 @@ public class GiftSlot : MonoBehaviour
 
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
 		// If the item cannot be added, the player sees string 957 and no reward request is sent.
 		if (!Character.CheckAddItem(_itemID, _value)) {
 			UIDialogController.instance.OpenTween(UIDialogController.DialogType.OK, StrUtil.instance.Get(957));

@@ -211,7 +211,7 @@ public class SnatchSlot : MonoBehaviour
 
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
 
         // Routes by the GameObject name of the clicked button.
         switch (UIButton.current.name)
