@@ -56,15 +56,15 @@ public class LeaderBoardRewardSlot : MonoBehaviour
         for (int i = 0; i < _data.Reward.Length; i++) {
             int id = _data.Reward [i].ItemID;
             switch (id) {
-            case 200002:
+            case GameBase.ITEM_GOLD:
                 _lbGoldVal.text = _data.Reward [i].Value.ToString ();
                 NGUITools.SetActiveSelf (_Gold, _data.Reward [i].Value != 0);
                 break;
-            case 200004:
+            case GameBase.ITEM_STAMINA:
                 _lbHpVal.text = _data.Reward [i].Value.ToString ();
                 NGUITools.SetActiveSelf (_Hp, _data.Reward [i].Value != 0);
                 break;
-            case 200001:
+            case GameBase.ITEM_COIN:
                 _lbCoinVal.text = _data.Reward [i].Value.ToString ();
                 NGUITools.SetActiveSelf (_Coin, _data.Reward [i].Value != 0);
                 break;
