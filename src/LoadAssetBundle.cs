@@ -46,7 +46,7 @@ public class LoadAssetBundle : MonoBehaviour
         // passed on.
         for (int i = 0; i < 9; i++)
         {
-            if (i == 2)
+            if (i == (int)PackType.Scene)
             {
                 continue;
             }
