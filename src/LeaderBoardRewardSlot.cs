@@ -54,8 +54,7 @@ public class LeaderBoardRewardSlot : MonoBehaviour
         // Reward IDs outside the three cases are skipped, and an icon with no matching entry keeps
         // its previous state.
         for (int i = 0; i < _data.Reward.Length; i++) {
-            int id = _data.Reward [i].ItemID;
-            switch (id) {
+            switch (_data.Reward [i].ItemID) {
             case GameBase.ITEM_GOLD:
                 _lbGoldVal.text = _data.Reward [i].Value.ToString ();
                 NGUITools.SetActiveSelf (_Gold, _data.Reward [i].Value != 0);

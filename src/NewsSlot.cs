@@ -36,8 +36,7 @@ public class NewsSlot : MonoBehaviour
         _lbTitle.text = _data.Title;
         _lbTime.text = _data.Time;
 
-        string _type = string.Format("Type{0}",_data.Type);
-        _uiType.spriteName = _type;
+        _uiType.spriteName = string.Format("Type{0}",_data.Type);
 
 		NGUITools.SetActiveSelf(_goNew, !_read);
     }

@@ -76,8 +76,7 @@ public class NpcSelectSlot : MonoBehaviour
 
         NGUITools.SetActiveSelf(_uiInteam.gameObject, _npcInfo != null && _npcInfo.teamPos != -1);
 
-        string spName = _npcInfo == null ? _data.GetNpcHeadAct(0) : _data.GetNpcHeadAct(_npcInfo.lv);
-        _uiNpc.spriteName = spName;
+        _uiNpc.spriteName = _npcInfo == null ? _data.GetNpcHeadAct(0) : _data.GetNpcHeadAct(_npcInfo.lv);
         _uiNpc.MakePixelPerfect();
 
         NGUITools.SetActiveSelf(_goStamina, (_npcInfo != null));

@@ -40,8 +40,7 @@ public class RoomSlot : MonoBehaviour {
 
 	public void SetData(RoomInfo data) {
 		_data = data;
-		string str = (string) data.customProperties["json"]; 
-		_dicComm = JsonMapper.ToObject<Dictionary<string, string>>(str);
+		_dicComm = JsonMapper.ToObject<Dictionary<string, string>>((string) data.customProperties["json"]);
 		UpdateUI();
 	}
     

@@ -94,8 +94,7 @@ public class SnatchSlotBattle : MonoBehaviour
     /// </summary>
     private void UpdateStone()
     {
-        int index = _data.GUID;
-        SnatchStageLib lib = DBFManager.snatchStageLib.Data(index) as SnatchStageLib;
+        SnatchStageLib lib = DBFManager.snatchStageLib.Data(_data.GUID) as SnatchStageLib;
         List<Transform> list = _stone.GetChildList();
 
         Transform stone = null;
