@@ -86,7 +86,7 @@ public class FriendSlot : MonoBehaviour
         _lbScore.text = _friendData.score.ToString ();
         // 學派主角
         SnatchStageLib snatch = DBFManager.snatchStageLib.Data (_friendData.charID) as SnatchStageLib;
-        _uiNpc.spriteName = snatch.GetNpcHeadAct (System.Convert.ToInt32 (_friendData.charLv));
+        _uiNpc.spriteName = snatch.GetNpcHeadAct (_friendData.charLv);
         _uiNpc.MakePixelPerfect ();
         _uiNpc.transform.localScale = new Vector3 (0.65f, 0.65f);
     }

@@ -118,8 +118,7 @@ public class SnatchSlot : MonoBehaviour
         _lbNpcLvMax.text = string.Format("/{0}", conLib.RoleMaxLv);
 
         // The portrait depends on level, and an unowned fighter uses level 0.
-        var npcAct = null == _npcInfo ? _data.GetNpcHeadAct(0) : _data.GetNpcHeadAct(_npcInfo.lv);
-        _uiNpc.spriteName = npcAct;
+        _uiNpc.spriteName = null == _npcInfo ? _data.GetNpcHeadAct(0) : _data.GetNpcHeadAct(_npcInfo.lv);
         _uiNpc.MakePixelPerfect();
 
         // The fighter whose GUID equals charID gets its own background sprite and a different tint
@@ -167,7 +166,7 @@ public class SnatchSlot : MonoBehaviour
 
             if (null != _data && -1 != _data.Require[i])
             {
-                uiPic = tr.FindChild("uiPic").GetComponent<UISprite>() as UISprite;
+                uiPic = tr.FindChild("uiPic").GetComponent<UISprite>();
                 item = DBFManager.itemObjLib.Data(_data.Require[i]) as Model.DBF.ItemBaseData;
                 count = Character.GetItemCount(_data.Require[i]);
                 NGUITools.SetActiveSelf(uiPic.gameObject, (null != item && count > 0));
