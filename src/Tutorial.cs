@@ -187,8 +187,7 @@ public class Tutorial : MonoBehaviour {
 
 		// Hint text is keyed by the current frame number as a string, such as "4".
 		if (_hintDictionary.ContainsKey(_currentFrame.ToString())) {
-			string text = _hintDictionary[_currentFrame.ToString()];
-			_lbHintBtnText.text = text;
+			_lbHintBtnText.text = _hintDictionary[_currentFrame.ToString()];
 		}
 		else
 			_lbHintBtnText.text = string.Empty;
@@ -196,8 +195,7 @@ public class Tutorial : MonoBehaviour {
 
 	public void SetHintText() {
 		// There must be an entry for the current frame, or the lookup throws KeyNotFoundException.
-		string text = _hintDictionary[_currentFrame.ToString()];
-		_lbHintText.text = text;
+		_lbHintText.text = _hintDictionary[_currentFrame.ToString()];
 	}
 
 	public void OnHintBtnClick() {

@@ -126,8 +126,7 @@ public class TutorialManager : MonoBehaviour {
 
 	public void TutorialEnd() {
 		// Reads the id back from the object's name: "Tutorial05" leaves "05", which gives 5.
-		int tempTutorialId = Convert.ToInt32(_tutorial.name.Substring("Tutorial".Length));
-		Character.ins.TutorialComplete(tempTutorialId);
+		Character.ins.TutorialComplete(Convert.ToInt32(_tutorial.name.Substring("Tutorial".Length)));
 
 		NGUITools.DestroyImmediate(_tutorial.gameObject);
 		isActive = false;
@@ -195,8 +194,7 @@ public class TutorialManager : MonoBehaviour {
 			// tutorial 11 starts.
 			Character.ins.expeditionInfo.type = Character.ExpeditionType.Personal;
 			Character.ins.PassTheStage(10001, Character.ExpeditionType.Personal);
-			Flag tTreasure = Character.ins.expeditionInfo.treasure;
-			tTreasure.SetFlagValue(1u, 0, 2);
+			Character.ins.expeditionInfo.treasure.SetFlagValue(1u, 0, 2);
 			LoadTutoral(11);
 		}
 		else if (!Character.ins.tutorialFlag.GetFlag(6)
