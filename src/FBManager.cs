@@ -120,8 +120,7 @@ public class FBManager : MonoBehaviour
         // With no entries, the previous list is kept and listeners are still notified.
         if (dic["data"].Count > 0)
         {
-            var str = dic["data"].ToJson();
-            friendList = JsonMapper.ToObject<List<FriendFBData>>(str);
+            friendList = JsonMapper.ToObject<List<FriendFBData>>(dic["data"].ToJson());
         }
 
         onGetFriendList();

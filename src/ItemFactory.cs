@@ -38,9 +38,7 @@ public class ItemFactory
     /// </summary>
     public static ItemBase CreateItem(int GUID, Enum_ItemType type)
     {
-		ItemBase item = null;		
 		//道具
-		item=new ItemBase(GUID);
-		return item;
+		return new ItemBase(GUID);
     }
 }
