@@ -16,7 +16,7 @@ public class TutorialManager : MonoBehaviour {
 	[HideInInspector] public UIRoot uiRoot = null;
 	public TextAsset npcTalkAsset = null;
 	private Tutorial _tutorial = null;
-	private ConfigLib _obj = null;
+	private ConfigLib _config = null;
 
 	[HideInInspector] public bool isActive = false;
 	[HideInInspector] public bool tutorialStop = true;
@@ -147,24 +147,24 @@ public class TutorialManager : MonoBehaviour {
 
 	private bool CheckTutorialStop() {
 		// Config row 1 is loaded once and cached, and it holds the level thresholds.
-		if (_obj == null)
-			_obj = DBFManager.configLib.Data(1) as ConfigLib;
+		if (_config == null)
+			_config = DBFManager.configLib.Data(1) as ConfigLib;
 		// Returns true only when flag 5 is set and neither level-gated tutorial (flag 10 or flag
 		// 6) is still due at the current level.
 		if (!Character.ins.tutorialFlag.GetFlag(5))
 			return false;
 		if (!Character.ins.tutorialFlag.GetFlag(10)
-			&& Character.ins.lv >= _obj.ExpeditionCondition)
+			&& Character.ins.lv >= _config.ExpeditionCondition)
 			return false;
 		if (!Character.ins.tutorialFlag.GetFlag(6)
-			&& Character.ins.lv >= _obj.InStoreCondition)
+			&& Character.ins.lv >= _config.InStoreCondition)
 			return false;
 		return true;
 	}
 
 	public void CheckTutorial() {
-		if (_obj == null)
-			_obj = DBFManager.configLib.Data(1) as ConfigLib;
+		if (_config == null)
+			_config = DBFManager.configLib.Data(1) as ConfigLib;
 		// Checks flags in a fixed order (0, 4, 5, 7, 10, 6) and loads the first tutorial still due
 		// (1, 5, 6, 8, 11, 7). A call starts at most one tutorial.
 		if (!Character.ins.tutorialFlag.GetFlag(0))
@@ -180,7 +180,7 @@ public class TutorialManager : MonoBehaviour {
 			LoadTutoral(6);
 		}
 		else if (!Character.ins.tutorialFlag.GetFlag(7)
-			&& Character.ins.lv >= _obj.ExpeditionCondition)
+			&& Character.ins.lv >= _config.ExpeditionCondition)
 		{
 			// Sets expedition state up before tutorial 8 starts.
 			Character.ins.expeditionInfo.personalStage = 0;
@@ -188,7 +188,7 @@ public class TutorialManager : MonoBehaviour {
 			LoadTutoral(8);
 		}
 		else if (!Character.ins.tutorialFlag.GetFlag(10)
-			&& Character.ins.lv >= _obj.ExpeditionCondition)
+			&& Character.ins.lv >= _config.ExpeditionCondition)
 		{
 			// Sets up a personal expedition with stage 10001 passed and treasure flags set before
 			// tutorial 11 starts.
@@ -198,7 +198,7 @@ public class TutorialManager : MonoBehaviour {
 			LoadTutoral(11);
 		}
 		else if (!Character.ins.tutorialFlag.GetFlag(6)
-			&& Character.ins.lv >= _obj.InStoreCondition)
+			&& Character.ins.lv >= _config.InStoreCondition)
 		{
 			LoadTutoral(7);
 		}
