@@ -50,8 +50,8 @@ public class RoomSlot : MonoBehaviour {
         _lbLv.text = _dicComm["lv"];
 		_lbTotalRound.text = _dicComm["totalRound"];
 		_lbWinRound.text = _dicComm["winRound"];
-	    var tmp = Convert.ToSingle(_dicComm["winRate"]);
-	    _lbWinProbability.text = string.Format("{0} %", (tmp*100f).ToString("0.0"));
+	    var winRate = Convert.ToSingle(_dicComm["winRate"]);
+	    _lbWinProbability.text = string.Format("{0} %", (winRate*100f).ToString("0.0"));
 		_lbStageLv.text = _dicComm["schoolLv"];
 		_lbScore.text = _dicComm["schoolScore"];
         int sId = Convert.ToInt32(_dicComm["stage"]);
