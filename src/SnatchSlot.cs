@@ -99,13 +99,13 @@ public class SnatchSlot : MonoBehaviour
         power += (null == _npcInfo ? 0 : _data.GrowingATK * _npcInfo.lv);
 
         // Wraps the skill rate percentage in NGUI bold and colour markup.
-        string fontName = string.Format("[b][bfffd7]{0}%[-][/b]", powerRate);
+        string rateText = string.Format("[b][bfffd7]{0}%[-][/b]", powerRate);
 
         // The first '%' is removed and the description is then used as a format string, with the
         // marked-up rate as {0}. For example, "Attack +{0}%" with rate 20 becomes "Attack
         // +[b][bfffd7]20%[-][/b]".
         int findIndex = skillDesc.IndexOf("%");
-        _lbNpcSkill.text = string.Format((findIndex == -1 ? skillDesc : skillDesc.Remove(findIndex, 1)), fontName);
+        _lbNpcSkill.text = string.Format((findIndex == -1 ? skillDesc : skillDesc.Remove(findIndex, 1)), rateText);
         // The skill level shown is the number of upgrades in skillUpgradeList.
         _lbNpcSkillLv.text = (null == _npcInfo ? "0" : _npcInfo.skillUpgradeList.Count.ToString());
         _lbNpcPowerVal.text = string.Format(StrUtil.instance.Get(352), power.ToString());
