@@ -83,8 +83,8 @@ public class ModeASlot : MonoBehaviour
         if (_data.GUID == Character.ins.schoolLv + 1)
         {
             var npcData = DBFManager.challengeNpcLib.Data(_data.BOSS) as Model.DBF.ChallengeNpcLib;
-            var challengeData = DBFManager.snatchStageLib.Data(npcData.NpcID) as Model.DBF.SnatchStageLib;
-            _uiNpc.spriteName = challengeData.GetNpcHeadAct(0);
+            var snatchData = DBFManager.snatchStageLib.Data(npcData.NpcID) as Model.DBF.SnatchStageLib;
+            _uiNpc.spriteName = snatchData.GetNpcHeadAct(0);
             _uiRight.spriteName = "Task_Right";
 			_btnRight.normalSprite = "Task_Right";
             // Shows the count over UpgradeTimes, for example "2/5".
@@ -106,8 +106,8 @@ public class ModeASlot : MonoBehaviour
                 Character.ins.RandEveryDayStone();
 
             var npcData = DBFManager.challengeNpcLib.Data(Character.ins.everyDayNpcs[_data.GUID - 1]) as Model.DBF.ChallengeNpcLib;
-            var challengeData = DBFManager.snatchStageLib.Data(npcData.NpcID) as Model.DBF.SnatchStageLib;
-            _uiNpc.spriteName = challengeData.GetNpcHeadAct(0);
+            var snatchData = DBFManager.snatchStageLib.Data(npcData.NpcID) as Model.DBF.SnatchStageLib;
+            _uiNpc.spriteName = snatchData.GetNpcHeadAct(0);
 
             var item = DBFManager.itemObjLib.Data(npcData.ItemID) as Model.DBF.ItemBaseData;
 
@@ -139,8 +139,8 @@ public class ModeASlot : MonoBehaviour
         else
         {
             var npcData = DBFManager.challengeNpcLib.Data(_data.BOSS) as Model.DBF.ChallengeNpcLib;
-            var challengeData = DBFManager.snatchStageLib.Data(npcData.NpcID) as Model.DBF.SnatchStageLib;
-            _uiNpc.spriteName = challengeData.GetNpcHeadAct(0);
+            var snatchData = DBFManager.snatchStageLib.Data(npcData.NpcID) as Model.DBF.SnatchStageLib;
+            _uiNpc.spriteName = snatchData.GetNpcHeadAct(0);
             _uiRight.spriteName = "Task_Right";
 			_btnRight.normalSprite = "Task_Right";
 
