@@ -60,16 +60,16 @@ public class SkillEffect
         }
     }
 
-    public void AddEffect (Model.DBF.SkillLib.SkillType t, int v)
+    public void AddEffect (Model.DBF.SkillLib.SkillType skillType, int value)
     {
         // Adds to an existing entry of the same type. For example, AddEffect(Type3, 10) followed
         // by AddEffect(Type3, 5) leaves one entry with 15, and attackPer then returns 15.
-        EffectData e = _effectList.Find (x => x.type == t);
-        if (e == null) {
-            e = new EffectData () { type = t, val = v };
-            _effectList.Add (e);
+        EffectData effect = _effectList.Find (x => x.type == skillType);
+        if (effect == null) {
+            effect = new EffectData () { type = skillType, val = value };
+            _effectList.Add (effect);
         } else {
-            e.val += v;
+            effect.val += value;
         }
     }
 

@@ -48,10 +48,10 @@ namespace NLToolLib
 
 		/// <summary>
 		/// Wraps each value placeholder of desc (with its '%') in the NGUI colour code [rrggbb]...[-],
-		/// and in bold [b]...[/b] when flag is set. The result is still a format string: with
+		/// and in bold [b]...[/b] when bold is set. The result is still a format string: with
 		/// 191, 255, 215, "Attack +{0}%" gives "Attack +[bfffd7]{0}%[-]".
 		/// </summary>
-		public static string ChangeDesc(string desc, int r, int g, int b, bool flag = false)
+		public static string ChangeDesc(string desc, int r, int g, int b, bool bold = false)
 		{
 			if (string.IsNullOrEmpty(desc))
 			{
@@ -61,12 +61,12 @@ namespace NLToolLib
 			return _placeholder.Replace(desc, m =>
 			{
 				StringBuilder sb = new StringBuilder();
-				if (flag)
+				if (bold)
 				{
 					sb.Append("[b]");
 				}
 				sb.Append(color).Append(m.Value).Append("[-]");
-				if (flag)
+				if (bold)
 				{
 					sb.Append("[/b]");
 				}
