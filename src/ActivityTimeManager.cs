@@ -109,10 +109,10 @@ public class ActivityTimeManager : MonoBehaviour
     public List<Activity> GetNowActivity()
     {
         LoadData();
-        DateTime d = new DateTime(NLServerTime.time);
+        DateTime now = new DateTime(NLServerTime.time);
         // Time of day as HHMM, so 14:05 gives 1405, matching the StartTime and EndTime encoding.
         // NLServerTime.time is taken as ticks.
-        int nowTime = d.Hour * 100 + d.Minute;
+        int nowTime = now.Hour * 100 + now.Minute;
 
         // Removals wait until each scan ends so a list is never changed while it is being
         // iterated.

@@ -39,12 +39,12 @@ public class DBFLoader
         // Each top-level JSON key is an id string such as "1001" and becomes the row's GUID. Rows
         // that are not DBFItemBase are skipped.
         Dictionary<string, T> dic = JsonMapper.ToObject<Dictionary<string, T>>(strData);
-        foreach (var obj in dic)
+        foreach (var entry in dic)
         {
-            DBFItemBase item = obj.Value as DBFItemBase;
+            DBFItemBase item = entry.Value as DBFItemBase;
             if (null != item)
             {
-                item.GUID = int.Parse(obj.Key);
+                item.GUID = int.Parse(entry.Key);
                 // A repeated id makes Dictionary.Add throw, so the map must be cleared before the
                 // same rows are loaded again.
                 _dataDic.Add(item.GUID, item);
