@@ -531,7 +531,7 @@ public class UIBattleController : UIExpeditionBattleController
 
         if (_gameInfoB.winCoin > 0)
         {
-            Character.GiveItem(200001, _gameInfoB.winCoin);
+            Character.GiveItem(GameBase.ITEM_COIN, _gameInfoB.winCoin);
         }
         if (_gameInfoB.exp > 0)
         {

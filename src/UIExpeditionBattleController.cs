@@ -1254,10 +1254,10 @@ public class UIExpeditionBattleController : UIController
                 if (item.ItemID <= 0) break; 
                 switch(item.ItemID)
                 {
-                    case 200003:
+                    case GameBase.ITEM_EXP:
                         _gameInfo.exp = item.Value;
                         break;
-                    case 200001:
+                    case GameBase.ITEM_COIN:
                         _gameInfo.winCoin = item.Value;
                         break;
                 }
@@ -1350,12 +1350,12 @@ public class UIExpeditionBattleController : UIController
         if (_gameInfo.winCoin > 0)
         {
             //贏得的獎勵
-            Character.GiveItem(200001, _gameInfo.winCoin);
+            Character.GiveItem(GameBase.ITEM_COIN, _gameInfo.winCoin);
         }
 
         if (_gameInfo.costCoin > 0)
         {
-            Character.DelItem(200001, _gameInfo.costCoin);
+            Character.DelItem(GameBase.ITEM_COIN, _gameInfo.costCoin);
         }
 
         if (_gameInfo.exp > 0)
