@@ -288,7 +288,7 @@ public class UIFriendController : UIFrameWork.UIController
     
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK, true);
         _btnName = UIButton.current.name;
     }
 
