@@ -423,8 +423,7 @@ public class UIExpeditionBattleController : UIController
             }
             else
             {
-                BattlePlayer p = player1P;
-                var poto = TeamRoomManager.GetPlayerByFBID(p.FBID);
+                var poto = TeamRoomManager.GetPlayerByFBID(player1P.FBID);
                 if (poto != null)
                 {
                     lbName1P.text = poto.name;
@@ -800,7 +799,7 @@ public class UIExpeditionBattleController : UIController
         var linesTrans = _LeftLines;
         while (itor.MoveNext())
         {
-            TTTLineFlag tf = (TTTLineFlag)(int)itor.Current;
+            TTTLineFlag tf = (TTTLineFlag)itor.Current;
             if ((bi.newLines & tf) > 0)
             {
                 SoundManager.instance.PlayEventSound(23, true);
@@ -969,8 +968,7 @@ public class UIExpeditionBattleController : UIController
         UIDialogController.instance.CloseTween();
 
         
-        GameInfo gi = mode.GameInfo() as GameInfo;
-        _gameInfo = gi;
+        _gameInfo = mode.GameInfo() as GameInfo;
       
         //結束
         SoundManager.instance.StopTimerSound();

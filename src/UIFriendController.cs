@@ -467,7 +467,7 @@ public class UIFriendController : UIFrameWork.UIController
 
     void UpdateInviteUI(bool tweenAlpha = true)
     {
-        int inviteListRow = (int)Mathf.CeilToInt((float)_dataInvite.Count / 2f);
+        int inviteListRow = Mathf.CeilToInt((float)_dataInvite.Count / 2f);
 
         _wrapInvite.maxIndex = Mathf.Max(5, inviteListRow - 1);
 
@@ -521,7 +521,7 @@ public class UIFriendController : UIFrameWork.UIController
 
     void ItemChangeInvite(GameObject go, int wrapIndex, int realIndex)
     {
-        int inviteListRow = (int)Mathf.CeilToInt((float)_dataInvite.Count / 2f);
+        int inviteListRow = Mathf.CeilToInt((float)_dataInvite.Count / 2f);
         
         if (realIndex < 0 || realIndex >= inviteListRow) return;
 

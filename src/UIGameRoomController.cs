@@ -631,8 +631,7 @@ public class UIGameRoomController : UIController
         var data = (string)room.customProperties["json"];
         var jsonData = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(data);
 
-        var name = room.name;
-        var text = string.Format("確定加入{0}?", name);
+        var text = string.Format("確定加入{0}?", room.name);
         var gateID = int.Parse(jsonData["stage"]);
 
         // Checks run in order and only the first failure is shown: own room, then full room, then
