@@ -423,10 +423,10 @@ public class UIExpeditionBattleController : UIController
             }
             else
             {
-                var poto = TeamRoomManager.GetPlayerByFBID(player1P.FBID);
-                if (poto != null)
+                var photonPlayer = TeamRoomManager.GetPlayerByFBID(player1P.FBID);
+                if (photonPlayer != null)
                 {
-                    lbName1P.text = poto.name;
+                    lbName1P.text = photonPlayer.name;
                 }
                 else
                 {
@@ -759,7 +759,7 @@ public class UIExpeditionBattleController : UIController
 
         TTT ttt = myTTT;
         Animation ani = null;
-        Animation ani2 = null;
+        Animation currentAni = null;
 
         int idx = ttt.IndexOf(num);   
         //改製作背景在號碼上, 使用文字之強度可出現特效
@@ -771,9 +771,9 @@ public class UIExpeditionBattleController : UIController
             ani = p.FindChild(childName).GetComponent<Animation>();
             NGUITools.SetActiveSelf(ani.gameObject, true);
 
-            ani2 = p.FindChild("uiCurrent").GetComponent<Animation>();
+            currentAni = p.FindChild("uiCurrent").GetComponent<Animation>();
             p.FindChild("lbNo").GetComponent<UILabel>().alpha = correct ? 1.0f : 0.3f;
-            NGUITools.SetActiveSelf(ani2.gameObject, false);
+            NGUITools.SetActiveSelf(currentAni.gameObject, false);
         }
 
         if (correct)
@@ -842,7 +842,7 @@ public class UIExpeditionBattleController : UIController
         //播放同色連線特效
         BattleInfo bi = side == 0 ? battleInfo1P : battleInfo2P;
         EffectControl ctrl = side == 0 ? effectCtrl1P : effectCtrl2P;
-        EffectControl effectMyCtrl2P = side == 1 ? effectCtrl1P : effectCtrl2P;
+        EffectControl opponentCtrl = side == 1 ? effectCtrl1P : effectCtrl2P;
         BattlePlayer player = (side == 0 ? player1P : player2P);
         int skillID = player.skillID;
 
@@ -875,7 +875,7 @@ public class UIExpeditionBattleController : UIController
                 yield return StartCoroutine(ctrl.ShowSkill(skillName, GetLinkString(bi.lineLinked)));
                 panelNpc.depth = layer;
 
-                effectMyCtrl2P.CloseSkillEffectAni();
+                opponentCtrl.CloseSkillEffectAni();
                 ctrl.ShowSkillEffectAni(skillEffect);
             }
         }
@@ -1273,11 +1273,11 @@ public class UIExpeditionBattleController : UIController
             if (Character.ins.expeditionInfo.activeID != 0 &&
             Character.ins.expeditionInfo.type == Character.ExpeditionType.Team)
             {
-                ActivityTimeManager.Activity a = ActivityTimeManager.instance.GetActivityByID(
+                ActivityTimeManager.Activity activity = ActivityTimeManager.instance.GetActivityByID(
                     Character.ins.expeditionInfo.activeID);
 
                 //優遇課程[遠征2倍]
-                if (a.Preferential[(int)Character.PreferentialFlag.E] == true)
+                if (activity.Preferential[(int)Character.PreferentialFlag.E] == true)
                 {
                     bonus = 2;
                 }
