@@ -184,9 +184,9 @@ public class UIFriendController : UIFrameWork.UIController
 				continue;
 			}
 			
-            string _id = _fbList[i].id;
+            string id = _fbList[i].id;
 			
-			if(Character.ins.friendList.ContainsKey(_id)){
+			if(Character.ins.friendList.ContainsKey(id)){
 				_fbList[i].lv = Character.ins.friendList[_fbList[i].id].lv;
 				++i;
 			}
@@ -398,10 +398,10 @@ public class UIFriendController : UIFrameWork.UIController
 
     public void RewardSuccess()
     {
-        InvietLib tmp = DBFManager.invietLib.Data(GiftId) as InvietLib;
+        InvietLib gift = DBFManager.invietLib.Data(GiftId) as InvietLib;
 
-        int rewardID = (Character.ins.firstReward[GiftId - 1] == false ? tmp.FirstReward.ItemID : tmp.ItemID);
-        int rewardValue = (Character.ins.firstReward[GiftId - 1] == false ? tmp.FirstReward.Value : tmp.Value);
+        int rewardID = (Character.ins.firstReward[GiftId - 1] == false ? gift.FirstReward.ItemID : gift.ItemID);
+        int rewardValue = (Character.ins.firstReward[GiftId - 1] == false ? gift.FirstReward.Value : gift.Value);
         Character.GiveItem(rewardID, rewardValue);
 
 

@@ -631,7 +631,7 @@ public class UIGameRoomController : UIController
         var data = (string)room.customProperties["json"];
         var jsonData = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(data);
 
-        var text = string.Format("確定加入{0}?", room.name);
+        var question = string.Format("確定加入{0}?", room.name);
         var gateID = int.Parse(jsonData["stage"]);
 
         // Checks run in order and only the first failure is shown: own room, then full room, then
@@ -659,7 +659,7 @@ public class UIGameRoomController : UIController
             _gateID = gateID;
             // On confirm, the dialog calls OnConfirm on _mono, the Client added for a joiner, and
             // passes the room index.
-            UIDialogController.instance.OpenTween(UIDialogController.DialogType.OKCancel, text, "OnConfirm", _mono, idx);
+            UIDialogController.instance.OpenTween(UIDialogController.DialogType.OKCancel, question, "OnConfirm", _mono, idx);
         }
     }
 
