@@ -812,7 +812,7 @@ public class UIGameRoomController : UIController
         _playing = true;
         CloseTween();
         // The last argument is 1 on the master client and 0 on the other.
-        NetworkLib.instance.SendEnterStage(Character.ins.uid, _gateID, 0, 5, PhotonNetwork.isMasterClient ? 1 : 0);
+        NetworkLib.instance.SendEnterStage(Character.ins.uid, _gateID, 0, (int)Enum_BattleMode.ModeE, PhotonNetwork.isMasterClient ? 1 : 0);
 
         // Battle info takes gate and character from RoomManager's roomPlayer, the remote player.
         PlayerPrefManager.instance.SetBattleInfo(Enum_BattleMode.ModeE, RoomManager.instance.roomPlayer.gateID, RoomManager.instance.roomPlayer.charID);
