@@ -94,7 +94,7 @@ public class UIBattleInfoController : UIFrameWork.UIController
 
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         switch (UIButton.current.name)
         {
             case "btnProtect":

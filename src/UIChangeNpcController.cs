@@ -213,7 +213,7 @@ public class UIChangeNpcController : UIController
 
     public void OnNpcSelect()
     {
-		SoundManager.instance.PlayEventSound(1, true);
+		SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         // The pressed button's name is parsed as the NPC ID, so a non-numeric name makes int.Parse
         // throw.
         var npcID = int.Parse(UIButton.current.name);
@@ -256,7 +256,7 @@ public class UIChangeNpcController : UIController
                 _goto.GetComponent<UIPlayAnimation>().Play(true, false);
                 break;
             default:
-			    SoundManager.instance.PlayEventSound(1, true);
+			    SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
                 break;    
         }
     }

@@ -190,7 +190,7 @@ public class UIGameRuleController : UIFrameWork.UIController
     /// </summary>
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton);
 
         if (_wed != null)
         {

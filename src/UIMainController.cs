@@ -38,7 +38,7 @@ public class UIMainController : UIFrameWork.UIController
 
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         switch (UIButton.current.name)
         {
             case "btnNews":

@@ -239,7 +239,7 @@ public class UINpcWorkingController : UIController
         switch (btn.name)
         {
             case "btnOk":
-                SoundManager.instance.PlayEventSound(28, true);
+                SoundManager.instance.PlayEventSound(EventSource.button_sound_check, true);
                 Model.DBF.ExtraStoreCellLib nextExtra = DBFManager.extraStoreCellLib.Data(Character.ins.extraCount + 1) as Model.DBF.ExtraStoreCellLib;
                 if (Character.CheckDelItem(nextExtra.ItemID, nextExtra.Value))
                 {
@@ -256,7 +256,7 @@ public class UINpcWorkingController : UIController
                 }
                 break;
             case "btnCancel":
-                SoundManager.instance.PlayEventSound(29, true);
+                SoundManager.instance.PlayEventSound(EventSource.button_sound_back, true);
                 btn.GetComponent<UIPlayAnimation>().Play(true);
                 break;
             case "btnBack":
@@ -265,11 +265,11 @@ public class UINpcWorkingController : UIController
                 break;
             case "btnAdd":
                 _keyBack.keyCode = KeyCode.None;
-                SoundManager.instance.PlayEventSound(3, true);
+                SoundManager.instance.PlayEventSound(EventSource.show_window_3_normal, true);
                 NGUITools.SetActiveSelf(_goPnDialog, true);
                 break;
             default:
-                SoundManager.instance.PlayEventSound(1, true);
+                SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
                 break;
         }
     }

@@ -69,7 +69,7 @@ public class UIPlayerInfoController : UIFrameWork.UIController
 
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         switch (UIButton.current.name)
         {
             case "btnReset":

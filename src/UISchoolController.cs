@@ -64,14 +64,14 @@ public class UISchoolController : UIFrameWork.UIController
 
     public void OnSchoolClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         MySchoolID = UIButton.current.name;
         UpdateUI();
     }
 
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         switch (UIButton.current.name)
         {
             case "btnOK":

@@ -24,7 +24,7 @@ public class UIScoringController : UIController
 	{
 		if(visible) return;
 		base.Open();
-		SoundManager.instance.PlayEventSound(3);
+		SoundManager.instance.PlayEventSound(EventSource.show_window_3_normal);
 	}
 
 	public override void Close()
@@ -40,7 +40,7 @@ public class UIScoringController : UIController
 		{
 			case "btnScoring":
 			{
-				SoundManager.instance.PlayEventSound(28);
+				SoundManager.instance.PlayEventSound(EventSource.button_sound_check);
 				try
 				{
 					Application.OpenURL("market://details?id=com.SELVANOR.WitCombatTW");
@@ -54,7 +54,7 @@ public class UIScoringController : UIController
 			break;
 			case "btnNever":
 			{
-				SoundManager.instance.PlayEventSound(29);
+				SoundManager.instance.PlayEventSound(EventSource.button_sound_back);
 			}
 			break;
 		}
