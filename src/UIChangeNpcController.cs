@@ -298,8 +298,8 @@ public class UIChangeNpcController : UIController
                 // The rollback cost goes to the dialog's coin amount only when its ItemID is
                 // 200001, and to diamand only when it is 200002; any other item passes zero for
                 // both.
-                var coin = _skillObj.Rollback.ItemID == 200001 ? _skillObj.Rollback.Value : 0;
-                var diamand = _skillObj.Rollback.ItemID == 200002 ? _skillObj.Rollback.Value : 0;
+                var coin = _skillObj.Rollback.ItemID == GameBase.ITEM_COIN ? _skillObj.Rollback.Value : 0;
+                var diamand = _skillObj.Rollback.ItemID == GameBase.ITEM_GOLD ? _skillObj.Rollback.Value : 0;
                 // If the player lacks the item, the cash-flow dialog is shown instead and nothing
                 // is requested.
                 if(!Character.CheckDelItem(_skillObj.Rollback.ItemID, _skillObj.Rollback.Value))
@@ -320,8 +320,8 @@ public class UIChangeNpcController : UIController
             break;
             case "btnZero":
             {
-                var coin = _skillObj.ToZero.ItemID == 200001 ? _skillObj.ToZero.Value : 0;
-                var diamand = _skillObj.ToZero.ItemID == 200002 ? _skillObj.ToZero.Value : 0;
+                var coin = _skillObj.ToZero.ItemID == GameBase.ITEM_COIN ? _skillObj.ToZero.Value : 0;
+                var diamand = _skillObj.ToZero.ItemID == GameBase.ITEM_GOLD ? _skillObj.ToZero.Value : 0;
                 if(!Character.CheckDelItem(_skillObj.ToZero.ItemID, _skillObj.ToZero.Value))
                 {
                     var obj = DBFManager.itemObjLib.Data(_skillObj.ToZero.ItemID) as ItemBaseData;

@@ -312,7 +312,7 @@ public class UIExpeditionController : UIController {
         if (!hasTeamActionItem && !Character.CheckIntoStage_Cost(sid))
         {
             AnabasisStageLib stageLib = DBFManager.teamPlayStageLib.Data(sid) as AnabasisStageLib;
-            ItemBaseData itemData = DBFManager.itemObjLib.Data(200001) as ItemBaseData;
+            ItemBaseData itemData = DBFManager.itemObjLib.Data(GameBase.ITEM_COIN) as ItemBaseData;
 
             UICashFlowDialogController.instance.OpenTween(string.Format(StrUtil.instance.Get(100001), itemData.Name), stageLib.RequireCoin, 0);
             return;

@@ -246,11 +246,11 @@ public class UINpcWorkingController : UIController
                     LoadingManager.instance.SetLoading(true);
                     BelsaLix.NetworkLib.instance.SendBuyExtraStoreCell(Character.ins.uid);
                 }
-                else if (nextExtra.ItemID == 200001)
+                else if (nextExtra.ItemID == GameBase.ITEM_COIN)
                 {
                     UICashFlowDialogController.instance.OpenTween(StrUtil.instance.Get(1652), nextExtra.Value, 0);
                 }
-                else if (nextExtra.ItemID == 200002)
+                else if (nextExtra.ItemID == GameBase.ITEM_GOLD)
                 {
                     UICashFlowDialogController.instance.OpenTween(StrUtil.instance.Get(1652), 0, nextExtra.Value);
                 }
