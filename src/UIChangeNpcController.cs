@@ -217,8 +217,8 @@ public class UIChangeNpcController : UIController
         // The pressed button's name is parsed as the NPC ID, so a non-numeric name makes int.Parse
         // throw.
         var npcID = int.Parse(UIButton.current.name);
-        var obj = DBFManager.snatchStageLib.Data(npcID) as SnatchStageLib;
-        if(obj == null)
+        var stage = DBFManager.snatchStageLib.Data(npcID) as SnatchStageLib;
+        if(stage == null)
         {
             return;
         }
@@ -304,8 +304,8 @@ public class UIChangeNpcController : UIController
                 // is requested.
                 if(!Character.CheckDelItem(_skillObj.Rollback.ItemID, _skillObj.Rollback.Value))
                 {
-                    var obj = DBFManager.itemObjLib.Data(_skillObj.Rollback.ItemID) as ItemBaseData;
-					UICashFlowDialogController.instance.OpenTween(string.Format(StrUtil.instance.Get(100001), obj.Name), coin, diamand);
+                    var item = DBFManager.itemObjLib.Data(_skillObj.Rollback.ItemID) as ItemBaseData;
+					UICashFlowDialogController.instance.OpenTween(string.Format(StrUtil.instance.Get(100001), item.Name), coin, diamand);
                     return;
                 }
                 // The trailing 0 is handed back to OnPayItemConfirm as the reset type for a
@@ -324,8 +324,8 @@ public class UIChangeNpcController : UIController
                 var diamand = _skillObj.ToZero.ItemID == GameBase.ITEM_GOLD ? _skillObj.ToZero.Value : 0;
                 if(!Character.CheckDelItem(_skillObj.ToZero.ItemID, _skillObj.ToZero.Value))
                 {
-                    var obj = DBFManager.itemObjLib.Data(_skillObj.ToZero.ItemID) as ItemBaseData;
-					UICashFlowDialogController.instance.OpenTween(string.Format(StrUtil.instance.Get(100001), obj.Name), coin, diamand);
+                    var item = DBFManager.itemObjLib.Data(_skillObj.ToZero.ItemID) as ItemBaseData;
+					UICashFlowDialogController.instance.OpenTween(string.Format(StrUtil.instance.Get(100001), item.Name), coin, diamand);
                     return;
                 }
                 // Same flow as btnReset, but with the ToZero cost and reset type 1 for a full
