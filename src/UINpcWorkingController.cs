@@ -128,15 +128,15 @@ public class UINpcWorkingController : UIController
         List<Transform> childList = _dataGrid.GetChildList();
         Transform childTrans = null;
         NpcWorkingSlot workingSlot = null;
-        int gotoIndex = 0;
+        int npcID = 0;
         for (int i = 0; i < childList.Count; i++)                                     
         {
             childTrans = childList[i];
             if (i < _data.Length)
             {
-                gotoIndex = System.Convert.ToInt32(childTrans.name);
+                npcID = System.Convert.ToInt32(childTrans.name);
                 workingSlot = childTrans.GetComponent<NpcWorkingSlot>();
-                workingSlot.SetStatic(_workingList.Contains(gotoIndex), (_workingList.Count >= _maxCount));
+                workingSlot.SetStatic(_workingList.Contains(npcID), (_workingList.Count >= _maxCount));
             }
             else
             {
@@ -180,9 +180,9 @@ public class UINpcWorkingController : UIController
             if(item != null)
             {
                 _uiItem.spriteName = item.Act;
-                Vector3 pos = _uiItem.transform.localScale;
+                Vector3 scale = _uiItem.transform.localScale;
                 _uiItem.MakePixelPerfect();
-                _uiItem.transform.localScale = pos;
+                _uiItem.transform.localScale = scale;
             }
         }
         NGUITools.SetActiveSelf(_goCanBuy, !(nextExtra == null));
@@ -207,21 +207,21 @@ public class UINpcWorkingController : UIController
 
     public void OnToggleValueChange()
     {
-        int add_index = System.Convert.ToInt32(UIToggle.current.name);
-        if (_workingList.Contains(add_index) && !UIToggle.current.value)
+        int npcID = System.Convert.ToInt32(UIToggle.current.name);
+        if (_workingList.Contains(npcID) && !UIToggle.current.value)
         {
-            _workingList.Remove(add_index);
+            _workingList.Remove(npcID);
             Character.SetWorkingAry(_workingList.ToArray());
             _buffInfo = Character.workingBuff;
         }
-        else if (!_workingList.Contains(add_index) && UIToggle.current.value)
+        else if (!_workingList.Contains(npcID) && UIToggle.current.value)
         {
             if (_workingList.Count >= _maxCount)
             {
                 UIToggle.current.value = false;
                 return;
             }
-            _workingList.Add(add_index);
+            _workingList.Add(npcID);
             Character.SetWorkingAry(_workingList.ToArray());
             _buffInfo = Character.workingBuff;
         }
