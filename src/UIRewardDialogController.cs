@@ -91,11 +91,11 @@ public class UIRewardDialogController : UIController
 				slot.FindChild("Table/uiIcon").GetComponent<UISprite>().spriteName = itemData.Act;
 				slot.FindChild("Table/lbVal").GetComponent<UILabel>().text = _rewardList[i].Value.ToString();
 
-				Transform sprite = slot.FindChild("Table");
-				sprite.GetComponent<UITable>().Reposition();
+				Transform table = slot.FindChild("Table");
+				table.GetComponent<UITable>().Reposition();
 				// Both fades start at zero, so filled slots stay invisible until their animation
 				// plays.
-				sprite.GetComponent<AnimatedAlpha>().alpha = 0;
+				table.GetComponent<AnimatedAlpha>().alpha = 0;
 				slot.FindChild("uiBg").GetComponent<AnimatedAlpha>().alpha = 0;
 			}
 		}
