@@ -146,13 +146,13 @@ public class UIExpeditionBattleInfoController : UIFrameWork.UIController
 
 
         // Counts the visible reward rows so the info table's spacing can be chosen.
-        int index = 0;
+        int shownRows = 0;
 
 		// The streak row needs a win with winTimes above one, so a first win or any loss hides it.
 		NGUITools.SetActiveSelf(_goWinTime, (_info.winSide == 1 && _info.winTimes > 1) );
         _playAnimation[0] = _info.winSide == 1 && _info.winTimes > 1;
         _lbWinTimes.text = _info.winTimes.ToString();
-        index += (_info.winSide == 1 && _info.winTimes > 1) ? 1 : 0;
+        shownRows += (_info.winSide == 1 && _info.winTimes > 1) ? 1 : 0;
         
         NGUITools.SetActiveSelf(_goCoin, (_info.winCoin > 0 || _info.costCoin > 0));
         _playAnimation[1] = _info.winCoin > 0 || _info.costCoin > 0;
@@ -160,17 +160,17 @@ public class UIExpeditionBattleInfoController : UIFrameWork.UIController
         // as a loss ("-20") in a reddish tint.
         _lbCoin.text = _info.winSide == 1 ? "+" + _info.winCoin : "-"+_info.costCoin;
         _lbCoin.color = _info.winSide == 1 ? new Color(1f, 1f, 1f) : new Color(1f, 0.60784314f, 0.55686275f);        
-        index += (_info.winCoin > 0 || _info.costCoin > 0) ? 1 : 0;
+        shownRows += (_info.winCoin > 0 || _info.costCoin > 0) ? 1 : 0;
 
         NGUITools.SetActiveSelf(_goExp, (_info.exp > 0));
         _playAnimation[2] = _info.exp > 0;
         _lbExp.text = "+"+_info.exp.ToString();
-        index += _info.exp > 0 ? 1 : 0;
+        shownRows += _info.exp > 0 ? 1 : 0;
 
         NGUITools.SetActiveSelf(_goContri, (_info.schoolPoint > 0));
         _playAnimation[3] = _info.schoolPoint > 0;
         _lbSchoolPoint.text = "+" + _info.schoolPoint;
-        index += _info.schoolPoint > 0 ? 1 : 0;
+        shownRows += _info.schoolPoint > 0 ? 1 : 0;
 
         NGUITools.SetActiveSelf(_goWin, _info.winSide == 1);
         NGUITools.SetActiveSelf(_winBG, _info.winSide == 1);
@@ -179,7 +179,7 @@ public class UIExpeditionBattleInfoController : UIFrameWork.UIController
         NGUITools.SetActiveSelf(_loseAndTieBG, _info.winSide != 1);
 
         // Fewer rows get wider spacing: three or fewer use 10, and all four use 5.
-        _tableInfo.padding.y = (index <= 3) ? 10 : (index == 4) ? 5 : -2;
+        _tableInfo.padding.y = (shownRows <= 3) ? 10 : (shownRows == 4) ? 5 : -2;
 
         _aniIndex = 0;
 
