@@ -303,8 +303,7 @@ public class UIExpeditionController : UIController {
         //負重計算失敗
         if (!hasTeamTimeItem && !Character.CheckIntoStage_Stamina(sid))
         {
-            string content = StrUtil.instance.Get(668);
-            UIDialogController.instance.OpenTween(UIDialogController.DialogType.OKCancel, content, "OnConfirmToShop", this);
+            UIDialogController.instance.OpenTween(UIDialogController.DialogType.OKCancel, StrUtil.instance.Get(668), "OnConfirmToShop", this);
             return;
         }
 

@@ -56,8 +56,7 @@ public class UIStoneDialogController : UIFrameWork.UIController
         _lbContent.text = (string)values[1];
         int npcId = (int)values[2];
         var npcCfg = DBFManager.snatchStageLib.Data(npcId) as SnatchStageLib;
-        string npcHead = npcCfg.GetNpcHeadAct(Character.GetNpc(npcId) != null ? Character.GetNpc(npcId).lv : 0);
-        _uiNpc.spriteName = npcHead;
+        _uiNpc.spriteName = npcCfg.GetNpcHeadAct(Character.GetNpc(npcId) != null ? Character.GetNpc(npcId).lv : 0);
         // Setting the aspect ratio to free lets MakePixelPerfect set both width and height from
         // the sprite.
         _uiNpc.keepAspectRatio = UIWidget.AspectRatioSource.Free;
