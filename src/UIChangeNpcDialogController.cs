@@ -30,7 +30,7 @@ public class UIChangeNpcDialogController : UIController
     public override void Open(params object[] values)
     {
         base.Open();
-        SoundManager.instance.PlayEventSound(3, true);
+        SoundManager.instance.PlayEventSound(EventSource.show_window_3_normal, true);
 
         // values must hold the NPC ID, the callback method name, the receiver and one callback
         // argument, in that order.

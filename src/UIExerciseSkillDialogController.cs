@@ -194,10 +194,10 @@ public class UIExerciseSkillDialogController : UIController
 		switch(UIButton.current.name)
 		{
 			case "btnOK":
-				SoundManager.instance.PlayEventSound(28, true);
+				SoundManager.instance.PlayEventSound(EventSource.button_sound_check, true);
 			break;
 			case "btnCancel":
-				SoundManager.instance.PlayEventSound(29, true);
+				SoundManager.instance.PlayEventSound(EventSource.button_sound_back, true);
 			break;
 		}
         // Every button plays its animation, and OnAniEnd acts once it finishes.

@@ -47,7 +47,7 @@ public class UIFBConnectController : UIFrameWork.UIController
 
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         switch (UIButton.current.name)
         {
             case "btnFB":

@@ -98,7 +98,7 @@ public class UIFriendGateSelectController : UIFrameWork.UIController
     
     public void OnSelectGate()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         int gateID = -1;
         if(UIButton.current != null)
             gateID = int.Parse(UIButton.current.name);

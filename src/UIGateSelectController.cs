@@ -102,7 +102,7 @@ public class UIGateSelectController : UIFrameWork.UIController
     /// </summary>
     public void OnSelectGate()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         UIButton btn = UIButton.current;
         int gateID = int.Parse(btn.GetComponentInParent<ModeASlot>().name);
         ChallengeStageLib gate = DBFManager.challengeStageLib.Data(gateID) as ChallengeStageLib;
@@ -157,7 +157,7 @@ public class UIGateSelectController : UIFrameWork.UIController
         switch (UIButton.current.name)
         {
             case "btnBack":
-                SoundManager.instance.PlayEventSound(29, true);
+                SoundManager.instance.PlayEventSound(EventSource.button_sound_back, true);
                 Close();
                 UIModeController.instance.OpenTween();
                 break;

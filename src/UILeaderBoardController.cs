@@ -278,7 +278,7 @@ public class UILeaderBoardController: UIController {
     }
 
     public void OnBtnClick() {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         // These buttons share one handler and are told apart by GameObject name.
         switch (UIButton.current.name) {
             case "btnFBShare":

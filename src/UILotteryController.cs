@@ -306,7 +306,7 @@ public class UILotteryController : UIController
         // animation forward.
         if(!Character.ins.tutorialFlag.GetFlag(5)) TutorialManager.instance.LoadTutoral(6, 2);
 
-        SoundManager.instance.PlayEventSound(28, true);
+        SoundManager.instance.PlayEventSound(EventSource.button_sound_check, true);
         UIButton.current.GetComponent<UIPlayAnimation>().Play(true, false);
     }
 }

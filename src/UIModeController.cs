@@ -34,7 +34,7 @@ public class UIModeController : UIFrameWork.UIController
 
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(1, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         switch (UIButton.current.name)
         {
             case "btnModeA":

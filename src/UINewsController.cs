@@ -74,7 +74,7 @@ public class UINewsController : UIController
             Close();
             return;
         }
-        SoundManager.instance.PlayEventSound(3, true);
+        SoundManager.instance.PlayEventSound(EventSource.show_window_3_normal, true);
         JsonData jd = PlayerPrefManager.instance.GetNewsInfo();
         _gotoFans = jd["needGotoFans"].ToString() == "True";
         _readNewsID.Clear();
@@ -321,11 +321,11 @@ public class UINewsController : UIController
         switch (btn.name)
         {
             case "btnClose":
-                SoundManager.instance.PlayEventSound(29, true);
+                SoundManager.instance.PlayEventSound(EventSource.button_sound_back, true);
                 btn.GetComponent<UIPlayAnimation>().Play(true);
                 break;
             case "btnFans":
-                SoundManager.instance.PlayEventSound(1, true);
+                SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
                 Application.OpenURL(GameBase.fansUrl);
                 _gotoFans = false;
                 PlayerPrefManager.instance.SetNewsInfo(_gotoFans, _readNewsID.ToArray());
@@ -333,12 +333,12 @@ public class UINewsController : UIController
                 NGUITools.SetActiveSelf(_goGift, !_gotoFans);
                 break;
             case "btnBack":
-                SoundManager.instance.PlayEventSound(1, true);
+                SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
                 NGUITools.SetActiveSelf(_goNews, false);
                 NGUITools.SetActiveSelf(_goMain, true);
                 break;
             default:
-                SoundManager.instance.PlayEventSound(1, true);
+                SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
                 break;
         }
     }

@@ -46,7 +46,7 @@ public class UINpcLevelUpController : UIController
     
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(28, true);
+        SoundManager.instance.PlayEventSound(EventSource.button_sound_check, true);
 		UIButton.current.GetComponent<UIPlayAnimation>().Play(true);
     }
 

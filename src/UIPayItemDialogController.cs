@@ -33,7 +33,7 @@ public class UIPayItemDialogController : UIController
 		// already run.
 		if (values.Length < 8) return;
 
-		SoundManager.instance.PlayEventSound(3);
+		SoundManager.instance.PlayEventSound(EventSource.show_window_3_normal);
 
 		_lbContent1.text = (string)values[0];
 		_lbContent2.text = (string)values[1];
