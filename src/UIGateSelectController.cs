@@ -113,7 +113,7 @@ public class UIGateSelectController : UIFrameWork.UIController
         int costVal = gate.RequireItem.Value;
         if (costID > 0 && !Character.CheckDelItem(costID, costVal))
         {
-            if (costID == 200004)
+            if (costID == GameBase.ITEM_STAMINA)
             {
                 UIShopController.instance.OpenTween(UIShopController.Type.Hp);
             }

@@ -48,7 +48,7 @@ public class UIPayItemDialogController : UIController
 		if((int)values[2] > 0)
 		{
 			itemData = null;
-			itemData = DBFManager.itemObjLib.Data(200001) as Model.DBF.ItemBaseData;
+			itemData = DBFManager.itemObjLib.Data(GameBase.ITEM_COIN) as Model.DBF.ItemBaseData;
 			if(itemData != null)
 			{
 				spriteNames.Add(itemData.Act);
@@ -58,7 +58,7 @@ public class UIPayItemDialogController : UIController
 		if((int)values[3] > 0)
 		{
 			itemData = null;
-			itemData = DBFManager.itemObjLib.Data(200002) as Model.DBF.ItemBaseData;
+			itemData = DBFManager.itemObjLib.Data(GameBase.ITEM_GOLD) as Model.DBF.ItemBaseData;
 			if(itemData != null)
 			{
 				spriteNames.Add(itemData.Act);
@@ -68,7 +68,7 @@ public class UIPayItemDialogController : UIController
 		if((int)values[4] > 0)
 		{
 			itemData = null;
-			itemData = DBFManager.itemObjLib.Data(200004) as Model.DBF.ItemBaseData;
+			itemData = DBFManager.itemObjLib.Data(GameBase.ITEM_STAMINA) as Model.DBF.ItemBaseData;
 			if(itemData != null)
 			{
 				spriteNames.Add(itemData.Act);
@@ -78,7 +78,7 @@ public class UIPayItemDialogController : UIController
 		if((int)values[5] > 0)
 		{
 			itemData = null;
-			itemData = DBFManager.itemObjLib.Data(200005) as Model.DBF.ItemBaseData;
+			itemData = DBFManager.itemObjLib.Data(GameBase.ITEM_EXPEDITION) as Model.DBF.ItemBaseData;
 			if(itemData != null)
 			{
 				spriteNames.Add(itemData.Act);
