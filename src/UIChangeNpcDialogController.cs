@@ -37,16 +37,16 @@ public class UIChangeNpcDialogController : UIController
         var npcID = (int)values[0];
         var npc = Character.GetNpc(npcID);
 
-        var obj = DBFManager.snatchStageLib.Data(npcID) as SnatchStageLib;
-        if(obj == null)
+        var snatchData = DBFManager.snatchStageLib.Data(npcID) as SnatchStageLib;
+        if(snatchData == null)
         {
             Close();
             return;
         }
-        _lbNpcName.text = obj.NAME;
+        _lbNpcName.text = snatchData.NAME;
         // An NPC the player does not have yet shows its level-0 head; an owned one shows the head
         // for its lv.
-        _uiNpc.spriteName = (npc == null) ? obj.GetNpcHeadAct(0) : obj.GetNpcHeadAct(npc.lv);
+        _uiNpc.spriteName = (npc == null) ? snatchData.GetNpcHeadAct(0) : snatchData.GetNpcHeadAct(npc.lv);
         _uiNpc.keepAspectRatio = UIWidget.AspectRatioSource.Free;
         // With the aspect ratio set free, MakePixelPerfect resizes the sprite to its native size.
         _uiNpc.MakePixelPerfect();

@@ -147,8 +147,8 @@ public class UIGateSelectController : UIFrameWork.UIController
         for (int i = 0; i < gate.Appear.Length; i++)
             total += gate.Appear[i].Weight;
 
-        int k = NLToolLib.ToolLib.IndexByWeight(System.Array.ConvertAll(gate.Appear, x => x.Weight), Random.Range(0, Mathf.Max(1, total)));
-        int npcID = k >= 0 ? gate.Appear[k].NpcID : gate.BOSS;
+        int appearIndex = NLToolLib.ToolLib.IndexByWeight(System.Array.ConvertAll(gate.Appear, x => x.Weight), Random.Range(0, Mathf.Max(1, total)));
+        int npcID = appearIndex >= 0 ? gate.Appear[appearIndex].NpcID : gate.BOSS;
         return DBFManager.challengeNpcLib.Data(npcID) as ChallengeNpcLib;
     }
 

@@ -259,8 +259,8 @@ public class UINewsController : UIController
 
     public void OnNewsClick()
     {
-        UIButton go = UIButton.current;
-        _openNewsID = System.Convert.ToInt32(go.name);
+        UIButton btn = UIButton.current;
+        _openNewsID = System.Convert.ToInt32(btn.name);
         if (!_readNewsID.Contains(_openNewsID))
             _readNewsID.Add(_openNewsID);
         PlayerPrefManager.instance.SetNewsInfo(_gotoFans, _readNewsID.ToArray());
@@ -268,7 +268,7 @@ public class UINewsController : UIController
         Model.DBF.AnnouncementLib refrashData = _annList.Find(x => { return x.GUID == _openNewsID; });
         if (refrashData != null)
         {
-            go.GetComponent<NewsSlot>().SetData(refrashData, true);
+            btn.GetComponent<NewsSlot>().SetData(refrashData, true);
             UpdateNews(refrashData);
         }
     }

@@ -87,8 +87,8 @@ public class UINpcLevelUpController : UIController
             if (npc != null)
             {
                 SkillUpgradeLib upLV;
-                int j = _npcId * 1000 + 1;
-                upLV = DBFManager.skillUpgradeLib.Data(j++) as SkillUpgradeLib;
+                int upgradeKey = _npcId * 1000 + 1;
+                upLV = DBFManager.skillUpgradeLib.Data(upgradeKey++) as SkillUpgradeLib;
                 while (upLV != null && upLV.RequireLV <= npc.lv)
                 {
                     count++;
@@ -97,7 +97,7 @@ public class UINpcLevelUpController : UIController
                         isUp = true;
                         skillStr = string.Format(skillStr, "[bfffd7]{0}[-]");
                     }
-                    upLV = DBFManager.skillUpgradeLib.Data(j++) as SkillUpgradeLib;
+                    upLV = DBFManager.skillUpgradeLib.Data(upgradeKey++) as SkillUpgradeLib;
                 }
             }
 
