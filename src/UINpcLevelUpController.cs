@@ -72,7 +72,7 @@ public class UINpcLevelUpController : UIController
         SnatchStageLib snatchData = DBFManager.snatchStageLib.Data(_npcId) as SnatchStageLib;
         if (snatchData != null)
         {
-            _uiNpc.spriteName = snatchData.GetNpcHeadAct((npc != null ? npc.lv : 1));
+            _uiNpc.spriteName = snatchData.GetNpcHeadAct(npc != null ? npc.lv : 1);
             _uiNpc.keepAspectRatio = UIWidget.AspectRatioSource.Free;
             _uiNpc.MakePixelPerfect();
             _powerVal.text = (snatchData.BaseATK + snatchData.GrowingATK * (npc != null ? npc.lv : 1)).ToString();
