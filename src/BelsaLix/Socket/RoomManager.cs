@@ -253,9 +253,8 @@ namespace BelsaLix.Socket
             rp.buff7Lv = binfo == null ? 0 : binfo.lv;
             rp.sentences = Character.ins.sentences;
             
-			string d = LitJson.JsonMapper.ToJson(rp);
 			// The gate id goes as a separate RPC argument, because the JSON's gateID stays at -1.
-			_networkView.RPC("SyncPlayerData", PhotonTargets.Others, d, Character.ins.friendBattleGateID);
+			_networkView.RPC("SyncPlayerData", PhotonTargets.Others, LitJson.JsonMapper.ToJson(rp), Character.ins.friendBattleGateID);
         }
 
         public void KickPlayer()
