@@ -1041,9 +1041,7 @@ namespace BelsaLix
                     return;
                 }
                 
-                int betStone = -1;
-                betStone = int.Parse(package["bet_stone"].ToString());
-                Character.ins.loseStone = betStone;
+                Character.ins.loseStone = int.Parse(package["bet_stone"].ToString());
                 UIFindTargetController.instance.Battle();
             }
         }
