@@ -379,9 +379,9 @@ public class BattleMode : MonoBehaviour {
             UIPayItemDialogController.instance.OpenTween(
                 desc,
                 title,
-                conData.ItemID == 200001 ? conData.Value : 0,
-                conData.ItemID == 200002 ? conData.Value : 0,
-                conData.ItemID == 200004 ? conData.Value : 0,
+                conData.ItemID == GameBase.ITEM_COIN ? conData.Value : 0,
+                conData.ItemID == GameBase.ITEM_GOLD ? conData.Value : 0,
+                conData.ItemID == GameBase.ITEM_STAMINA ? conData.Value : 0,
                 0,
                 "OnConfirmKeepPlay",
                 this
@@ -410,8 +410,8 @@ public class BattleMode : MonoBehaviour {
             _shopping = true;
             UICashFlowDialogController.instance.OpenTween(
                 StrUtil.instance.Get(1957),
-                conData.ItemID == 200001 ? conData.Value : 0,
-                conData.ItemID == 200002 ? conData.Value : 0
+                conData.ItemID == GameBase.ITEM_COIN ? conData.Value : 0,
+                conData.ItemID == GameBase.ITEM_GOLD ? conData.Value : 0
             );
             return;
         }
