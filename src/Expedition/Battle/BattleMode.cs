@@ -564,11 +564,10 @@ public class BattleMode : MonoBehaviour {
 
 		int side = 0;
 
-		int _num = toggleNum;
-		int _idx = _myTTT.IndexOf(_num);
+		int idx = _myTTT.IndexOf(toggleNum);
 
-        if(_idx != -1 && correct) {
-		    _myTTT.Toggle( _idx, correct );
+        if(idx != -1 && correct) {
+		    _myTTT.Toggle( idx, correct );
         }
 
 		float ansTime = (float)Math.Round(_mainController.questionPlay.status1P.ansTime, 2);
