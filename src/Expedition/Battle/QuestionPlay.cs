@@ -220,9 +220,9 @@ namespace Expedition.Battle
             _lbAuthor.text = questionLib.Author == "-1" ? string.Empty : questionLib.Author;
             NGUITools.SetActiveSelf( _lbAuthor.gameObject, false );
 
-            NGUITools.SetActiveSelf( _optionGrid.gameObject, questionLib.Type == 3 || questionLib.Type == 2 );
-            NGUITools.SetActiveSelf( _typeYorN, questionLib.Type == 1 );
-            NGUITools.SetActiveSelf( _typeSort, questionLib.Type == 3 );
+            NGUITools.SetActiveSelf( _optionGrid.gameObject, questionLib.Type == (int)QuestionLib.QuestionType.Sort || questionLib.Type == (int)QuestionLib.QuestionType.Choose );
+            NGUITools.SetActiveSelf( _typeYorN, questionLib.Type == (int)QuestionLib.QuestionType.YorN );
+            NGUITools.SetActiveSelf( _typeSort, questionLib.Type == (int)QuestionLib.QuestionType.Sort );
 
             var sprites = _typeChoose.GetComponentsInChildren<UISprite>();
             foreach( var sprite in sprites )
@@ -266,7 +266,7 @@ namespace Expedition.Battle
 
         void UpdateOptions ()
         {
-            if( questionLib.Type != 3 && questionLib.Type != 2 ) return;
+            if( questionLib.Type != (int)QuestionLib.QuestionType.Sort && questionLib.Type != (int)QuestionLib.QuestionType.Choose ) return;
 
             int[] numbers = new int[] { 1, 2, 3, 4 };
             ToolLib.Shuffle( numbers, _mainController.random );
@@ -339,7 +339,7 @@ namespace Expedition.Battle
                 break;
             }
             // A yes/no or sort answer has no option of its own: a right one counts as the right option, a wrong one as another.
-            if( questionLib.Type != 2 ) btnIdx = GamePlay.QuestionSys.instance.Answer( answer ) ? _correctIdx : ( _correctIdx + 1 ) % 4;
+            if( questionLib.Type != (int)QuestionLib.QuestionType.Choose ) btnIdx = GamePlay.QuestionSys.instance.Answer( answer ) ? _correctIdx : ( _correctIdx + 1 ) % 4;
 
             if( btnIdx < 0 ) return;
 
@@ -354,7 +354,7 @@ namespace Expedition.Battle
                 }
             }
 
-            if( questionLib.Type == 2 || questionLib.Type == 3 )
+            if( questionLib.Type == (int)QuestionLib.QuestionType.Choose || questionLib.Type == (int)QuestionLib.QuestionType.Sort )
             {
                 btn.isEnabled = false;
             }
@@ -433,7 +433,7 @@ namespace Expedition.Battle
 
         IEnumerator ShowChooseAni ( bool correct, GameObject now )
         {
-            if( questionLib.Type != 2 ) yield break;
+            if( questionLib.Type != (int)QuestionLib.QuestionType.Choose ) yield break;
             GameObject LeftO = _typeChoose.transform.FindChild( "LeftO" ).gameObject;
             GameObject LeftX = _typeChoose.transform.FindChild( "LeftX" ).gameObject;
             GameObject goY = _typeChoose.transform.FindChild( "uiYBG" ).gameObject;
