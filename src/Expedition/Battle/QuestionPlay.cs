@@ -441,25 +441,25 @@ namespace Expedition.Battle
             GameObject bgO = transform.FindChild( "bgO" ).gameObject;
             GameObject bgX = transform.FindChild( "bgX" ).gameObject;
 
-            GameObject temp = null;
-            GameObject temp2 = null;
+            GameObject mark = null;
+            GameObject markBg = null;
             Vector2 pos = Vector2.zero;
             if( now != null )
             {
-                temp = correct ? LeftO : LeftX;
-                temp2 = correct ? goY : goN;
+                mark = correct ? LeftO : LeftX;
+                markBg = correct ? goY : goN;
                 pos = now.transform.position;
-                pos.x = temp.transform.position.x;
-                temp.transform.position = pos;
+                pos.x = mark.transform.position.x;
+                mark.transform.position = pos;
 
-                Vector3 localPos = temp.transform.localPosition;
+                Vector3 localPos = mark.transform.localPosition;
                 localPos.y += 4;
-                temp.transform.localPosition = localPos;
+                mark.transform.localPosition = localPos;
 
-                pos.x = temp2.transform.position.x;
-                temp2.transform.position = pos;
+                pos.x = markBg.transform.position.x;
+                markBg.transform.position = pos;
 
-                NGUITools.SetActiveSelf( temp, true );
+                NGUITools.SetActiveSelf( mark, true );
 
                 yield return new WaitForSeconds( 0.45f );
                 SoundManager.instance.PlayEventSound( correct ? 4 : 7, true );
@@ -467,7 +467,7 @@ namespace Expedition.Battle
                 {
                     Handheld.Vibrate();
                 }
-                NGUITools.SetActiveSelf( temp2, true );
+                NGUITools.SetActiveSelf( markBg, true );
                 NGUITools.SetActiveSelf( correct ? bgO : bgX, true );
 
                 StartCoroutine( _mainController.ShakeScreen( correct ? 0.5f : 1 ) );
