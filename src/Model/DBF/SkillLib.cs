@@ -76,8 +76,7 @@ namespace Model.DBF
 			{
 				return null;
 			}
-			SkillLib.LinkInfo info=Link[idx];
-			return info;
+			return Link[idx];
 		}
 	}
 }
