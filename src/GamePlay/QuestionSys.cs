@@ -127,8 +127,8 @@ namespace GamePlay
 			{
 				return catalogs[random.Next(catalogs.Count)];
 			}
-			int k = NLToolLib.ToolLib.IndexByWeight(weights, random.Next(total));
-			return catalogs[k >= 0 ? k : catalogs.Count - 1];
+			int picked = NLToolLib.ToolLib.IndexByWeight(weights, random.Next(total));
+			return catalogs[picked >= 0 ? picked : catalogs.Count - 1];
 		}
 
 		static List<QuestionLib> NearestDifficult(List<QuestionLib> list, int diff)
