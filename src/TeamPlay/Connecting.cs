@@ -67,7 +67,7 @@ namespace TeamPlay
             else if( go == _btnBack.gameObject )
             {
                 if( UIExpeditionController.instance.tweening ) return;
-                SoundManager.instance.PlayEventSound( 1, true );
+                SoundManager.instance.PlayEventSound( SoundEvent.BTN_CLICK, true );
 
                 TeamRoomManager.instance.Disconnect();
                 UIExpeditionController.instance.ChangeMode( UIExpeditionController.Mode.Menu );

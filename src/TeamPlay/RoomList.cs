@@ -122,7 +122,7 @@ namespace TeamPlay
                     {
                         return;
                     }
-                    SoundManager.instance.PlayEventSound(1);
+                    SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
                     UIExpeditionController.instance.ChangeMode(UIExpeditionController.Mode.Menu);
                     break;
                 case "btnReset":
@@ -146,7 +146,7 @@ namespace TeamPlay
         public void ResetRoom()
         {
             UIButton _btnReset = UIButton.current;
-            SoundManager.instance.PlayEventSound(1);
+            SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
             TeamRoomManager.instance.RequestRoom();
             StartCoroutine(ResetBtnTimer(_btnReset));
         }

@@ -90,7 +90,7 @@ namespace TeamPlay
                     {
                         return;
                     }
-                    SoundManager.instance.PlayEventSound(1);
+                    SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
                     UIExpeditionController.instance.ChangeMode(UIExpeditionController.Mode.Menu);
                     break;
             }

@@ -184,7 +184,7 @@ namespace TeamPlay
 			{
 				case "btnBack":
 					if ( UIExpeditionController.instance.tweening ) return;
-					SoundManager.instance.PlayEventSound(1, true);
+					SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK, true);
 					UIExpeditionController.instance.ChangeMode(UIExpeditionController.Mode.Menu);
 					break;
 
