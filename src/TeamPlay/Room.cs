@@ -455,7 +455,7 @@ namespace TeamPlay
             }
 
             int needCoin = dCoin ? 0 : anaLib.RequireCoin;
-            Character.DelItem(200001, needCoin);
+            Character.DelItem(GameBase.ITEM_COIN, needCoin);
 
             SceneLoader.ins.LoadLevel(Scenes.ExpeditionBattle);
         }

@@ -281,7 +281,7 @@ namespace TeamPlay
             if (!isFull && !Character.CheckIntoStage_Cost(stageID))
             {
                 Model.DBF.AnabasisStageLib stage_info = DBFManager.teamPlayStageLib.Data(stageID) as Model.DBF.AnabasisStageLib;
-                Model.DBF.ItemBaseData itemInfo = DBFManager.itemObjLib.Data(200001) as Model.DBF.ItemBaseData;
+                Model.DBF.ItemBaseData itemInfo = DBFManager.itemObjLib.Data(GameBase.ITEM_COIN) as Model.DBF.ItemBaseData;
                 UICashFlowDialogController.instance.OpenTween(new object[] { string.Format(StrUtil.instance.Get(100001),itemInfo.Name), stage_info.RequireCoin, 0 });
                 return;
             }

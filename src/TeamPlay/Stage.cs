@@ -255,7 +255,7 @@ namespace TeamPlay
 			}
 			else
 			{
-				UIPayItemDialogController.instance.OpenTween(str , StrUtil.instance.Get(1709) , itemID == 200001 ? itemValue : 0 , itemID == 200002 ? itemValue : 0 , itemID == 200004 ? itemValue : 0 , 0 , "OnConfirm" , this , new object[] { Character.ins.expeditionInfo.type } );
+				UIPayItemDialogController.instance.OpenTween(str , StrUtil.instance.Get(1709) , itemID == GameBase.ITEM_COIN ? itemValue : 0 , itemID == GameBase.ITEM_GOLD ? itemValue : 0 , itemID == GameBase.ITEM_STAMINA ? itemValue : 0 , 0 , "OnConfirm" , this , new object[] { Character.ins.expeditionInfo.type } );
 			}
 		}
 

@@ -175,7 +175,7 @@ namespace TeamPlay
                 if (!free_coin && !Character.CheckIntoStage_Cost(_data.GUID))
                 {
                     Model.DBF.AnabasisStageLib dbf = DBFManager.teamPlayStageLib.Data(_data.GUID) as Model.DBF.AnabasisStageLib;
-                    Model.DBF.ItemBaseData itemdbf = DBFManager.itemObjLib.Data(200001) as Model.DBF.ItemBaseData;
+                    Model.DBF.ItemBaseData itemdbf = DBFManager.itemObjLib.Data(GameBase.ITEM_COIN) as Model.DBF.ItemBaseData;
                     UICashFlowDialogController.instance.OpenTween(string.Format(StrUtil.instance.Get(100001), itemdbf.Name), dbf.RequireCoin, 0);
                     return;
                 }
@@ -237,7 +237,7 @@ namespace TeamPlay
             Model.DBF.AnabasisStageLib dbf = DBFManager.teamPlayStageLib.Data(Character.ins.expeditionInfo.rewardID) as Model.DBF.AnabasisStageLib;
             for (int i = 0; i < dbf.Box.Length; i++)
             {
-                if (dbf.Box[i].ItemID != 200003 && dbf.Box[i].ItemID != 0 && !Character.CheckAddItem(dbf.Box[i].ItemID, dbf.Box[i].Value))
+                if (dbf.Box[i].ItemID != GameBase.ITEM_EXP && dbf.Box[i].ItemID != 0 && !Character.CheckAddItem(dbf.Box[i].ItemID, dbf.Box[i].Value))
                 {
                     UIDialogController.instance.OpenTween(UIDialogController.DialogType.OK, StrUtil.instance.Get(100006));
                     return;
