@@ -140,13 +140,13 @@ namespace TeamPlay
         public void BuyItemSuccess(object[] stoneAry)
         {
             Character.DelItem(_buyObj.PayItem, _buyObj.Pay);
-            if (_buyItemObj.Type == 3)//NPC
+            if (_buyItemObj.Type == (int)Enum_ItemType.Npc)//NPC
             {
                 Character.GiveItem(_buyObj.ItemID, _buyObj.Value);
                 Model.DBF.ItemNpcData npc = DBFManager.itemObjLib.Data(_buyObj.ItemID) as Model.DBF.ItemNpcData;
                 UILotteryController.instance.ShowGetNpc(npc.NpcID);
             }
-            else if (_buyItemObj.Type == 4)//Stone
+            else if (_buyItemObj.Type == (int)Enum_ItemType.Stone)//Stone
             {
                 int stoneID = 0;
                 for (int i = 0; i < stoneAry.Length; i++)
