@@ -76,23 +76,23 @@ namespace TeamPlay
             _lbNpcName.text = _data.Boss.NPCName;
 
             Character.ExpeditionInfo info = Character.ins.expeditionInfo;
-            Flag f = info.treasure;
+            Flag treasure = info.treasure;
 
-            bool free_hp = false;
+            bool free_coin = false;
 
             if (info.type == Character.ExpeditionType.Team)
             {
                 System.Collections.Generic.List<ActivityTimeManager.Activity> actList = ActivityTimeManager.instance.GetNowActivity();
                 for (int i = 0; i < actList.Count; i++)
-                    free_hp |= actList[i].Preferential[0];
+                    free_coin |= actList[i].Preferential[0];
             }
 
-            _lbCost.text = free_hp ? "免費" : _data.RequireCoin.ToString();
+            _lbCost.text = free_coin ? "免費" : _data.RequireCoin.ToString();
 
    
             int nowStage = info.nowStage;
 
-            switch (f.GetFlagValue((_stage - 1) * 2, 2))
+            switch (treasure.GetFlagValue((_stage - 1) * 2, 2))
             {
                 case 0:
                     NGUITools.SetActiveSelf(_goDesc1, false);
