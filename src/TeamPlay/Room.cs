@@ -187,13 +187,13 @@ namespace TeamPlay
 
         public void SendEnterStage()
         {
-            List<Character.ExpeditionPlayer> l = Character.ins.expeditionInfo.teamList;
+            List<Character.ExpeditionPlayer> teamList = Character.ins.expeditionInfo.teamList;
             List<int> charIDList = new List<int>();
-            for (int i = 0; i < l.Count; i++)
+            for (int i = 0; i < teamList.Count; i++)
             {
-                if (l[i] != null && l[i].FBID == FB.UserId)
+                if (teamList[i] != null && teamList[i].FBID == FB.UserId)
                 {
-                    charIDList.Add(l[i].charID);
+                    charIDList.Add(teamList[i].charID);
                 }
             }
 
@@ -434,27 +434,27 @@ namespace TeamPlay
             }
 
             AnabasisStageLib anaLib = DBFManager.teamPlayStageLib.Data(Character.ins.expeditionInfo.targetStageID) as AnabasisStageLib;
-			bool dC = false;
-            bool dCoin = false;
+			bool freeHp = false;
+            bool freeCoin = false;
 
             if (Character.ins.expeditionInfo.activeID != 0 && Character.ins.expeditionInfo.type == Character.ExpeditionType.Team)
             {
                 ActivityTimeManager.Activity active = ActivityTimeManager.instance.GetActivityByID(Character.ins.expeditionInfo.activeID);
-                dC = active.Preferential[1];
-                dCoin = active.Preferential[0];
+                freeHp = active.Preferential[1];
+                freeCoin = active.Preferential[0];
             }
 
             for (int i = 0; i < Character.ins.expeditionInfo.teamList.Count; i++)
             {
                 Character.ExpeditionPlayer ep = Character.ins.expeditionInfo.teamList[i];
-                int needHp = dC ? 0 : anaLib.RequireHp;
+                int needHp = freeHp ? 0 : anaLib.RequireHp;
                 if (ep != null && ep.FBID == FB.UserId)
                 {
                     Character.DelStamina(ep.charID, needHp);
                 }
             }
 
-            int needCoin = dCoin ? 0 : anaLib.RequireCoin;
+            int needCoin = freeCoin ? 0 : anaLib.RequireCoin;
             Character.DelItem(GameBase.ITEM_COIN, needCoin);
 
             SceneLoader.ins.LoadLevel(Scenes.ExpeditionBattle);

@@ -129,26 +129,26 @@ namespace TeamPlay
                     ResetRoom();
                     break;
                 case "btnRandNowJoinRoom":
-                    ExitGames.Client.Photon.Hashtable op = new ExitGames.Client.Photon.Hashtable();//取得Room的相關設定
-                    op["stage"] = 20000 + Character.ins.expeditionInfo.teamStage + 1;
-                    op["public"] = true;
-                    op["type"] = "teamRoom";
-                    PhotonNetwork.JoinRandomRoom(op, 3);
+                    ExitGames.Client.Photon.Hashtable nextStageProps = new ExitGames.Client.Photon.Hashtable();//取得Room的相關設定
+                    nextStageProps["stage"] = 20000 + Character.ins.expeditionInfo.teamStage + 1;
+                    nextStageProps["public"] = true;
+                    nextStageProps["type"] = "teamRoom";
+                    PhotonNetwork.JoinRandomRoom(nextStageProps, 3);
                     break;
                 case "btnRandJoinRoom":
-                    ExitGames.Client.Photon.Hashtable op1 = new ExitGames.Client.Photon.Hashtable();//取得Room的相關設定
-                    op1["type"] = "teamRoom";
-                    PhotonNetwork.JoinRandomRoom(op1, 3);
+                    ExitGames.Client.Photon.Hashtable anyRoomProps = new ExitGames.Client.Photon.Hashtable();//取得Room的相關設定
+                    anyRoomProps["type"] = "teamRoom";
+                    PhotonNetwork.JoinRandomRoom(anyRoomProps, 3);
                     break;
             }
         }
 
         public void ResetRoom()
         {
-            UIButton _btnReset = UIButton.current;
+            UIButton resetButton = UIButton.current;
             SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
             TeamRoomManager.instance.RequestRoom();
-            StartCoroutine(ResetBtnTimer(_btnReset));
+            StartCoroutine(ResetBtnTimer(resetButton));
         }
 
         IEnumerator<WaitForSeconds> ResetBtnTimer(UIButton btn)
@@ -255,13 +255,13 @@ namespace TeamPlay
             ExitGames.Client.Photon.Hashtable roomProperties = roomData.customProperties;
             int stageID = (int)roomProperties["stage"];
             
-            bool isSave = false;
-            bool isFull = false;
+            bool freeHp = false;
+            bool freeCoin = false;
             List<ActivityTimeManager.Activity> nowActivity = ActivityTimeManager.instance.GetNowActivity();
             for (int i = 0; i < nowActivity.Count; i++)
             {
-                isSave |= nowActivity[i].Preferential[1];
-                isFull |= nowActivity[i].Preferential[0];
+                freeHp |= nowActivity[i].Preferential[1];
+                freeCoin |= nowActivity[i].Preferential[0];
             }
             
             //等级需求检查
@@ -271,14 +271,14 @@ namespace TeamPlay
                 return;
             }
             //體力檢查
-            if (!isSave && !Character.CheckIntoStage_Stamina(stageID))
+            if (!freeHp && !Character.CheckIntoStage_Stamina(stageID))
             {
                 string enterInfo = StrUtil.instance.Get(668);
                 UIDialogController.instance.OpenTween(new object[] { UIDialogController.DialogType.OKCancel, enterInfo, "OnConfirmToShop", this });
                 return;
             }
             //牛奶检查
-            if (!isFull && !Character.CheckIntoStage_Cost(stageID))
+            if (!freeCoin && !Character.CheckIntoStage_Cost(stageID))
             {
                 Model.DBF.AnabasisStageLib stage_info = DBFManager.teamPlayStageLib.Data(stageID) as Model.DBF.AnabasisStageLib;
                 Model.DBF.ItemBaseData itemInfo = DBFManager.itemObjLib.Data(GameBase.ITEM_COIN) as Model.DBF.ItemBaseData;
@@ -292,8 +292,8 @@ namespace TeamPlay
             }
             Model.DBF.AnabasisStageLib stage = DBFManager.teamPlayStageLib.Data(stageID) as Model.DBF.AnabasisStageLib;
             string title = StrUtil.instance.Get(1732);
-            string btnText = isSave ? StrUtil.instance.Get(100007) : StrUtil.instance.Get(1733);
-            if (isFull && isSave)
+            string btnText = freeHp ? StrUtil.instance.Get(100007) : StrUtil.instance.Get(1733);
+            if (freeCoin && freeHp)
             {
                 Character.ins.expeditionInfo.targetStageID = stageID;
                 TeamRoomManager.instance.JoinRoom(roomData);
@@ -304,9 +304,9 @@ namespace TeamPlay
                 UIPayItemDialogController.instance.OpenTween(new object[] {
                     title,
                     btnText,
-                    isFull ? 0 : stage.RequireCoin,
+                    freeCoin ? 0 : stage.RequireCoin,
                     0,
-                    isSave ? 0 : stage.RequireHp,
+                    freeHp ? 0 : stage.RequireHp,
                     0,
                     "OnConfirmKeepPlay",
                     this,
