@@ -197,11 +197,11 @@ namespace TeamPlay
 			
 			if ( go.activeInHierarchy )
 			{
-				var FS = go.GetComponent < FriendSelectSlot > ( );
+				var slot = go.GetComponent < FriendSelectSlot > ( );
 				uit = go.transform.FindChild("lbName/t").GetComponent<UITexture>();
 				if(go.name != _fbList[realIndex].id) uit.alpha = 0;
 				
-				FS.SetData(_fbList[realIndex].id, _fbList[realIndex].name);
+				slot.SetData(_fbList[realIndex].id, _fbList[realIndex].name);
 				UpdateFriends(go.transform,realIndex);
 			}
 		}

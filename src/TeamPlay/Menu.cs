@@ -35,8 +35,8 @@ namespace TeamPlay
             _openPA.Play(true, false);
             Character.ins.expeditionInfo.type = Character.ExpeditionType.None;
 
-            JsonData d = PlayerPrefManager.instance.GetPushInfo();
-            _togPush.value = d["activity"].ToString() == "True";
+            JsonData pushInfo = PlayerPrefManager.instance.GetPushInfo();
+            _togPush.value = pushInfo["activity"].ToString() == "True";
         }
 
         public void Close()
@@ -63,10 +63,10 @@ namespace TeamPlay
 
         public void OnToggleValueChange()
         {
-            JsonData d = PlayerPrefManager.instance.GetPushInfo();
-            if ((d["activity"].ToString() == "True") != UIToggle.current.value)
+            JsonData pushInfo = PlayerPrefManager.instance.GetPushInfo();
+            if ((pushInfo["activity"].ToString() == "True") != UIToggle.current.value)
             {
-                UnityEngine.Debug.Log(d["activity"].ToString());
+                UnityEngine.Debug.Log(pushInfo["activity"].ToString());
                 PlayerPrefManager.instance.SetPushInfo(UIToggle.current.value);
                 GameMain_Main.instance.ParseInstall();
             }

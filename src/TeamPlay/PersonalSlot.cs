@@ -104,11 +104,11 @@ namespace TeamPlay
             _lbLv.text = "Lv" + _data.charLv;
             _lbPower.text = "+" + _data.ATK;
 
-            Model.DBF.SkillLib dbfSkill_0 = DBFManager.skillLib.Data(dbf.GUID) as Model.DBF.SkillLib;
-            if (dbfSkill_0 != null)
+            Model.DBF.SkillLib dbfSkill = DBFManager.skillLib.Data(dbf.GUID) as Model.DBF.SkillLib;
+            if (dbfSkill != null)
             {
                 int skillPower = Character.GetSkillPower(dbf.GUID);
-                _lbSkill.text = string.Format(ToolLib.ChangeDesc(dbfSkill_0.Desc, 191, 255, 215), skillPower);
+                _lbSkill.text = string.Format(ToolLib.ChangeDesc(dbfSkill.Desc, 191, 255, 215), skillPower);
             }
             Character.NpcInfo npc = Character.GetNpc(_data.charID);
             _lbSkillLv.text = (npc == null) ? "0" : npc.skillUpgradeList.Count.ToString();

@@ -65,33 +65,33 @@ namespace TeamPlay
             if (_data == null)
                 return;
 
-            ExitGames.Client.Photon.Hashtable h = _data.customProperties;
-            JsonData tmp = JsonMapper.ToObject(_data.name);
+            ExitGames.Client.Photon.Hashtable props = _data.customProperties;
+            JsonData nameData = JsonMapper.ToObject(_data.name);
 
-            _lbName.text = tmp["roomName"].ToString();
+            _lbName.text = nameData["roomName"].ToString();
 
-            _lbComment.text = h["customComment"].ToString();
-            _lbLv.text = h["lv"].ToString();
-            _lbTotalRound.text = h["totalRound"].ToString();
-            _lbWinRound.text = h["winRound"].ToString();
+            _lbComment.text = props["customComment"].ToString();
+            _lbLv.text = props["lv"].ToString();
+            _lbTotalRound.text = props["totalRound"].ToString();
+            _lbWinRound.text = props["winRound"].ToString();
            
-            float rate = Convert.ToSingle(h["winRate"]);
+            float rate = Convert.ToSingle(props["winRate"]);
             _lbWinProbability.text = string.Format("{0} %", (rate*100).ToString("0.0"));
-            _lbStageLv.text = h["schoolLv"].ToString();
+            _lbStageLv.text = props["schoolLv"].ToString();
 
 
-            int stageNo = (int)h["stage"];
+            int stageNo = (int)props["stage"];
             Model.DBF.AnabasisStageLib dbf = DBFManager.teamPlayStageLib.Data(stageNo) as Model.DBF.AnabasisStageLib;
                 
             _lbBet.text = (dbf==null) ? "0" : dbf.RequireCoin.ToString();
             _lbStage.text = (dbf == null) ? string.Empty : dbf.NAME;
             _lbStageCount.text = (stageNo % 10000).ToString();
 
-            int c = 3 - _data.maxPlayers;
-            c = Math.Max(0, c);
-            _lbPeopleCount.text = _data.playerCount + c + "/" + 3;
+            int npcCount = 3 - _data.maxPlayers;
+            npcCount = Math.Max(0, npcCount);
+            _lbPeopleCount.text = _data.playerCount + npcCount + "/" + 3;
 
-            int npcID = Convert.ToInt32(h["npcID"]);
+            int npcID = Convert.ToInt32(props["npcID"]);
 
             Model.DBF.SnatchStageLib npc = DBFManager.snatchStageLib.Data(npcID) as Model.DBF.SnatchStageLib;
             if (npc != null)
@@ -99,8 +99,8 @@ namespace TeamPlay
                 _uiNpc.spriteName = npc.GetNpcHeadAct(1);
             }
 
-            if (h["fbID"] != null)
-                StartCoroutine(DownPic(h["fbID"].ToString()));
+            if (props["fbID"] != null)
+                StartCoroutine(DownPic(props["fbID"].ToString()));
 
         }
 

@@ -359,11 +359,11 @@ namespace TeamPlay
 		{
 			if ( !PhotonNetwork.connectedAndReady ) return;
 
-			JsonData d = new JsonData();
-			d["roomName"] = Character.ins.shortPlayName;
-			d["fbID"] = FB.UserId;
-			d["time"] = System.DateTime.Now.Ticks;
-			string custom = d.ToJson();
+			JsonData nameData = new JsonData();
+			nameData["roomName"] = Character.ins.shortPlayName;
+			nameData["fbID"] = FB.UserId;
+			nameData["time"] = System.DateTime.Now.Ticks;
+			string custom = nameData.ToJson();
 
 			Debug.Log(custom);
 

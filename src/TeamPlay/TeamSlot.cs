@@ -182,11 +182,11 @@ namespace TeamPlay
 			float winRate = (friendInfo.totalRound != 0) ? (((float)friendInfo.winRound / (float)friendInfo.totalRound) * 100f) : 0f;
 			_lbWinRate.text = string.Format("{0:0.0}%", winRate);
 
-			Model.DBF.SnatchStageLib charMax = DBFManager.snatchStageLib.Data(_data.charID) as Model.DBF.SnatchStageLib;
-			if (charMax != null)
+			Model.DBF.SnatchStageLib charInfo = DBFManager.snatchStageLib.Data(_data.charID) as Model.DBF.SnatchStageLib;
+			if (charInfo != null)
 			{
-				_lbNpcName.text = charMax.NAME;
-				_uiNpc.spriteName = charMax.GetNpcHeadAct(_data.charLv);
+				_lbNpcName.text = charInfo.NAME;
+				_uiNpc.spriteName = charInfo.GetNpcHeadAct(_data.charLv);
 				_uiNpc.MakePixelPerfect();
 				_uiNpc.transform.localScale = new Vector3(0.7f, 0.7f);
 			}
