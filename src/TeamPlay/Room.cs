@@ -91,8 +91,7 @@ namespace TeamPlay
 
         public void OnBtnClick()
         {
-            var btnname = UIButton.current.name;
-            switch (btnname)
+            switch (UIButton.current.name)
             {
                 case "btnBack":
                     if (UIExpeditionController.instance.tweening)

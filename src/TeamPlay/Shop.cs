@@ -82,8 +82,7 @@ namespace TeamPlay
         }
         public void OnBtnClick()
         {
-            string btnName = UIButton.current.name;
-            switch (btnName)
+            switch (UIButton.current.name)
             {
                 case "btnBack":
                     if (UIExpeditionController.instance.tweening)
