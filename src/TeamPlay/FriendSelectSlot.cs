@@ -78,7 +78,7 @@ namespace TeamPlay
             _lbStageCount.text = data.schoolLv.ToString();
             _lbScore.text = data.score.ToString();
             Model.DBF.SnatchStageLib charInfo = DBFManager.snatchStageLib.Data(data.charID) as Model.DBF.SnatchStageLib;
-            _uiNpc.spriteName = charInfo.GetNpcHeadAct(System.Convert.ToInt32(data.charLv));
+            _uiNpc.spriteName = charInfo.GetNpcHeadAct(data.charLv);
             _uiNpc.MakePixelPerfect();
             _uiNpc.transform.localScale = new Vector3(0.65f,0.65f);
             _friendRank = data.lv;

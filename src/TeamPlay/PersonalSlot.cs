@@ -113,8 +113,7 @@ namespace TeamPlay
             Character.NpcInfo npc = Character.GetNpc(_data.charID);
             _lbSkillLv.text = (npc == null) ? "0" : npc.skillUpgradeList.Count.ToString();
 
-            string act = dbf.GetNpcHeadAct(_data.charLv);
-            _uiNpc.spriteName = act;
+            _uiNpc.spriteName = dbf.GetNpcHeadAct(_data.charLv);
             _uiNpc.MakePixelPerfect();
             _uiNpc.transform.localScale = new Vector2(0.92f, 0.92f);
         }

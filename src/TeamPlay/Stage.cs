@@ -199,9 +199,8 @@ namespace TeamPlay
 		{
 			DateTime today = new DateTime(NLServerTime.time);
 			int day = 7 - (int)today.DayOfWeek;
-			today = today.AddDays((float)day);
-			DateTime dueDate = new DateTime(today.Year, today.Month, today.Day);
-			_dueDate = dueDate;
+			today = today.AddDays(day);
+			_dueDate = new DateTime(today.Year, today.Month, today.Day);
 		}
 
 		private void UpdateReset()
@@ -318,7 +317,7 @@ namespace TeamPlay
 
 		public void OnCommentSubmit()
 		{
-			string txt = (string)UIInput.current.value;
+			string txt = UIInput.current.value;
 			txt = StringManager.instance.FillterString(txt);
 			UIInput.current.value = txt;
 

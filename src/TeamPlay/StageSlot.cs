@@ -122,9 +122,7 @@ namespace TeamPlay
             GetComponent<UIButton>().isEnabled = _stage <= nowStage;
             _container.alpha = (_stage <= nowStage + 1) ? 1 : 0.5f;
 
-            string act = _data.Boss.Head;
-
-            _uiNpc.spriteName = act;
+            _uiNpc.spriteName = _data.Boss.Head;
             _uiNpc.MakePixelPerfect();
             _uiNpc.transform.localScale = new Vector3(0.95f, 0.95f);
 

@@ -154,8 +154,7 @@ namespace TeamPlay
 
 			NGUITools.SetActiveSelf(_goIsFriend, FBManager.instance.friendList.Exists(x => x.id == _data.FBID));
 
-			PhotonPlayer master = PhotonNetwork.masterClient;
-			string masterFBID = TeamRoomManager.GetPlayerProp<string>(master, PlayerField.FBID);
+			string masterFBID = TeamRoomManager.GetPlayerProp<string>(PhotonNetwork.masterClient, PlayerField.FBID);
 			NGUITools.SetActiveSelf(_ready, isReady || (FB.UserId != masterFBID && masterFBID == _data.FBID));
 			_goHasData.GetComponent<UIWidget>().alpha = isReady || (FB.UserId != masterFBID && masterFBID == _data.FBID) ? (0.5f) : (1f);
 
@@ -170,8 +169,7 @@ namespace TeamPlay
 
 			_lbRank.text = "Lv" + _data.charLv;
 
-			string headAct = npcData.GetNpcHeadAct(_data.charLv);
-			_uiNpc.spriteName = headAct;
+			_uiNpc.spriteName = npcData.GetNpcHeadAct(_data.charLv);
 			_uiNpc.MakePixelPerfect();
 
 			_lbPlayerName.text = _data.playerName;
