@@ -217,8 +217,8 @@ public class UIChangeNpcController : UIController
         // The pressed button's name is parsed as the NPC ID, so a non-numeric name makes int.Parse
         // throw.
         var npcID = int.Parse(UIButton.current.name);
-        var stage = DBFManager.snatchStageLib.Data(npcID) as SnatchStageLib;
-        if(stage == null)
+        var snatchData = DBFManager.snatchStageLib.Data(npcID) as SnatchStageLib;
+        if(snatchData == null)
         {
             return;
         }

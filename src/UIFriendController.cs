@@ -288,7 +288,7 @@ public class UIFriendController : UIFrameWork.UIController
     
     public void OnBtnClick()
     {
-        SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK, true);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton, true);
         _btnName = UIButton.current.name;
     }
 

@@ -396,7 +396,7 @@ public class UIGameRoomController : UIController
     /// </summary>
     public void ServerOrClient()
     {
-        SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton);
 
         switch (UIButton.current.name)
         {
@@ -570,7 +570,7 @@ public class UIGameRoomController : UIController
         // it has changed.
         UIButton btn = UIButton.current;
 
-        SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton);
 
         RoomManager.instance.RequestRoom();
         StartCoroutine(ResetBtnTimer(btn));
@@ -616,7 +616,7 @@ public class UIGameRoomController : UIController
     /// </summary>
     public void OnClickJoinRoom()
     {
-        SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton);
 
         var idx = int.Parse(UIButton.current.name);
         if (idx < 0 || idx >= RoomManager.instance.roomList.Count)
@@ -723,7 +723,7 @@ public class UIGameRoomController : UIController
 
     public void OnClickKickBtn()
     {
-        SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton);
 
         RoomManager.instance.KickPlayer();
         // With the count back at 1, the next UpdatePlayerInfo hides kick and disables start.
@@ -733,7 +733,7 @@ public class UIGameRoomController : UIController
 
     public void OnBtnStartClick()
     {
-        SoundManager.instance.PlayEventSound(SoundEvent.BTN_CLICK);
+        SoundManager.instance.PlayEventSound(SoundManager.Event.GameButton);
 
         // Once friendBattleCount reaches FreeFriendBattle, the price comes from buyFriendBattleLib
         // row count+1, or from its last row when the table runs out. With 3 free and 3 used, row 4
