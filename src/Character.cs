@@ -224,12 +224,6 @@ public class Character : MonoBehaviour
     }
     #endregion
 
-    public const int ITEM_COIN = 200001;
-    public const int ITEM_GOLD = 200002;
-    public const int ITEM_EXP = 200003;
-    public const int ITEM_STAMINA = 200004;
-    public const int ITEM_POINT = 200005;
-    const int ITEM_TYPE_NPC = 3;
     const int STONE_MAX = 1;
     public const int TEAM_SIZE = 3;
     public const int SENTENCE_COUNT = 12;
@@ -732,16 +726,16 @@ public class Character : MonoBehaviour
         }
         switch (itemID)
         {
-            case ITEM_COIN:
+            case GameBase.ITEM_COIN:
                 return ins.coin;
-            case ITEM_GOLD:
+            case GameBase.ITEM_GOLD:
                 return ins.gold;
-            case ITEM_EXP:
+            case GameBase.ITEM_EXP:
                 return ins.exp;
-            case ITEM_STAMINA:
+            case GameBase.ITEM_STAMINA:
                 NpcInfo npc = GetNpc(ins.charID);
                 return npc != null ? npc.stamina : 0;
-            case ITEM_POINT:
+            case GameBase.ITEM_EXPEDITION:
                 return ins.expeditionInfo.point;
         }
         ItemBaseData row = ItemRow(itemID);
@@ -768,14 +762,14 @@ public class Character : MonoBehaviour
         long after = GetItemCount(itemID) + value;
         switch (itemID)
         {
-            case ITEM_COIN:
-            case ITEM_GOLD:
+            case GameBase.ITEM_COIN:
+            case GameBase.ITEM_GOLD:
                 if (after > uint.MaxValue)
                 {
                     return false;
                 }
                 break;
-            case ITEM_STAMINA:
+            case GameBase.ITEM_STAMINA:
                 if (GetNpc(ins.charID) == null)
                 {
                     return false;
@@ -820,23 +814,23 @@ public class Character : MonoBehaviour
         }
         switch (itemID)
         {
-            case ITEM_COIN:
+            case GameBase.ITEM_COIN:
                 ins.coin = (uint)Math.Min((long)ins.coin + value, uint.MaxValue);
                 return;
-            case ITEM_GOLD:
+            case GameBase.ITEM_GOLD:
                 ins.gold = (uint)Math.Min((long)ins.gold + value, uint.MaxValue);
                 return;
-            case ITEM_EXP:
+            case GameBase.ITEM_EXP:
                 ins.AddExp(value);
                 return;
-            case ITEM_STAMINA:
+            case GameBase.ITEM_STAMINA:
                 NpcInfo npc = GetNpc(ins.charID);
                 if (npc != null)
                 {
                     npc.stamina += value;
                 }
                 return;
-            case ITEM_POINT:
+            case GameBase.ITEM_EXPEDITION:
                 ins.expeditionInfo.point += value;
                 return;
         }
@@ -870,19 +864,19 @@ public class Character : MonoBehaviour
         }
         switch (itemID)
         {
-            case ITEM_COIN:
+            case GameBase.ITEM_COIN:
                 ins.coin = (uint)Math.Max((long)ins.coin - value, 0);
                 return;
-            case ITEM_GOLD:
+            case GameBase.ITEM_GOLD:
                 ins.gold = (uint)Math.Max((long)ins.gold - value, 0);
                 return;
-            case ITEM_EXP:
+            case GameBase.ITEM_EXP:
                 ins.exp = Math.Max(ins.exp - value, 0);
                 return;
-            case ITEM_STAMINA:
+            case GameBase.ITEM_STAMINA:
                 DelStamina(ins.charID, value);
                 return;
-            case ITEM_POINT:
+            case GameBase.ITEM_EXPEDITION:
                 ins.expeditionInfo.point = Math.Max(ins.expeditionInfo.point - value, 0);
                 return;
         }
@@ -947,7 +941,7 @@ public class Character : MonoBehaviour
 
     static bool IsNpcItem(ItemBaseData row)
     {
-        return row is ItemNpcData && !(row is ItemStoneData) && row.Type == ITEM_TYPE_NPC;
+        return row is ItemNpcData && !(row is ItemStoneData) && row.Type == (int)Enum_ItemType.Npc;
     }
     #endregion
 
@@ -977,7 +971,7 @@ public class Character : MonoBehaviour
             {
                 for (int i = 0; i < next.Reward.Length; i++)
                 {
-                    if (next.Reward[i] != null && next.Reward[i].ItemID > 0 && next.Reward[i].ItemID != ITEM_EXP)
+                    if (next.Reward[i] != null && next.Reward[i].ItemID > 0 && next.Reward[i].ItemID != GameBase.ITEM_EXP)
                     {
                         GiveItem(next.Reward[i].ItemID, next.Reward[i].Value);
                     }
@@ -1319,7 +1313,7 @@ public class Character : MonoBehaviour
     public static bool CheckIntoStage_Cost(int stageID)
     {
         AnabasisStageLib lib = DBFManager.teamPlayStageLib.Data(stageID) as AnabasisStageLib;
-        return lib != null && CheckDelItem(ITEM_COIN, lib.RequireCoin);
+        return lib != null && CheckDelItem(GameBase.ITEM_COIN, lib.RequireCoin);
     }
 
     /// <summary>

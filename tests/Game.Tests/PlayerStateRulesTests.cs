@@ -45,18 +45,18 @@ public class PlayerStateRulesTests
 		GameRun.Boot();
 		GameRun.StartToMain();
 		Character c = Character.ins;
-		Assert.False(Character.CheckAddItem(Character.ITEM_STAMINA, 1));
+		Assert.False(Character.CheckAddItem(GameBase.ITEM_STAMINA, 1));
 		Character.NpcLevelUPClient(1);
 		c.charID = 1;
 		int stamina = Character.GetNpc(1).stamina;
-		Character.GiveItem(Character.ITEM_STAMINA, 2);
-		Assert.Equal(stamina + 2, Character.GetItemCount(Character.ITEM_STAMINA));
-		Assert.False(Character.CheckDelItem(Character.ITEM_STAMINA, stamina + 3));
+		Character.GiveItem(GameBase.ITEM_STAMINA, 2);
+		Assert.Equal(stamina + 2, Character.GetItemCount(GameBase.ITEM_STAMINA));
+		Assert.False(Character.CheckDelItem(GameBase.ITEM_STAMINA, stamina + 3));
 
 		c.coin = 100;
-		Assert.False(Character.CheckAddItem(Character.ITEM_COIN, 2000000000));
-		Assert.False(Character.CheckDelItem(Character.ITEM_COIN, 101));
-		Character.DelItem(Character.ITEM_COIN, 100);
+		Assert.False(Character.CheckAddItem(GameBase.ITEM_COIN, 2000000000));
+		Assert.False(Character.CheckDelItem(GameBase.ITEM_COIN, 101));
+		Character.DelItem(GameBase.ITEM_COIN, 100);
 		Assert.Equal(0u, c.coin);
 
 		// Companion 1's six stones, held once each; the sixth completes the set and raises it.
@@ -68,7 +68,7 @@ public class PlayerStateRulesTests
 		Assert.Equal(0, Character.GetItemCount(100001));
 
 		// Experience past the level's need raises the level and gives the next level's reward.
-		Character.GiveItem(Character.ITEM_EXP, 130);
+		Character.GiveItem(GameBase.ITEM_EXP, 130);
 		Assert.Equal(2, c.lv);
 		Assert.Equal(30, c.exp);
 		Assert.Equal(200u, c.coin);
